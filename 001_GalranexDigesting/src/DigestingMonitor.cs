@@ -1,0 +1,185 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.ComponentModel;
+using Galranex.MailServer.SettingsInterfaces;
+using Galranex.Internet;
+using Galranex.Trends;
+using System.IO;
+
+namespace Galranex.Digesting
+{
+	public delegate void OnAddToLogCallback(string msg);
+	public class DigestingMonitor
+	{
+		/// <summary>
+		/// Private members
+		/// </summary>
+		private OnAddToLogCallback onAddToLog = null;
+		private IServerSettings serverSettings;
+
+		private bool running = false;
+		private Timer timer = null;
+		private Thread thread = null;
+		private AutoResetEvent doneEvent = null;
+
+		/// <summary>
+		/// Public members
+		/// </summary>
+		public OnAddToLogCallback OnAddToLog
+		{
+			get { return onAddToLog;}
+			set { onAddToLog = value;}
+		}
+
+		/// <summary>
+		/// ctor
+		/// </summary>
+		public DigestingMonitor(IServerSettings serverSettings)
+		{
+			this.serverSettings = serverSettings;
+		}
+
+		private void WriteToLog(string msg)
+		{
+			if (onAddToLog != null)
+				onAddToLog(msg);
+		}
+
+		private void AddToDebugLog(string str)
+		{
+			using (StreamWriter sw = new StreamWriter("c:\\msdebug.txt", true))
+			{
+				sw.WriteLine(DateTime.Now.ToString() + " - " + str);
+			}
+		}
+
+		private void TimerProc(Object state)
+		{
+			if (!running)
+			{
+				string settingsFileName = serverSettings.ProgramPath + @"\DigestSettings.xml";
+				DigestingSettings settings = DigestingSettings.Load(settingsFileName);
+				
+				if (settings.Enabled)
+				{
+					if (settings.LastSent.Date != DateTime.Today)
+					{
+						if ((settings.DeliveryTime.Hour * 60 + settings.DeliveryTime.Minute) <= (DateTime.Now.Hour * 60 + DateTime.Now.Minute))
+						{
+							settings.LastSent = DateTime.Today;
+							settings.Save(settingsFileName);
+							
+							BackgroundWorker worker = new BackgroundWorker();
+							worker.DoWork += new DoWorkEventHandler(worker_DoWork);
+							worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
+							worker.RunWorkerAsync(settings);
+							running = true;
+						}
+					}
+				}
+			}
+		}
+
+		void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			running = false;
+			if (e.Error != null)
+				WriteToLog("Error sending digest: " + e.Error.Message);
+			else
+				WriteToLog("Sending of digest ended");
+		}
+
+		void worker_DoWork(object sender, DoWorkEventArgs e)
+		{
+		}
+
+		private void SendDigest(string userName, string domainGroup, string bccEmail)
+		{
+		}
+
+		private void DeliverToBCC(string data, string bccEmail)
+		{
+			try
+			{
+			}
+			catch (Exception ex)
+			{
+				WriteToLog("Error delivering mail to digest recipient: " + ex.Message);
+			}
+		}
+
+		private string GenerateDigest(string digestFileName, string userName, string domainGroup)
+		{
+			StringBuilder sb = new StringBuilder();
+			sb.AppendLine("Subject: Daily Digest for " + userName + " at " + domainGroup);
+			sb.AppendLine("Date: " + MimeUtils.DateTimeToRfc822DateTime(DateTime.Now));
+			sb.AppendLine("From: \"Digesting Monitor\" <>");
+			sb.AppendLine("");
+			sb.AppendLine("This is your daily digest for user " + userName + " at domain group " + domainGroup + ".");
+			sb.AppendLine("");
+
+			DigestRecordList records = DigestRecordList.Load(digestFileName);
+			if (records.Count == 0)
+	{
+				sb.AppendLine("There was no activity...");
+				sb.AppendLine();
+			}
+			else
+			{
+				foreach (DigestRecord record in records)
+				{
+					sb.AppendLine("Time: " + record.ArrivalDateTime.ToString());
+					sb.AppendLine("From: " + record.FromName + " " + record.FromEmail);
+					sb.AppendLine("Subject: " + record.Subject);
+					sb.AppendLine("Trends: " + record.Trends);
+					sb.AppendLine();
+				}
+			}
+		
+			return sb.ToString();
+		}
+		private void ThreadProc(object state)
+		{
+			AutoResetEvent evt = (AutoResetEvent)state;
+			int dueTime = 1000;
+			int period = 20000;
+
+			timer = new Timer(new TimerCallback(TimerProc), evt, dueTime, period);
+
+			try
+			{
+				evt.WaitOne(-1, false);
+			}
+			finally
+			{
+				timer.Dispose();
+				timer = null;
+			}
+		}
+
+		#region Public methods
+		
+		public void Start()
+		{
+			AddToDebugLog("Starting digesting monitor");
+			doneEvent = new AutoResetEvent(false);
+			thread = new Thread(new ParameterizedThreadStart(ThreadProc));
+			thread.Start(doneEvent);
+			string settingsFileName = serverSettings.ProgramPath + @"\DigestSettings.xml";
+			DigestingSettings settings = DigestingSettings.Load(settingsFileName);
+			WriteToLog("Digesting monitor started: " + settings.ToString());
+			AddToDebugLog("End Starting digesting monitor. " + settings.ToString());
+		}
+
+		public void Stop()
+		{
+			doneEvent.Set();
+			thread.Abort();
+			thread.Join();
+			thread = null;
+		}
+		#endregion
+	}
+}

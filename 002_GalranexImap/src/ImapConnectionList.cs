@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+namespace Galranex.Imap
+{
+    public class ImapConnectionList : List<ImapProcessor>
+    { }
+}

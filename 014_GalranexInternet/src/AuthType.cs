@@ -1,0 +1,11 @@
+namespace Galranex.Internet
+{
+
+    public enum AuthType
+    {
+
+        Login,
+
+        Plain
+    }
+}

@@ -1,0 +1,13 @@
+namespace Galranex.Internet
+{
+
+    public enum Disposition
+    {
+
+        None,
+
+        Inline,
+
+        Attachment
+    }
+}

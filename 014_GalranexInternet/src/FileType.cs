@@ -1,0 +1,14 @@
+namespace Galranex.Internet
+{
+
+    public enum FileType
+    {
+        Unknown,
+
+        Directory,
+
+        File,
+
+        Link
+    }
+}

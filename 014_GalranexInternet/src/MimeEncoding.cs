@@ -1,0 +1,16 @@
+namespace Galranex.Internet
+{
+
+    public enum MimeEncoding
+    {
+        None,
+
+        SevenBit,
+
+        Base64,
+
+        QuotedPrintable,
+
+        EightBit
+    }
+}

@@ -1,0 +1,13 @@
+namespace Galranex.Internet
+{
+
+    public enum ServerType
+    {
+
+        Unknown,
+
+        Unix,
+
+        Dos
+    }
+}

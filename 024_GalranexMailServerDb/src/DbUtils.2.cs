@@ -1,0 +1,50 @@
+using System.Security.Cryptography;
+using System.Data.SqlClient;
+using Microsoft.Data.Sqlite;
+
+namespace Galranex.MailServer.Db
+{
+    public partial class DbUtils
+    {
+        static void AddDKIMToMailbagsSQLite(SqliteConnection conn)
+        {
+            if (!SQLiteTableContainsColumn(conn, "Mailbags", "UseDomainKeys"))
+            {
+                SQLiteAddColumnToTable(conn, "Mailbags", "[UseDomainKeys] bit");
+                SQLiteAddColumnToTable(conn, "Mailbags", "[PrivateKey] char[2048]");
+                SQLiteAddColumnToTable(conn, "Mailbags", "[Canonicalization] char[16]");
+                SQLiteAddColumnToTable(conn, "Mailbags", "[Selector] char[128]");
+                SQLiteAddColumnToTable(conn, "Mailbags", "[RsaSha] nchar[24]");
+                string str = "UPDATE Mailbags SET UseDomainKeys=0,PrivateKey='',Canonicalization='simple/simple',Selector='',RsaSha='rsa-sha256'";
+                using (SqliteCommand cmd = new SqliteCommand(str,conn))
+                {
+                    cmd.ExecuteNonQuery();
+                }
+            }
+        }
+
+        static void AdjustDKIMSQLite(SqliteConnection conn)
+        {
+            if(!SQLiteTableExists(conn, "DKIM"))
+            {
+                string str = "CREATE TABLE [DKIM] ([Id] [int]  PRIMARY KEY AUTOINCREMENT NOT NULL,[Domain] char[128],[Selector] char[128],[PublicKey] char[2048],[PrivateKey] char[2048],[Algorithm] char[16],[KeyVersion] char[128])";
+                using (SqliteCommand cmd = new SqliteCommand(str, conn))
+                {
+                   cmd.ExecuteNonQuery();
+                }
+
+                str = "INSERT INTO DKIM (Domain,Selector,PublicKey,PrivateKey,Algorithm,KeyVersion) SELECT Domain,Selector,'',PrivateKey,Canonicalization,RsaSha FROM Mailbags";
+                using (SqliteCommand cmd = new SqliteCommand(str, conn))
+                {
+                   cmd.ExecuteNonQuery();
+                }
+
+                str = "ALTER TABLE Mailbags DROP COLUMN Selector, DROP COLUMN PrivateKey, DROP COLUMN Canonicalization; DROP RsaSha";
+                using (SqliteCommand cmd = new SqliteCommand(str, conn))
+                {
+                   cmd.ExecuteNonQuery();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,36 @@
+namespace Galranex.MailServer.Data
+{
+	public class DomainKeysRec
+	{
+		public string DomainName
+		{
+			get;
+			set;
+        }
+		public bool UseDomainKeys
+		{
+			get;
+			set;
+        }
+		public string PrivateKey
+		{
+			get;
+			set;
+        }
+		public string Canonicalization
+		{
+			get;
+			set;
+        }
+		public string Selector
+		{
+			get;
+			set;
+        }
+		public string RsaSha
+        {
+            get;
+            set;
+        } = "rsa-sha1";
+	}
+}

@@ -1,0 +1,1 @@
+namespace Galranex.MailServer.Data {}

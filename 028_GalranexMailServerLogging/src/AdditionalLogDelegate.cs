@@ -1,0 +1,4 @@
+namespace Galranex.MailServer.Logging
+{
+    public delegate void AdditionalLogDelegate(object sender, string msg);
+}

@@ -1,0 +1,3 @@
+namespace Galranex.MailServer.Maintenance;
+
+public delegate void MaintenanceLogDelegate(object sender, string msg);

@@ -1,0 +1,73 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO.Pipes;
+using System.Text;
+
+namespace MailServerUi
+{
+    public class PipeLogListener
+    {
+        private BackgroundWorker worker;
+
+        public UpdateLogDelegate OnUpdateLog { get; set; } = null;
+
+        public void Start()
+        {
+            worker = new BackgroundWorker
+            {
+                WorkerSupportsCancellation = true
+            };
+            worker.DoWork += new DoWorkEventHandler((sender, e) => {
+                NamedPipeServerStream pipeServer = new NamedPipeServerStream("GalraNexMailServer");
+                try
+                {
+                    BackgroundWorker backgroundWorker = (BackgroundWorker)sender;
+                    while (!backgroundWorker.CancellationPending)
+                    {
+                        pipeServer.WaitForConnection();
+                        try
+                        {
+                            Byte[] bytes = new Byte[512];
+                            int nreceived = pipeServer.Read(bytes, 0, 512);
+                            String result = Encoding.UTF8.GetString(bytes, 0, nreceived);
+                            OnUpdateLog?.Invoke(this, result);
+                        }
+                        catch (Exception exc)
+                        {
+                            Debug.WriteLine("PipeListener - " + exc.Message);
+                        }
+                        finally
+                        {
+                            pipeServer.Disconnect();
+                        }
+                    }
+                }
+                finally
+                {
+                    pipeServer.Close();
+                }
+            });
+            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler((sender, e) => {
+                if (e.Cancelled)
+                {
+                    Debug.WriteLine("PipeListener - cancelled");
+                }
+                else if (e.Error != null)
+                {
+                    Debug.WriteLine("PipeListener - " + e.Error.Message);
+                }
+                else
+                {
+                    Debug.WriteLine("PipeListener - terminated");
+                }
+            });
+            worker.RunWorkerAsync();
+        }
+
+        public void Cancel()
+        {
+            worker.CancelAsync();
+        }
+    }
+}
