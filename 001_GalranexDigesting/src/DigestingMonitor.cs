@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.ComponentModel;
-using Galranex.MailServer.SettingsInterfaces;
+using Galranex.MailServer.Interfaces;
 using Galranex.Internet;
 using Galranex.Trends;
 using System.IO;
@@ -93,16 +93,47 @@ namespace Galranex.Digesting
 
 		void worker_DoWork(object sender, DoWorkEventArgs e)
 		{
+			DigestingSettings settings = (DigestingSettings)e.Argument;
+			WriteToLog("Sending of digest started");
+			foreach (string domainGroup in Galranex.MailServer.Data.DomainsAndGroups.GetDomainGroups(serverSettings.ConnectionString))
+			{
+				foreach (string userName in Galranex.MailServer.Data.Users.GetUserNamesForDomainGroup(serverSettings.ConnectionString, domainGroup))
+				{
+					if (File.Exists(GetDigestFileName(userName, domainGroup)))
+						SendDigest(userName, domainGroup, settings.BccEmail);
+				}
+			}
+		}
+
+		// The records of a user's digest: Digest.xml in the user's mailbox root.
+		private string GetDigestFileName(string userName, string domainGroup)
+		{
+			return Galranex.MailServer.Utils.StringUtils.NormalizePath(serverSettings.UsersPath + "/" + domainGroup + "/" + userName + "/", false) + "Digest.xml";
 		}
 
 		private void SendDigest(string userName, string domainGroup, string bccEmail)
 		{
+			string digestFileName = GetDigestFileName(userName, domainGroup);
+			string data = GenerateDigest(digestFileName, userName, domainGroup);
+			string inbox = Galranex.MailServer.Utils.StringUtils.NormalizePath(serverSettings.UsersPath + "/" + domainGroup + "/" + userName + "/INBOX/", false);
+			Directory.CreateDirectory(inbox);
+			Galranex.MailServer.Data.Mailboxes.PutToMailbox(serverSettings.ConnectionString, inbox, Galranex.MailServer.Utils.StringUtils.GenerateUid(), DateTime.Now, data, false);
+			File.Delete(digestFileName);
+			WriteToLog(string.Format("Digest has been delivered to user {0} at domain group {1}", userName, domainGroup));
+			if (!string.IsNullOrEmpty(bccEmail))
+				DeliverToBCC(data, bccEmail);
 		}
 
 		private void DeliverToBCC(string data, string bccEmail)
 		{
 			try
 			{
+				DsnRecipientList recipients = new DsnRecipientList();
+				recipients.Add(new DsnRecipient(bccEmail) { Notify = "NEVER" });
+				string domain = Galranex.MailServer.Utils.StringUtils.PickDomain(bccEmail);
+				int id = Galranex.Delivery.DeliveryQueue.Append(serverSettings.ConnectionString, serverSettings.ProgramPath, "", "", domain, recipients, data,
+					"Daily Digest", 3, "digest_ip", "", false, Galranex.MailServer.Data.Mailbags.GetDomainByAlias(serverSettings.ConnectionString, domain), false, "", "", "");
+				WriteToLog(string.Format("Digest copy for {0} has been appended to the delivery queue with id {1}", bccEmail, id));
 			}
 			catch (Exception ex)
 			{

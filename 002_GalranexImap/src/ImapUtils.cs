@@ -64,7 +64,7 @@ namespace Galranex.Imap
                 {
                     str = str.Substring(1);
                 }
-                if (n == parts.Count - 1)
+                if (n == parts.Count - 1 && str.EndsWith(")"))
                 {
                     str = str.Substring(0, str.Length - 1);
                 }

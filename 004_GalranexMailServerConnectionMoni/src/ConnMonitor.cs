@@ -254,6 +254,9 @@ namespace Galranex.MailServer.ConnectionMonitor
             {
                 rs.WaitOne(-1, false);
             }
+            catch (ThreadInterruptedException)
+            {
+            }
             finally
             {
                 timer.Dispose();

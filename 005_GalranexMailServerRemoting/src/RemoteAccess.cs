@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Reflection;
 
-using Galranex.MailServer.SettingsInterfaces;
+using Galranex.MailServer.Interfaces;
 using Galranex.MailServer.RemotingInterface;
 using System.Data;
 using Galranex.MailServer.Data;
@@ -178,11 +178,10 @@ namespace Galranex.MailServer.Remoting
                 }
                 else
                 {
-                    System.Data.SQLite.SQLiteDataAdapter adapter=
-                        new System.Data.SQLite.SQLiteDataAdapter(sql.ToString(),
-                                                                 (System.Data.SQLite.SQLiteConnection)conn);
-                    adapter.SelectCommand.Parameters.AddWithValue("@MailboxID", mailboxId);
-                    adapter.Fill(startRowIndex, maximumRows, table);
+                    cmd.CommandText = sql.ToString() + String.Format(" LIMIT {0} OFFSET {1}", maximumRows, startRowIndex);
+                    DbUtils.AddParameter(cmd, "@MailboxID", mailboxId);
+                    using (IDataReader reader = cmd.ExecuteReader())
+                        table.Load(reader);
                 }
                 dataSet.Tables.Add(table);
 

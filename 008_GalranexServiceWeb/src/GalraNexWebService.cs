@@ -303,7 +303,7 @@ namespace Galranex.Service.Web
 		private void InitializeComponent()
 		{
 			components = new System.ComponentModel.Container();
-			this.ServiceName = "Service1";
+			this.ServiceName = WebServiceInstaller.defaultServiceName;
 		}
 
 		private System.ComponentModel.IContainer components = null;

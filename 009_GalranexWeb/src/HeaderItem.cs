@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using Galranex.Internet.Utilities;
-using Galranex.Internet.Services;
 
 namespace Galranex.Web
 {
@@ -28,9 +26,9 @@ namespace Galranex.Web
             {
                 NameValueCollection res = new();
                 var index = Data.IndexOf(';');
-                if (index > 0)
+                if (index > 0 || Name == "Cookie")
                 {
-                    string cookies = Data.Substring(index + 1);
+                    string cookies = Name == "Cookie" ? Data : Data.Substring(index + 1);
                     var cookieData = cookies.Split(';');
                     foreach (var data in cookieData)
                     {

@@ -1,6 +1,4 @@
 using System.Collections.ObjectModel;
-using Galranex.Internet.Utilities;
-using Galranex.Internet.Services;
 
 namespace Galranex.Web
 {

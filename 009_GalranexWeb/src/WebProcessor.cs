@@ -1324,7 +1324,7 @@ namespace Galranex.Web
       }
       catch (Exception e)
       {
-        Session.ErrorMessage = ResourceStrings.PasswordChangeSuccess + e.Message;
+        Session.ErrorMessage = ResourceStrings.PasswordChangeError + e.Message;
         SendPageResponse("/auth/changepassword.html");
       }
     }

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using Galranex.AbstractServices;
-using Galranex.Internet.Utilities;
 
 namespace Galranex.Web
 {

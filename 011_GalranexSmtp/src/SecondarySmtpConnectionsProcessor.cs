@@ -1,6 +1,7 @@
 using Galranex.Imap;
 using Galranex.MailServer.Data;
 using Galranex.MailServer.SettingsInterfaces;
+using Galranex.MailServer.Interfaces;
 using Galranex.AbstractServices;
 
 namespace Galranex.Smtp

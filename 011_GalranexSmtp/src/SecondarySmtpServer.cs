@@ -2,6 +2,7 @@ using Galranex.AbstractServices;
 using Galranex.Imap;
 using Galranex.MailServer.Data;
 using Galranex.MailServer.SettingsInterfaces;
+using Galranex.MailServer.Interfaces;
 
 namespace Galranex.Smtp
 {

@@ -158,7 +158,7 @@ namespace Galranex.Smtp
 				countryCode = "";
 				if ((Secondary ? ServerOptions.GeoIpSecSmtp : ServerOptions.GeoIpSmtp))
 					if (GeoIP.MatchAtConnection(ServerOptions, ServerSettings.ConnectionString, Peer,
-						new AddToGeoIpLogDelegate(WriteToLog), out ct, out countryCode))
+						new AddToGeoIpLogDelegate(WriteToLog), ref ct, ref countryCode))
 					{
 						SendLine("501 Sorry, this server does not allow connections from " + countryCode );
 						StatsManager.IncrementGeoIp(ServerSettings.ConnectionString);
@@ -382,7 +382,7 @@ namespace Galranex.Smtp
 
 							if (ServerOptions.AuthUsePop3Credentials)
 							{
-								if (Users.Authenticate(ServerSettings.ConnectionString, strUserName, strPass, out userId, ref domainGroup))
+								if (Users.Authenticate(ServerSettings.ConnectionString, strUserName, strPass, ref userId, ref domainGroup))
 								{
 									if (UserDisabled(userId))
 									{
@@ -412,7 +412,7 @@ namespace Galranex.Smtp
 								}
 								else if (RemotingTokensHandler.TokenIsValid(strUserName, strPass, ServerSettings.ConnectionString))
 								{
-									Users.GetUserNameDomainGroupAndRecNo(ServerSettings.ConnectionString, strUserName, out strUserName, out domainGroup, out userId);
+									Users.GetUserNameDomainGroupAndRecNo(ServerSettings.ConnectionString, strUserName, ref strUserName, ref domainGroup, ref userId);
 									SendLine("235 Authentication successful");
 									authenticating = false;
 
@@ -540,7 +540,7 @@ namespace Galranex.Smtp
 							if (ServerOptions.AuthUsePop3Credentials)
 							{
 								domainGroup="";
-								if (Users.Authenticate(ServerSettings.ConnectionString, strUserName, strPass, out userId, ref domainGroup))
+								if (Users.Authenticate(ServerSettings.ConnectionString, strUserName, strPass, ref userId, ref domainGroup))
 								{
 									if (UserDisabled(userId))
 									{
@@ -570,7 +570,7 @@ namespace Galranex.Smtp
 								}
 								else if (RemotingTokensHandler.TokenIsValid(strUserName, strPass, ServerSettings.ConnectionString))
 								{
-									Users.GetUserNameDomainGroupAndRecNo(ServerSettings.ConnectionString, strUserName, out strUserName, out domainGroup, out userId);
+									Users.GetUserNameDomainGroupAndRecNo(ServerSettings.ConnectionString, strUserName, ref strUserName, ref domainGroup, ref userId);
 									SendLine("235 Authentication successful");
 									authUser = strUserName;
 									if (webhooksActive && webhookOptions.SmtpLogin)
@@ -825,7 +825,7 @@ namespace Galranex.Smtp
 										string comment="";
 										bool terminateAfterMailFrom = false;
 										ForceWriteToLog("Calling AfterMailFrom (Plugins)");
-										afterMailFrom(this, Peer, mailFrom, out terminateAfterMailFrom, out comment);
+										afterMailFrom(this, Peer, mailFrom, ref terminateAfterMailFrom, ref comment);
 										if (terminateAfterMailFrom)
 										{
 											if (comment!="") SendLine(comment); //Allow plugin to specify its own text if required...
@@ -939,8 +939,8 @@ namespace Galranex.Smtp
 												break;
 											}
 
-										string recS1;
-										string recS2;
+										string recS1 = "";
+										string recS2 = "";
 
 										string s1 = "";
 										string s2 = "";
@@ -950,7 +950,7 @@ namespace Galranex.Smtp
 											s2 = GetOrcptParameter(cmdObj);
 										}
 
-										Galranex.MailServer.Utils.StringUtils.SplitAddress(str1, out recS1, out recS2);
+										Galranex.MailServer.Utils.StringUtils.SplitAddress(str1, ref recS1, ref recS2);
 
 										string login=recS1;
 
@@ -1041,7 +1041,7 @@ namespace Galranex.Smtp
 														bool termSmtp = false;
 														string comment = "";
 														ForceWriteToLog("Calling AfterRcptTo (Plugins)");
-														afterRcptTo(this, Peer, str1, true, out termSmtp, out comment);
+														afterRcptTo(this, Peer, str1, true, ref termSmtp, ref comment);
 														if (termSmtp)
 														{
 															if (comment != "") SendLine(comment); //Allow plugin to specify its own text if required...
@@ -1175,7 +1175,7 @@ namespace Galranex.Smtp
 													{
 														bool termSmtp = false;
 														string comment = "";
-														afterRcptTo(this, Peer, str1, true, out termSmtp, out comment);
+														afterRcptTo(this, Peer, str1, true, ref termSmtp, ref comment);
 														if (termSmtp)
 														{
 															if (comment != "") SendLine(comment); //Allow plugin to specify its own text if required...
@@ -1291,7 +1291,7 @@ namespace Galranex.Smtp
 												{
 													bool termSmtp = false;
 													string comment = "";
-													afterRcptTo(this, Peer, str1, true, out termSmtp, out comment);
+													afterRcptTo(this, Peer, str1, true, ref termSmtp, ref comment);
 													if (termSmtp)
 													{
 														if (comment != "") SendLine(comment); //Allow plugin to specify its own text if required...
@@ -1394,7 +1394,7 @@ namespace Galranex.Smtp
 													{
 														bool termSmtp = false;
 														string comment = "";
-														afterRcptTo(this, Peer, str1, false, out termSmtp, out comment);
+														afterRcptTo(this, Peer, str1, false, ref termSmtp, ref comment);
 														if (termSmtp)
 														{
 															if (comment != "") SendLine(comment); //Allow plugin to specify its own text if required...

@@ -1,17 +1,14 @@
 using Galranex.AbstractServices;
 using Galranex.Imap;
-using Galranex.Internet.Sasl;
 using Galranex.MailServer.AbuseIPDB;
 using Galranex.MailServer.Archiver;
 using Galranex.MailServer.ClamAntiVirus;
 using Galranex.MailServer.Data;
-using Galranex.MailServer.Data.Events;
 using Galranex.MailServer.Data.Records;
 using Galranex.MailServer.DKIM;
 using Galranex.MailServer.DMARC;
 using Galranex.MailServer.Interfaces;
 using Galranex.MailServer.ModulesInterfaces;
-using Galranex.MailServer.Plugins;
 using Galranex.MailServer.Spf;
 using Galranex.MailServer.SmtpPlugins;
 using Galranex.MailServer.Utils;
@@ -213,7 +210,7 @@ namespace Galranex.Smtp {
 					ServerOptions.GeolocationSecure,
 					Peer,
 					WriteToLog,
-					out errorDescription);
+					ref errorDescription);
 				if (errorDescription != "") {
 					ForceWriteToLog("Geolocation lookup error: " + errorDescription);
 					return;

@@ -25,7 +25,7 @@ namespace Galranex.Smtp
             {
                 lock (obj)
                 {
-                    string ttjfile = pgmPath + "\\TPPriorityRules.xml";
+                    string ttjfile = Path.Combine(pgmPath, "TPPriorityRules.xml");
                     if (!File.Exists(ttjfile))
                     {
                         priority = -1;
@@ -54,7 +54,7 @@ namespace Galranex.Smtp
         }
         public static void DumpTPPriorities(TPPriorityRules rules, string pgmPath)
         {
-            string ttjfile = pgmPath + "\\TPPriorityRules.xml";
+            string ttjfile = Path.Combine(pgmPath, "TPPriorityRules.xml");
             XmlSerializer ser = new XmlSerializer(typeof(TPPriorityRules));
             using (StreamWriter w = new StreamWriter(ttjfile, false)) ser.Serialize(w, rules);
         }

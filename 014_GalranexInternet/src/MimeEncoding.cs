@@ -7,10 +7,20 @@ namespace Galranex.Internet
 
         SevenBit,
 
-        Base64,
-
         QuotedPrintable,
 
-        EightBit
+        Base64,
+
+        EightBit,
+
+        NotEncoded = None,
+
+        _7bit = SevenBit,
+
+        _8bit = EightBit,
+
+        EightBitMime = EightBit,
+
+        BinaryBase64 = Base64
     }
 }

@@ -16,7 +16,7 @@ namespace Galranex.MailServer.DMARC
         public DMARCReportSettingsList()
         {
             fileName = Path.Combine(Environment.GetFolderPath
-                (Environment.SpecialFolder.CommonApplicationData) + "\\GalraNex\\MailServer.Net\\dmarcrs.xml");
+                (Environment.SpecialFolder.CommonApplicationData), "GalraNex", "MailServer.Net", "dmarcrs.xml");
             Load();
         }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using Galranex.MailServer.RAdminInterface;
 
-using Galranex.MailServer.SettingsInterfaces;
+using Galranex.MailServer.Interfaces;
 using Galranex.MailServer.Settings;
 using Galranex.MailServer.Data;
 using Galranex.MailServer.Data.Records;
@@ -873,7 +873,7 @@ namespace Galranex.MailServer.RAdmin
         throw new Exception("Domain group with this name already exists");
 
       Galranex.MailServer.Data.Records.DomainGroupRecord domainGroupRecord = DomainGroupRecToDomainGroupRecord(domainGroupRec);
-      Galranex.MailServer.Data.DomainsAndGroups.InsertDomainGroup(this.serverSettings.ConnectionString, serverSettings.UsersPath, domainGroupRecord);
+      Galranex.MailServer.Data.DomainsAndGroups.InsertDomainGroup(this.serverSettings.ConnectionString, serverSettings.UsersPath, domainGroupRecord.Name, domainGroupRecord.CatchAllAccount, domainGroupRecord.BroadcastAccount, domainGroupRecord.Quota, domainGroupRecord.MaxUsers, domainGroupRecord.MaxDistribLists, domainGroupRecord.LocalHost, domainGroupRecord.BindIp, domainGroupRecord.BouncesFrom);
     }
 
     private Galranex.MailServer.Data.Records.DomainGroupRecord GetDomainGroupRecord(string address, string token, string domainGroup)

@@ -8,6 +8,7 @@ using Galranex.MailServer.Data.Records;
 using Galranex.MailServer.Interfaces;
 using Galranex.MailServer.ModulesInterfaces;
 using Galranex.MailServer.Utils;
+using Galranex.MailServer.Extensions;
 using Galranex.MailServer.Webhooks;
 using System;
 using System.Collections.Generic;
@@ -127,7 +128,7 @@ namespace Galranex.Pop
             AbuseIPDBDatabases abuseIpdbDatabases = new AbuseIPDBDatabases(this.ServerSettings.ConnectionString);
             abuseIpdbDatabases.OnAddToLog += new AbuseIPDBDatabases.AddToLogDelegate(this.ForceWriteToLog);
             int totalReports = -1;
-            if (abuseIpdbDatabases.InAbuseIPDB(this.Peer, ref totalReports))
+            if (abuseIpdbDatabases.InAbuseIPDB(this.Peer, out totalReports))
             {
               this.SendLine("-ERR Sorry, your IP address is blacklisted by AbuseIPDB.com. Rejecting.");
               StatsManager.IncrementAbuseIPDB(this.ServerSettings.ConnectionString);

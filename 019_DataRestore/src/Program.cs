@@ -1,10 +1,10 @@
 using System;
-using System.Data.SQLite;
+using Microsoft.Data.Sqlite;
 using System.Data.SqlClient;
 using System.IO;
 using System.ServiceProcess;
 using Galranex.MailServer.Settings;
-using Galranex.MailServer.SettingsInterfaces;
+using Galranex.MailServer.Interfaces;
 
 namespace DataRestore
 {
@@ -58,7 +58,7 @@ namespace DataRestore
 
         static void CopyUsersFolder(IServerSettings serverSettings, string folderName)
         {
-            string source = folderName + @"\_users\";
+            string source = folderName + "/_users/";
             string dest = serverSettings.UsersPath;
             CopyDirectory(source, dest);
         }
@@ -76,7 +76,7 @@ namespace DataRestore
             {
                 // Use static Path methods to extract only the file name from the path.
                 string fileName = Path.GetFileName(file);
-                string destFile = destDirectory + @"\" + fileName;
+                string destFile = destDirectory + "/" + fileName;
                 File.Copy(file, destFile, true);
             }
 
@@ -84,8 +84,8 @@ namespace DataRestore
             foreach (string subDirectory in subDirectories)
             {
                 string subDirectoryName = Path.GetFileName(subDirectory);
-                string destSubDir = destDirectory + @"\" + subDirectoryName + @"\";
-                CopyDirectory(subDirectory + @"\", destSubDir);
+                string destSubDir = destDirectory + "/" + subDirectoryName + "/";
+                CopyDirectory(subDirectory + "/", destSubDir);
             }
         }
 
@@ -118,8 +118,8 @@ namespace DataRestore
             }
             else
             {
-                var conn_string = new SQLiteConnectionStringBuilder(serverSettings.ConnectionString);
-                string source = folderName + @"\MailServerData.s3db";
+                var conn_string = new SqliteConnectionStringBuilder(serverSettings.ConnectionString);
+                string source = folderName + "/MailServerData.s3db";
                 string dest = conn_string.DataSource;
                 File.Copy(source, dest, true);
             }

@@ -9,7 +9,7 @@ namespace Galranex.MailServer.AbuseIPDB
 {
     public static class AbuseIPDBAPI
     {
-        private static readonly string rootUrl = "https://api.abuseipdb.com/api/v2/";
+        private static readonly string rootUrl = System.Configuration.ConfigurationManager.AppSettings["AbuseIPDBApiUrl"] ?? "https://api.abuseipdb.com/api/v2/";
 
         #region Helper functions
 

@@ -1,6 +1,5 @@
 using Galranex.MailServer.Interfaces;
 using Galranex.MailServer.Settings;
-using Galranex.Logging;
 using Galranex.MailServer.Logging;
 using Galranex.Smtp;
 using System;
@@ -22,11 +21,9 @@ using Galranex.Imap;
 using Galranex.Delivery;
 using Galranex.MailServer.Db;
 using System.Threading;
-using Galranex.MailServer.Interfaces.Configurable;
 using Galranex.MailServer.Utils;
 using Galranex.MailServer.DMARC;
 using Galranex.MailServer.ConnectionMonitor;
-using Galranex.MailServer.Settings.Enums;
 using Galranex.MailServer.Webhooks;
 using Galranex.MailServer.AbuseIPDB;
 
@@ -54,6 +51,7 @@ namespace Galranex.Service.Mail
 		DeliveryServer deliveryServer = null;
 		DMARCReporter dmarcReporter = null;
 		OnLogDelegate onLog = null;
+		bool remotingStarted = false;
 
 		protected void SendToLog(string msg)
 		{
@@ -119,7 +117,7 @@ namespace Galranex.Service.Mail
 				try
 				{
 					string pipeName = "GalraNexMailServer";
-					if (!System.IO.File.Exists(@"\\.\pipe\" + pipeName))
+					if (!System.IO.File.Exists(@"\\.\pipe\" + pipeName) && !System.IO.File.Exists(Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + pipeName)))
 					{
 						return;
 					}
@@ -595,6 +593,13 @@ namespace Galranex.Service.Mail
 					Galranex.MailServer.ConnectionMonitor.ConnMonitor.DeliveryServer = deliveryServer;
 				}
 
+				if (!serverOptions.DisableRemoting)
+				{
+					Galranex.MailServer.RemotingServices.RemotingServer.Start(serverOptions.RemotingPort);
+					remotingStarted = true;
+					LogCommands(this, MakeSystemMessage("Remoting server started on port " + serverOptions.RemotingPort));
+				}
+
 				#region ConnMon
 				// ConnectionManager
 				Galranex.MailServer.ConnectionMonitor.ConnMonitor.OnAddToLog += new Galranex.MailServer.ConnectionMonitor.AddToLogDelegate(ConnMonLogCommands);
@@ -859,6 +864,12 @@ namespace Galranex.Service.Mail
 				}
 
 
+
+				if (remotingStarted)
+				{
+					Galranex.MailServer.RemotingServices.RemotingServer.Stop();
+					remotingStarted = false;
+				}
 
 				if (deliveryServer != null)
 				{

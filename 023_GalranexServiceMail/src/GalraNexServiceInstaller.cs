@@ -444,7 +444,7 @@ namespace Galranex.Service.Mail
 					if (!hasSQLiteDatabase)
 					{
 						bool fileExisted = false;
-						Galranex.MailServer.Data.Mailboxes.CreateSQLiteDatabase(appDataDir, dbTempRootPath, out fileExisted);
+						Galranex.MailServer.Data.Mailboxes.CreateSQLiteDatabase(appDataDir, dbTempRootPath, ref fileExisted);
 						serverSettings.ConnectionString = $"Data Source={appDataDir}MailServerData.db";
 						serverSettings.SQLiteConnString = serverSettings.ConnectionString;
 						serverSettings.SqlInstance = "";

@@ -27,7 +27,7 @@ namespace Galranex.MailServer.Db
         {
             if(!SQLiteTableExists(conn, "DKIM"))
             {
-                string str = "CREATE TABLE [DKIM] ([Id] [int]  PRIMARY KEY AUTOINCREMENT NOT NULL,[Domain] char[128],[Selector] char[128],[PublicKey] char[2048],[PrivateKey] char[2048],[Algorithm] char[16],[KeyVersion] char[128])";
+                string str = "CREATE TABLE [DKIM] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT NOT NULL,[Domain] char[128],[Selector] char[128],[PublicKey] char[2048],[PrivateKey] char[2048],[Algorithm] char[16],[KeyVersion] char[128])";
                 using (SqliteCommand cmd = new SqliteCommand(str, conn))
                 {
                    cmd.ExecuteNonQuery();

@@ -696,6 +696,12 @@ RcptTo [nchar(128)]r
                 AdjustDKIMSelector(conn);
             }
         }
+
+        private static void AddGreetingSql(string protocol, string greeting, SqlConnection conn) { GreetingParmsS parms = new GreetingParmsS { conn = conn }; AddGreeting(protocol, greeting, ref parms); }
+        private static bool GetDisableFlag(string fieldName, SqlConnection conn) { DisplayNameParmsS parms = new DisplayNameParmsS { conn = conn }; return DisplayNameAdded(fieldName, ref parms); }
+        private static void AdjustDKIMTableName(SqlConnection conn) { DkimStructParmsS parms = new DkimStructParmsS { conn = conn }; Add20Beta1DkimStructs(ref parms); }
+        private static void AdjustDKIMTable(SqlConnection conn) { DkimStructParmsS parms = new DkimStructParmsS { conn = conn }; AddDkimFromDomains(ref parms); }
+        private static void AdjustDKIMSelector(SqlConnection conn) { DkimStructParmsS parms = new DkimStructParmsS { conn = conn }; AddDkimFromMailbags(ref parms); }
         #endregion
     }
 }

@@ -304,9 +304,9 @@ namespace Galranex.MailServer.Db
 		public static void AddParameter(IDbCommand cmd, string parameterName, object value)
 		{
 			if(DbType.Equals("sql"))
-				cmd.Parameters.Add(new SqlParameter(parameterName,value));
+				cmd.Parameters.Add(new SqlParameter(parameterName,value ?? DBNull.Value));
 			else
-				cmd.Parameters.Add(new SqliteParameter(parameterName,value));
+				cmd.Parameters.Add(new SqliteParameter(parameterName,value ?? DBNull.Value));
 		}
 
 		public static void AddParameterWithValue(DbCommand cmd,string parameterName,System.Data.DbType dbType, object value)

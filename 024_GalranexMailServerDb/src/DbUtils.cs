@@ -340,6 +340,7 @@ namespace Galranex.MailServer.Db
 					cmd.ExecuteNonQuery();
 				}
 			}
+			int GetInt(string fieldName) { DisplayNameParms parms = new DisplayNameParms { conn = conn }; return AddDisplayName(fieldName, ref parms) ? 1 : 0; }
 		}
 		private static void UpdateSmartServerTable(SqliteConnection conn)
 		{
@@ -428,6 +429,7 @@ namespace Galranex.MailServer.Db
 				AddGreetingSQLite("POP3", DefaultPop3Greeting);
 				AddGreetingSQLite("WEB", DefaultUserAgent);
 			}
+			void AddGreetingSQLite(string protocol, string greeting) { GreetingParms parms = new GreetingParms { conn = conn }; AddGreeting(protocol, greeting, ref parms); }
 		}
 
 		private static void AddMinReceivedFieldsSQLite(SqliteConnection conn)

@@ -7,7 +7,7 @@ namespace Galranex.MailServer.Data
 			get;
 			set;
         }
-		public bool UseDomainKeys
+		public bool Enabled
 		{
 			get;
 			set;
@@ -16,17 +16,17 @@ namespace Galranex.MailServer.Data
 		{
 			get;
 			set;
-        }
+        } = "";
 		public string Canonicalization
 		{
 			get;
 			set;
-        }
+        } = "simple/simple";
 		public string Selector
 		{
 			get;
 			set;
-        }
+        } = "";
 		public string RsaSha
         {
             get;

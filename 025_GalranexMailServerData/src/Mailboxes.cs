@@ -1097,7 +1097,7 @@ namespace Galranex.MailServer.Data
             string fileName = targetFolder + "MailServerData.db";
             if (!File.Exists(fileName))
             {
-                string sourceFileName = templatesFolder + @"\MailServerData.s3db";
+                string sourceFileName = templatesFolder + "/MailServerData.s3db";
                 File.Copy(sourceFileName, fileName, true);
                 created = true;
             }
@@ -3085,7 +3085,7 @@ namespace Galranex.MailServer.Data
 				try
 				{
 					string mailboxId = MakeMailboxId(userFolder);
-					string sql = "SELECT TOP(1) Uid FROM MailboxData WHERE MailboxID=@MailboxID AND Uid>@Uid ORDER BY Uid ASC";
+					string sql = DbUtils.DbType.Equals("sql") ? "SELECT TOP(1) Uid FROM MailboxData WHERE MailboxID=@MailboxID AND Uid>@Uid ORDER BY Uid ASC" : "SELECT Uid FROM MailboxData WHERE MailboxID=@MailboxID AND Uid>@Uid ORDER BY Uid ASC LIMIT 1";
                     using (IDbCommand cmd = DbUtils.CreateCommand(sql, conn))
                     {
                         DbUtils.AddParameter(cmd, "@MailboxID", mailboxId);
@@ -3128,7 +3128,7 @@ namespace Galranex.MailServer.Data
 				try
 				{
 					string mailboxId = MakeMailboxId(userFolder);
-					string sql = "SELECT TOP(1) Uid FROM MailboxData WHERE MailboxID=@MailboxID AND Uid<@Uid ORDER BY Uid DESC";
+					string sql = DbUtils.DbType.Equals("sql") ? "SELECT TOP(1) Uid FROM MailboxData WHERE MailboxID=@MailboxID AND Uid<@Uid ORDER BY Uid DESC" : "SELECT Uid FROM MailboxData WHERE MailboxID=@MailboxID AND Uid<@Uid ORDER BY Uid DESC LIMIT 1";
                     using (IDbCommand cmd = DbUtils.CreateCommand(sql, conn))
                     {
                         DbUtils.AddParameter(cmd, "@MailboxID", mailboxId);

@@ -22,6 +22,8 @@ namespace Galranex.MailServer.Data
         Valid,
         Invalid,
         Failed,
-        NotFound
+        NotFound,
+        NotVerified = -1,
+        ErrorChecking = Failed
     };
 }

@@ -15,7 +15,6 @@ using Galranex.MailServer.Data.Records;
 using Galranex.MailServer.Db;
 using Galranex.MailServer.Interfaces;
 using Galranex.MailServer.Utils;
-using Galranex.MailServer.Utils.Extensions;
 using System.Threading;
 
 namespace Galranex.Delivery
@@ -534,7 +533,7 @@ namespace Galranex.Delivery
 
         private bool OldDummyDelivery()
         {
-            return File.Exists(serverSettings.ProgramPath + "\\dummydelivery.txt");
+            return File.Exists(Path.Combine(serverSettings.ProgramPath, "dummydelivery.txt"));
         }
 
         private void AddDummyDelivery(int recNo)

@@ -1,7 +1,7 @@
 using Galranex.MailServer.Data;
 using Galranex.MailServer.Db;
 using Galranex.MailServer.Settings;
-using Galranex.MailServer.SettingsInterfaces;
+using Galranex.MailServer.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,7 +55,7 @@ namespace WipeOldMessages
         {
             Console.WriteLine(string.Format("Deleting messages for user {0}, domain group {1}", userName, domainGroup));
             count = 0; orphans = 0;
-            string path = serverSettings.UsersPath + "\\" + domainGroup + "\\" + userName + "\\";
+            string path = serverSettings.UsersPath + "/" + domainGroup + "/" + userName + "/";
             string[] folders = Directory.GetDirectories(path);
             foreach (string folder in folders)
             {
@@ -70,7 +70,7 @@ namespace WipeOldMessages
         static void WipeSubFolder(string folder, ref int count, ref int orphans)
         {
             count = Mailboxes.WipeOldMessages(serverSettings.ConnectionString, folder, DateTime.Today.AddDays(-days));
-            orphans = Mailboxes.DeleteOrphans(serverSettings.ConnectionString, folder);
+            orphans = Mailboxes.DeleteOrphansAsync(serverSettings.ConnectionString, folder).Result;
             string[] folders = Directory.GetDirectories(folder);
             foreach (string f in folders)
             {

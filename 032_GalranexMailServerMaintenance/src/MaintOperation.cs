@@ -3,7 +3,7 @@ namespace Galranex.MailServer.Maintenance;
 public enum MaintOperation
 {
     None = 0,
-    Server = 1,
-    DomainGroup = 2,
-    User = 3,
+    RebuildServer = 1,
+    RebuildDomainGroup = 2,
+    RebuildUser = 3,
 }

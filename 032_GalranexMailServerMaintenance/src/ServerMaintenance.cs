@@ -86,6 +86,7 @@ namespace Galranex.MailServer.Maintenance
 
             RebuildDomainGroups();
             RebuildUsers();
+            RebuildDistribLists();
             RebuildMailbags();
             RebuildDeliveryQueue();
         }
@@ -110,6 +111,19 @@ namespace Galranex.MailServer.Maintenance
                 }
             }
 		}
+
+        void RebuildDistribLists()
+        {
+            AddToLog("Rebuilding distribution lists");
+
+            string fileName = serverSettings.ProgramPath + @"TempData.xml";
+            foreach (string domainGroup in GetDomainGroups())
+                foreach (string listName in TempStorage.GetDistribListNames(fileName, domainGroup))
+                {
+                    AddToLog("Inserting distribution list " + listName);
+                    DistribLists.InsertDistribList(serverSettings.ConnectionString, TempStorage.GetDistribList(fileName, listName, domainGroup));
+                }
+        }
 
         void RebuildMailbags()
         {
@@ -142,7 +156,7 @@ namespace Galranex.MailServer.Maintenance
             IServerOptions options = SqlServerOptions.Create(serverSettings.ConnectionString);
 
             string fileName = serverSettings.ProgramPath + @"TempData.xml";
-            string domainDir = serverSettings.UsersPath + domainGroup + @"\";
+            string domainDir = serverSettings.UsersPath + domainGroup + "/";
             string[] dirs = Directory.GetDirectories(domainDir);
             foreach (string s in dirs)
             {
@@ -170,6 +184,13 @@ namespace Galranex.MailServer.Maintenance
                     int recNo = Users.GetUserRecNo(serverSettings.ConnectionString, userName, domainGroup);
                     if (recNo != -1)
                         Users.SetRowPasswordForUser(serverSettings.ConnectionString, recNo, ur.Password);
+                    List<ContactRecord> contacts = TempStorage.GetContactsForUser(fileName, userName, domainGroup);
+                    if (recNo != -1 && contacts != null)
+                        foreach (ContactRecord contact in contacts)
+                        {
+                            contact.UserRecNo = recNo;
+                            Contacts.AddContactRecord(serverSettings.ConnectionString, contact);
+                        }
                 }
 
                 RebuildUser(userName, domainGroup);
@@ -264,7 +285,7 @@ namespace Galranex.MailServer.Maintenance
                 {
                     if (string.IsNullOrEmpty(ur.AliasOf)) {
                         // это пользователь, а не псевдоним...
-                        string dir = serverSettings.UsersPath + domainGroup + @"\" + s + @"\";
+                        string dir = serverSettings.UsersPath + domainGroup + "/" + s + "/";
                         if (!Directory.Exists(dir)) {
                             Users.DeleteUser(serverSettings.ConnectionString, serverSettings.UsersPath, ur.RecNo);
                             count++;
@@ -280,7 +301,7 @@ namespace Galranex.MailServer.Maintenance
             IServerOptions options = SqlServerOptions.Create(serverSettings.ConnectionString);
 
             int count = 0;
-			string userDir = serverSettings.UsersPath + domainGroup + @"\";
+			string userDir = serverSettings.UsersPath + domainGroup + "/";
 			string[] dirs = Directory.GetDirectories(userDir);
 			foreach(string s in dirs)
 			{
@@ -309,7 +330,7 @@ namespace Galranex.MailServer.Maintenance
             if (string.IsNullOrEmpty(domainGroup)) domainGroup = "_Default";
 
 			AddToLog(string.Format("Rebuilding user {0} at domain group {1}", userName, domainGroup));
-			string rootFolder = serverSettings.UsersPath + domainGroup + @"\" + userName + @"\";
+			string rootFolder = serverSettings.UsersPath + domainGroup + "/" + userName + "/";
 			AddToLog("Root folder " + rootFolder);
 			string[] dirs = Directory.GetDirectories(rootFolder);
 			foreach (string s in dirs)

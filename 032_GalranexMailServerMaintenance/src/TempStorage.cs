@@ -318,6 +318,25 @@ namespace Galranex.MailServer.Maintenance
 		}
 
 		/// <summary>
+		/// Names of the distribution lists of a domain group in the XML file
+		/// </summary>
+		public static List<string> GetDistribListNames(string fileName, string domainGroup)
+		{
+			var result = new List<string>();
+			var dgNode = GetDomainGroupsNode(fileName);
+			var node = dgNode == null ? null : GetDomainGroupNode(domainGroup, dgNode);
+			var dlNodes = node == null ? null : node.SelectSingleNode("DistribLists");
+			if (dlNodes != null)
+				foreach (XmlNode dlNode in dlNodes.ChildNodes)
+				{
+					var temp = dlNode.SelectSingleNode("ListName");
+					if (temp != null)
+						result.Add(temp.InnerText);
+				}
+			return result;
+		}
+
+		/// <summary>
 		/// Вернуть список контактов пользователя из XML-файла
 		/// </summary>
 		/// <param name="fileName">Имя файла с настройками</param>
@@ -871,6 +890,16 @@ namespace Galranex.MailServer.Maintenance
 			writer.WriteElementString("NoGreylisting", userRec.NoGreylisting.ToString());
 			writer.WriteElementString("NoGlobalFiltering", userRec.NoGlobalFiltering.ToString());
 			writer.WriteElementString("InboxFolderName", userRec.InboxFolderName);
+			writer.WriteStartElement("Contacts");
+			foreach (var contact in Contacts.GetContactsForUser(serverSettings.ConnectionString, recNo))
+			{
+				writer.WriteStartElement("Contact");
+				writer.WriteElementString("Name", contact.Name);
+				writer.WriteElementString("Shortcut", contact.Shortcut);
+				writer.WriteElementString("Email", contact.Email);
+				writer.WriteEndElement();
+			}
+			writer.WriteEndElement(); // </Contacts>
 			writer.WriteEndElement(); // </User>
 		}
 		#endregion

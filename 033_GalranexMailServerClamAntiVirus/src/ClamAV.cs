@@ -19,12 +19,12 @@ namespace Galranex.MailServer.ClamAntiVirus
             string tmpDir = Environment.GetEnvironmentVariable("temp");
             if (string.IsNullOrEmpty(tmpDir) || !Directory.Exists(tmpDir))
             {
-                tmpDir = @"c:\temp\";
+                tmpDir = Path.GetTempPath();
                 Directory.CreateDirectory(tmpDir);
             }
 
             var fileName = Guid.NewGuid().ToString("n") + ".eml";
-            var filePath = tmpDir + "\\" + fileName;
+            var filePath = Path.Combine(tmpDir, fileName);
             using (var sw = new StreamWriter(filePath))
             {
                 sw.WriteLine(data);
@@ -76,9 +76,9 @@ namespace Galranex.MailServer.ClamAntiVirus
             {
                 string clamEXE;
                 if (ServiceIsRunning())
-                    clamEXE = clamPath + "\\clamdscan.exe";
+                    clamEXE = Path.Combine(clamPath, "clamdscan.exe");
                 else
-                    clamEXE = clamPath + "\\clamscan.exe";
+                    clamEXE = Path.Combine(clamPath, "clamscan.exe");
 
                 string tempFileName = GetTempFile(data);
                 try

@@ -2,10 +2,10 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using Galranex.MailServer.Settings;
-using Galranex.MailServer.SettingsInterfaces;
+using Galranex.MailServer.Interfaces;
 using System.IO;
 using System.ServiceProcess;
-using System.Data.SQLite;
+using Microsoft.Data.Sqlite;
 
 namespace DataBackup
 {
@@ -60,7 +60,7 @@ namespace DataBackup
     static void CopyUsersFolder(IServerSettings serverSettings, string folderName)
     {
       string usersFolder = serverSettings.UsersPath;
-      string destinationFolder = folderName + @"\_users\";
+      string destinationFolder = folderName + "/_users/";
 
       CopyDirectory(usersFolder, destinationFolder);
     }
@@ -77,7 +77,7 @@ namespace DataBackup
       foreach (string filePath in files)
       {
         string fileName = Path.GetFileName(filePath);
-        string destPath = destDirectory + @"\" + fileName;
+        string destPath = destDirectory + "/" + fileName;
 
         File.Copy(filePath, destPath, true);
       }
@@ -88,9 +88,9 @@ namespace DataBackup
       {
         string subDirName = Path.GetFileName(subDir);
 
-        string destDir = destDirectory + @"\" + subDirName + @"\";
+        string destDir = destDirectory + "/" + subDirName + "/";
         
-        CopyDirectory(subDir + @"\", destDir);
+        CopyDirectory(subDir + "/", destDir);
       }
     }
 
@@ -124,9 +124,9 @@ namespace DataBackup
       else
       {
         // sqlite backup
-        SQLiteConnectionStringBuilder connBuilder = new SQLiteConnectionStringBuilder(serverSettings.ConnectionString);
+        SqliteConnectionStringBuilder connBuilder = new SqliteConnectionStringBuilder(serverSettings.ConnectionString);
         string dbFilePath = connBuilder.DataSource;
-        string backupDbFilePath = folderName + @"\MailServerData.s3db";
+        string backupDbFilePath = folderName + "/MailServerData.s3db";
 
         File.Copy(dbFilePath, backupDbFilePath, true);
       }

@@ -1,6 +1,6 @@
 using Galranex.MailServer.Settings;
 using Galranex.MailServer.Logging;
-using Galranex.MailServer.SettingsInterfaces;
+using Galranex.MailServer.Interfaces;
 using System;
 using System.IO;
 using System.IO.Pipes;

@@ -1,4 +1,4 @@
-namespace Galranex.MailServer.Settings
+namespace Galranex.MailServer.Interfaces
 {
     using System;
 
@@ -18,11 +18,33 @@ namespace Galranex.MailServer.Settings
         bool DebugMode { get; set; }
         bool EightBitMime { get; set; }
 
-        DateTime Started { get; set; }
-        DateTime Expires { get; }
+        string Started { get; set; }
+        string SqlConnString { get; set; }
+        string SQLiteConnString { get; set; }
+        string OutboxPath { get; set; }
+        string SharedPath { get; set; }
+        string ArchivePath { get; set; }
+        string WebPath { get; set; }
+        string DMARCPath { get; set; }
+        string SmsPattern { get; set; }
+        string SmsMailbox { get; set; }
+        string DbType { get; set; }
+        bool UseFileSystem { get; set; }
+        string AccountEmail { get; set; }
+        bool UseLinger { get; set; }
+        bool Async { get; set; }
+        bool ConnLog { get; set; }
+        int Backlog { get; set; }
+        int DummyDelivery { get; set; }
+        bool EnableOldSecurityFeatures { get; set; }
+        bool UsePipes { get; set; }
+        bool NoBOM { get; set; }
+        string SqlDateTimeFormat { get; set; }
 
 
         
+        void Load();
+        void Save();
         void Wipe();
     }
 

@@ -241,6 +241,11 @@ namespace Galranex.MailServer.Settings
         {
         }
 
+        public SqlServerOptions(string connString)
+        {
+            FillData(connString);
+        }
+
         public static async Task<SqlServerOptions> CreateAsync(string connString)
         {
             var options = new SqlServerOptions();
@@ -537,7 +542,7 @@ namespace Galranex.MailServer.Settings
             }
         }
 
-        private void FillData(string connString)
+        public void FillData(string connString)
         {
             FillDataAsync(connString).Wait();
         }

@@ -24,7 +24,7 @@ namespace Galranex.MailServer.Settings
 
         public TpOptions()
         {
-            var fileName = $"{serverSettings.ProgramPath}\\ThinkPuddle.xml";
+            var fileName = System.IO.Path.Combine(serverSettings.ProgramPath, "ThinkPuddle.xml");
             if (System.IO.File.Exists(fileName))
             {
                 var doc = new XmlDocument();
@@ -51,7 +51,7 @@ namespace Galranex.MailServer.Settings
             use = true;
             priorityHeader = "X-My-Priority";
 
-            var fileName = $"{serverSettings.ProgramPath}\\ThinkPuddle.xml";
+            var fileName = System.IO.Path.Combine(serverSettings.ProgramPath, "ThinkPuddle.xml");
             var settings = new XmlWriterSettings();
             settings.Indent = true;
             settings.IndentChars = "    ";

@@ -498,6 +498,17 @@ namespace Galranex.MailServer.Settings
             }
         }
 
+        private DateTime checkForNewVersionDateTime = DateTime.MinValue;
+        public DateTime CheckForNewVersionDateTime
+        {
+            get { return checkForNewVersionDateTime; }
+            set
+            {
+                checkForNewVersionDateTime = value;
+                if (autoSave) Save();
+            }
+        }
+
         private void Load(string fileName)
         {
             if (System.IO.File.Exists(fileName))
@@ -621,6 +632,9 @@ namespace Galranex.MailServer.Settings
 
                     node = settingsNode.SelectSingleNode("NoBOM");
                     if (node != null) noBOM = Convert.ToBoolean(node.InnerText);
+
+                    node = settingsNode.SelectSingleNode("CheckForNewVersionDateTime");
+                    if (node != null) checkForNewVersionDateTime = XmlConvert.ToDateTime(node.InnerText, XmlDateTimeSerializationMode.RoundtripKind);
                 }
             }
         }
@@ -634,6 +648,7 @@ namespace Galranex.MailServer.Settings
             var settings = new XmlWriterSettings();
             settings.Indent = true;
             settings.IndentChars = "    ";
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(SettingsFileName));
             using (var writer = XmlWriter.Create(SettingsFileName, settings))
             {
                 writer.WriteStartElement("ServerSettings");
@@ -702,6 +717,8 @@ namespace Galranex.MailServer.Settings
                 writer.WriteElementString("EnableOldSecurityFeatures", enableOldSecurityFeatures.ToString());
                 writer.WriteElementString("UsePipes", usePipes.ToString());
                 writer.WriteElementString("NoBOM", noBOM.ToString());
+                if (checkForNewVersionDateTime != DateTime.MinValue)
+                    writer.WriteElementString("CheckForNewVersionDateTime", XmlConvert.ToString(checkForNewVersionDateTime, XmlDateTimeSerializationMode.RoundtripKind));
 
                 writer.WriteEndElement();
             }

@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using Galranex.MailServer.Settings;
+using Galranex.MailServer.Interfaces;
 using System;
 
 namespace MailServerUi

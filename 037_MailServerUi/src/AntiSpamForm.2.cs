@@ -167,7 +167,7 @@ namespace MailServerUi
 					record.Status = DataStatus.Edited;
 					lvi.Font = GetItemFont(DataStatus.Edited, lvi);
 					lvi.Text = record.Address;
-					lvi.SubItems[1].Text = GetResultText(record.Result);
+					lvi.SubItems[1].Text = CacheResultText(record.Result);
 					lvi.SubItems[2].Text = record.Expires.ToString("dd MMM yyyy hh:mm:ss tt");
 					CacheListView.Invalidate();
 				}

@@ -267,15 +267,15 @@ namespace MailServerUi
                 {
                     if (rec.Status == DataStatus.Deleted)
                     {
-                        await DeleteDnsblRecAsync(conn, rec.RecNo);
+                        await DeleteDnsblAsync(conn, rec.RecNo);
                     }
                     else if (rec.Status == DataStatus.Added)
                     {
-                        await InsertDnsblRecAsync(conn, rec);
+                        await InsertDnsblAsync(conn, rec);
                     }
                     else if (rec.Status == DataStatus.Edited)
                     {
-                        await UpdateDnsblRecAsync(conn, rec);
+                        await SaveDnsblAsync(conn, rec);
                     }
                 }
             }
@@ -310,7 +310,7 @@ namespace MailServerUi
         private ListViewItem MakeCacheListViewItem(CacheRecord record)
 		{
 			ListViewItem item = new ListViewItem(record.Address);
-			item.SubItems.Add(CacheValue(record.Result));
+			item.SubItems.Add(CacheResultText(record.Result));
 			item.SubItems.Add(record.Expires.ToString("dd MMM yyyy hh:mm:ss tt"));
 			item.Tag = record;
 			return item;
@@ -399,15 +399,15 @@ namespace MailServerUi
                 {
                     if (rec.Status == DataStatus.Deleted)
                     {
-                        await DeleteResultsCacheRecAsync(conn, rec.RecNo);
+                        await DeleteCacheRecordAsync(conn, rec.RecNo);
                     }
                     else if (rec.Status == DataStatus.Added)
                     {
-                        await InsertResultsCacheRecAsync(conn, rec);
+                        await InsertCacheRecordAsync(conn, rec);
                     }
                     else if (rec.Status == DataStatus.Edited)
                     {
-                        await UpdateResultsCacheRecAsync(conn, rec);
+                        await SaveCacheRecordAsync(conn, rec);
                     }
                 }
             }
@@ -466,15 +466,15 @@ namespace MailServerUi
                 {
                     if (rec.Status == DataStatus.Deleted)
                     {
-                        await DeleteLockoutRecAsync(conn, rec.RecNo);
+                        await DeleteLockoutAsync(conn, rec.RecNo);
                     }
                     else if (rec.Status == DataStatus.Added)
                     {
-                        await InsertLockoutRecAsync(conn, rec);
+                        await InsertLockoutAsync(conn, rec);
                     }
                     else if (rec.Status == DataStatus.Edited)
                     {
-                        await UpdateLockoutRecAsync(conn, rec);
+                        await SaveLockoutAsync(conn, rec);
                     }
                 }
             }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Data.SqlClient;
-using Galranex.MailServer.SettingsInterfaces;
+using Galranex.MailServer.Interfaces;
 using Galranex.MailServer.Settings;
 
 namespace MailServerUi

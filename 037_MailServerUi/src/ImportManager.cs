@@ -503,7 +503,7 @@ namespace MailServerUi
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(importFolderName + "\\Settings.xml");
+            doc.Load(Path.Combine(importFolderName, "Settings.xml"));
 
             XmlNode rootNode = doc.SelectSingleNode("ServerSettings");
             if (rootNode == null)

@@ -264,8 +264,8 @@ namespace MailServerUi
             {
                 await StatsManager.FixAsync(serverSettings.ConnectionString);
                 graphProcessor = new GraphProcessor(this);
-                graphProcessor.OnUpdateServicesGraph += new UpdateServicesGraphDelegate(UpdateServicesGraph);
-                graphProcessor.OnUpdateStats += new UpdateStatsDelegate(UpdateStatsAsync);
+                graphProcessor.OnUpdateServicesGraph += new GraphProcessor.UpdateServicesGraphDelegate(UpdateServicesGraph);
+                graphProcessor.OnUpdateStats += new GraphProcessor.UpdateStatsDelegate(() => { _ = UpdateStatsAsync(); });
                 graphProcessor.Start();
             }
         }
@@ -603,10 +603,6 @@ namespace MailServerUi
 
                 paranoidMenuItem.Visible = serverSettings.Paranoid;
                 Size = MailServerUi.Properties.Settings.Default.WindowSize;
-                if (isMailbagOnly)
-                {
-                    mainTabControl.Controls.Remove(domainsAndUsersTabPage);
-                }
                 UpdateStatsPanel();
                 if (isPAVersion)
                 {
@@ -653,6 +649,10 @@ namespace MailServerUi
             }
             CheckLicense();
             UpdateExpiryDate();
+            if (isMailbagOnly)
+            {
+                mainTabControl.Controls.Remove(domainsAndUsersTabPage);
+            }
             CheckForNewLicense();
             MatchAccount();
             if (!isMailbagOnly && CountUsersAndMailbags() == 0)

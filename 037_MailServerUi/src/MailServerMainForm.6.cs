@@ -7,11 +7,9 @@ using System.Windows.Forms;
 using Galranex.Internet;
 using Galranex.MailServer.Data;
 using Galranex.MailServer.Db;
-using Galranex.MailServer.Enums;
 using Galranex.MailServer.Extensions;
 using Galranex.MailServer.Logging;
 using Galranex.MailServer.Maintenance;
-using Galranex.MailServer.Services.LogWatcher;
 using Galranex.MailServer.Settings;
 using Galranex.MailServer.Utils;
 using Galranex.Plugins;
@@ -562,7 +560,7 @@ namespace MailServerUi
 
             par.ProgressChanged += delegate(object sender, ProgressChangedEventArgs e)
             {
-                dbcWaitForm.Status = @"Processed " + e.ProgressPercentage + @" users, " + waitForm.CurrentEta;
+                dbcWaitForm.Status = @"Processed " + e.ProgressPercentage + @" users, " + dbcWaitForm.CurrentEta;
             };
 
             par.RunWorkerCompleted += delegate

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
-using Galranex.MailServer.SettingsInterfaces;
+using Galranex.MailServer.Interfaces;
 using Galranex.MailServer.Settings;
 
 namespace MailServerUi

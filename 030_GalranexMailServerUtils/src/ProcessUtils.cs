@@ -1,0 +1,7 @@
+namespace Galranex.MailServer.Utils
+{
+    // Named by an alias in 011 SmtpProcessor.3.cs; no member of it is called
+    public static class ProcessUtils
+    {
+    }
+}

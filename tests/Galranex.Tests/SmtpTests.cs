@@ -1,0 +1,328 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Galranex.AbstractServices;
+using Galranex.Delivery;
+using Galranex.MailServer.Data;
+using Galranex.Smtp;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace Galranex.Tests
+{
+    /// <summary>SMTP sessions over a socket against a SmtpServer on a fresh test install.</summary>
+    [Collection("StaticObjects")]
+    public class SmtpTests
+    {
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>A test install with the local domain local.test and the user alice; the licence gate is opened by StaticObjects.</summary>
+        private static TestServer CreateInstall()
+        {
+            StaticObjects.Expires = DateTime.Today.AddDays(30);
+            StaticObjects.LicenseIsSigned = true;
+            StaticObjects.PgmId = 0;
+            TestServer server = TestDb.CreateServer();
+            DomainsAndGroups.InsertDomainGroup(server.ConnectionString, server.Settings.UsersPath, "_Default", "", "", 0, 0, 0,
+                "mx.local.test", "Any Available", "postmaster@local.test");
+            DomainsAndGroups.InsertDomain(server.ConnectionString, "local.test", "_Default");
+            TestDb.CreateUser(server, "alice", "S3cret!pw");
+            var o = server.Options;
+            o.LocalHost = "mx.local.test";
+            o.LogSmtp = true;
+            o.EnableLockout = false;
+            o.EnableBannedAddresses = false;
+            o.EnableAllowedOnlyAddresses = false;
+            o.EnableTrustedAddresses = false;
+            o.EnablePopBeforeSmtp = false;
+            o.GeoIpSmtp = false;
+            o.AllowRemoteDelivery = true;
+            o.SmtpNoRelayOnPrimary = false;
+            o.EnableSmtpAuthentication = true;
+            o.UseAuth = true;
+            o.AuthUsePop3Credentials = true;
+            o.OnlySecureSmtp = false;
+            o.SecureOnlySmtp = false;
+            o.MaxAllowedMessageSize = 10;
+            o.MaxOutboxMessages = 0;
+            o.SmtpPopTimeout = 30;
+            o.RequireReversePtr = false;
+            o.EnableSpf = false;
+            o.DnsTimeout = 3;
+            return server;
+        }
+
+        private static SmtpServer StartSmtp(TestServer install, List<string> log)
+        {
+            var smtp = new SmtpServer(install.Settings, install.Options, null, false, null, null, null, false) { Port = FreePort() };
+            smtp.OnLogCommands += (sender, msg) => { lock (log) log.Add(msg); };
+            smtp.Start(IPAddress.Loopback);
+            return smtp;
+        }
+
+        /// <summary>A minimal SMTP client: each command waits for its (possibly multi-line) reply.</summary>
+        private class Client : IDisposable
+        {
+            private readonly TcpClient tcp;
+            private readonly StreamReader reader;
+            private readonly StreamWriter writer;
+            public string Greeting { get; }
+
+            public Client(int port)
+            {
+                tcp = new TcpClient();
+                tcp.Connect(IPAddress.Loopback, port);
+                tcp.ReceiveTimeout = 30000;
+                reader = new StreamReader(tcp.GetStream(), Encoding.ASCII);
+                writer = new StreamWriter(tcp.GetStream(), Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+                Greeting = Reply();
+            }
+
+            public string Reply()
+            {
+                string line;
+                do
+                {
+                    line = reader.ReadLine();
+                    if (line == null) throw new IOException("Connection closed");
+                } while (line.Length > 3 && line[3] == '-');
+                return line;
+            }
+
+            public string Send(string command)
+            {
+                writer.WriteLine(command);
+                return Reply();
+            }
+
+            public string SendData(string message)
+            {
+                foreach (string line in message.Replace("\r\n", "\n").Split('\n'))
+                    writer.WriteLine(line.StartsWith(".") ? "." + line : line);
+                return Send(".");
+            }
+
+            public void Dispose()
+            {
+                try { Send("QUIT"); } catch { }
+                tcp.Close();
+            }
+        }
+
+        private static string Message(string from, string to, string subject)
+        {
+            return $"From: <{from}>\r\nTo: <{to}>\r\nSubject: {subject}\r\nDate: {DateTime.Now:R}\r\n\r\nHello from the SMTP tests.\r\n";
+        }
+
+        /// <summary>The stored message with the subject in the user's mailbox (file system or database), or null.</summary>
+        private static string FindStored(TestServer install, string subject)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                foreach (string file in Directory.GetFiles(install.Folder, "*", SearchOption.AllDirectories))
+                {
+                    if (file.EndsWith(".db") || file.EndsWith(".s3db") || file.Contains("_logs")) continue;
+                    string text = File.ReadAllText(file);
+                    if (text.Contains("Subject: " + subject)) return text;
+                }
+                using (var conn = new SqliteConnection(install.ConnectionString + ";Pooling=False"))
+                {
+                    conn.Open();
+                    using (var cmd = conn.CreateCommand())
+                    {
+                        cmd.CommandText = "SELECT Headers FROM MailBoxData WHERE Subject LIKE @s";
+                        cmd.Parameters.AddWithValue("@s", "%" + subject + "%");
+                        object headers = cmd.ExecuteScalar();
+                        if (headers != null && headers != DBNull.Value) return headers.ToString();
+                    }
+                }
+                Thread.Sleep(100);
+            }
+            return null;
+        }
+
+        [Fact]
+        public void SessionDeliversToLocalMailboxWithReceivedHeader()
+        {
+            TestServer install = CreateInstall();
+            var log = new List<string>();
+            SmtpServer smtp = StartSmtp(install, log);
+            try
+            {
+                using (var c = new Client(smtp.Port))
+                {
+                    Assert.StartsWith("220", c.Greeting);
+                    Assert.StartsWith("250", c.Send("EHLO client.test"));
+                    Assert.StartsWith("250", c.Send("MAIL FROM:<sender@remote.test>"));
+                    Assert.StartsWith("250", c.Send("RCPT TO:<alice@local.test>"));
+                    Assert.StartsWith("354", c.Send("DATA"));
+                    Assert.StartsWith("250", c.SendData(Message("sender@remote.test", "alice@local.test", "Local delivery test")));
+                }
+                string stored = FindStored(install, "Local delivery test");
+                Assert.True(stored != null, "message not in the mailbox; log:\n" + string.Join("\n", log));
+                Assert.Contains("Received: from client.test ([127.0.0.1]) by mx.local.test", stored);
+            }
+            finally
+            {
+                smtp.Stop();
+            }
+        }
+
+        [Fact]
+        public void RelayWithoutAuthIsRefused()
+        {
+            TestServer install = CreateInstall();
+            var log = new List<string>();
+            SmtpServer smtp = StartSmtp(install, log);
+            try
+            {
+                using (var c = new Client(smtp.Port))
+                {
+                    Assert.StartsWith("250", c.Send("EHLO client.test"));
+                    Assert.StartsWith("250", c.Send("MAIL FROM:<sender@remote.test>"));
+                    Assert.StartsWith("551", c.Send("RCPT TO:<bob@elsewhere.test>"));
+                    Assert.StartsWith("502", c.Send("DATA"));
+                }
+                Assert.Equal(0, DeliveryQueue.CountOutboxItems(install.ConnectionString));
+            }
+            finally
+            {
+                smtp.Stop();
+            }
+        }
+
+        [Fact]
+        public void AuthPlainAcceptsUserPasswordAndQueuesRemoteRecipient()
+        {
+            TestServer install = CreateInstall();
+            var log = new List<string>();
+            SmtpServer smtp = StartSmtp(install, log);
+            try
+            {
+                using (var c = new Client(smtp.Port))
+                {
+                    Assert.StartsWith("250", c.Send("EHLO client.test"));
+                    string bad = Convert.ToBase64String(Encoding.UTF8.GetBytes("\0alice\0wrong"));
+                    Assert.StartsWith("535", c.Send("AUTH PLAIN " + bad));
+                    string good = Convert.ToBase64String(Encoding.UTF8.GetBytes("\0alice\0S3cret!pw"));
+                    Assert.StartsWith("235", c.Send("AUTH PLAIN " + good));
+                    Assert.StartsWith("250", c.Send("MAIL FROM:<alice@local.test>"));
+                    Assert.StartsWith("250", c.Send("RCPT TO:<bob@elsewhere.test>"));
+                    Assert.StartsWith("354", c.Send("DATA"));
+                    Assert.StartsWith("250", c.SendData(Message("alice@local.test", "bob@elsewhere.test", "Queued test")));
+                }
+                Assert.True(DeliveryQueue.CountOutboxItems(install.ConnectionString) == 1, string.Join("\n", log));
+            }
+            finally
+            {
+                smtp.Stop();
+            }
+        }
+
+        /// <summary>A DNS server on 127.0.0.1 that answers every TXT query with one record and other queries with no answer.</summary>
+        private sealed class TxtDnsServer : IDisposable
+        {
+            private readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            public string Address => "127.0.0.1:" + ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+
+            public TxtDnsServer(string txt)
+            {
+                Task.Run(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            var from = new IPEndPoint(IPAddress.Any, 0);
+                            byte[] q = udp.Receive(ref from);
+                            int end = 12;
+                            while (q[end] != 0) end += q[end] + 1;
+                            int qtype = (q[end + 1] << 8) | q[end + 2];
+                            var r = new List<byte>(q.Take(end + 5));
+                            r[2] = 0x81; r[3] = 0x80; r[6] = 0; r[7] = (byte)(qtype == 16 ? 1 : 0);
+                            r[8] = r[9] = r[10] = r[11] = 0;
+                            if (qtype == 16)
+                            {
+                                byte[] text = Encoding.ASCII.GetBytes(txt);
+                                r.AddRange(new byte[] { 0xC0, 12, 0, 16, 0, 1, 0, 0, 0, 60, 0, (byte)(text.Length + 1), (byte)text.Length });
+                                r.AddRange(text);
+                            }
+                            udp.Send(r.ToArray(), r.Count, from);
+                        }
+                    }
+                    catch (ObjectDisposedException) { }
+                    catch (SocketException) { }
+                });
+            }
+
+            public void Dispose() { udp.Close(); }
+        }
+
+        [Fact]
+        public void SpfFailureIsHandledAsTheSpfSettingsSay()
+        {
+            TestServer install = CreateInstall();
+            var log = new List<string>();
+            using (var dns = new TxtDnsServer("v=spf1 ip4:192.0.2.1 -all"))
+            {
+                install.Options.DnsServers = dns.Address;
+                install.Options.EnableSpf = true;
+                install.Options.SpfFail = true;
+                install.Options.SpfDoNotReject = false;
+                SmtpServer smtp = StartSmtp(install, log);
+                try
+                {
+                    // Reject on "Fail (-)": the DATA command is refused
+                    using (var c = new Client(smtp.Port))
+                    {
+                        Assert.StartsWith("250", c.Send("EHLO client.test"));
+                        Assert.StartsWith("250", c.Send("MAIL FROM:<forger@spf.test>"));
+                        Assert.StartsWith("250", c.Send("RCPT TO:<alice@local.test>"));
+                        string reply = c.Send("DATA");
+                        Assert.True(reply.StartsWith("550") && reply.Contains("SPF"), reply + "\n" + string.Join("\n", log));
+                    }
+                    Assert.Null(FindStoredNow(install, "SPF rejected test"));
+
+                    // "Do not reject": the message is taken, marked with its SPF result
+                    install.Options.SpfDoNotReject = true;
+                    using (var c = new Client(smtp.Port))
+                    {
+                        Assert.StartsWith("250", c.Send("EHLO client.test"));
+                        Assert.StartsWith("250", c.Send("MAIL FROM:<forger@spf.test>"));
+                        Assert.StartsWith("250", c.Send("RCPT TO:<alice@local.test>"));
+                        Assert.StartsWith("354", c.Send("DATA"));
+                        Assert.StartsWith("250", c.SendData(Message("forger@spf.test", "alice@local.test", "SPF marked test")));
+                    }
+                    string stored = FindStored(install, "SPF marked test");
+                    Assert.True(stored != null, string.Join("\n", log));
+                    Assert.Contains("Received-SPF: fail", stored);
+                    Assert.Contains("X-Spam-Description:  SPF result is fail", stored);
+                }
+                finally
+                {
+                    smtp.Stop();
+                }
+            }
+        }
+
+        private static string FindStoredNow(TestServer install, string subject)
+        {
+            return Directory.GetFiles(install.Folder, "*", SearchOption.AllDirectories)
+                .Where(f => !f.EndsWith(".db") && !f.Contains("_logs"))
+                .Select(File.ReadAllText).FirstOrDefault(t => t.Contains("Subject: " + subject));
+        }
+    }
+}
