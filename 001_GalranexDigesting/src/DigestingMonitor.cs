@@ -59,7 +59,7 @@ namespace Galranex.Digesting
 		{
 			if (!running)
 			{
-				string settingsFileName = serverSettings.ProgramPath + @"\DigestSettings.xml";
+				string settingsFileName = Path.Combine(serverSettings.ProgramPath, "DigestSettings.xml");
 				DigestingSettings settings = DigestingSettings.Load(settingsFileName);
 				
 				if (settings.Enabled)
@@ -198,7 +198,7 @@ namespace Galranex.Digesting
 			doneEvent = new AutoResetEvent(false);
 			thread = new Thread(new ParameterizedThreadStart(ThreadProc));
 			thread.Start(doneEvent);
-			string settingsFileName = serverSettings.ProgramPath + @"\DigestSettings.xml";
+			string settingsFileName = Path.Combine(serverSettings.ProgramPath, "DigestSettings.xml");
 			DigestingSettings settings = DigestingSettings.Load(settingsFileName);
 			WriteToLog("Digesting monitor started: " + settings.ToString());
 			AddToDebugLog("End Starting digesting monitor. " + settings.ToString());

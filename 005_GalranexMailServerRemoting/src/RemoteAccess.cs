@@ -212,16 +212,16 @@ namespace Galranex.MailServer.Remoting
 
         private string MakeUserFolderName(string userName, string domainGroup)
         {
-            return MakeGroupFolderName(domainGroup) + userName + @"\";
+            return Galranex.MailServer.Utils.StringUtils.NormalizePath(MakeGroupFolderName(domainGroup) + userName + @"\");
         }
         private string MakeGroupFolderName(string domainGroup)
         {
-            return serverSettings.UsersPath + @"\" + domainGroup + @"\";
+            return Galranex.MailServer.Utils.StringUtils.NormalizePath(serverSettings.UsersPath + @"\" + domainGroup + @"\");
         }
         private string MakeMailboxFolderName(string userName, string domainGroup, string mailboxName)
         {
             // Check to see if it's user's mailbox:
-            string folder = MakeUserFolderName(userName, domainGroup) + @"\" + mailboxName + @"\";
+            string folder = Galranex.MailServer.Utils.StringUtils.NormalizePath(MakeUserFolderName(userName, domainGroup) + @"\" + mailboxName + @"\");
             if (!Directory.Exists(folder))
             {
                 // if it isn't it's a shared folder
@@ -308,7 +308,7 @@ namespace Galranex.MailServer.Remoting
             string domainGroup = "";
             GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
             WriteToDebug(folderName);
-            string mailboxPath = MakeUserFolderName(userName, domainGroup) + @"\" + folderName + @"\";
+            string mailboxPath = Galranex.MailServer.Utils.StringUtils.NormalizePath(MakeUserFolderName(userName, domainGroup) + @"\" + folderName + @"\");
             Galranex.MailServer.Data.Mailboxes.CreateMailbox(serverSettings.ConnectionString, mailboxPath);
         }
         public LastLoginInfo GetLastLoginInfo(string address, string token)

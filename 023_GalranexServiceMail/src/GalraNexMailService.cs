@@ -50,6 +50,7 @@ namespace Galranex.Service.Mail
 		ImapServer secureImapServer = null;
 		DeliveryServer deliveryServer = null;
 		DMARCReporter dmarcReporter = null;
+		Galranex.Digesting.DigestingMonitor digestingMonitor = null;
 		OnLogDelegate onLog = null;
 		bool remotingStarted = false;
 
@@ -625,6 +626,8 @@ namespace Galranex.Service.Mail
 				{
 					dmarcReporter.StartTimer();
 				}
+				digestingMonitor = new Galranex.Digesting.DigestingMonitor(serverSettings) { OnAddToLog = msg => LogCommands(this, MakeDigestMessage(msg)) };
+				digestingMonitor.Start();
 
 
 				#endregion
@@ -839,6 +842,7 @@ namespace Galranex.Service.Mail
 					dmarcReporter.StopTimer();
                 }
 				dmarcReporter = null;
+				digestingMonitor?.Stop();
 
 				if(StatusMonitor.Running && StatusMonitor.IsClear())
 				{

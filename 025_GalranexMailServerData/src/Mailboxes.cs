@@ -3886,7 +3886,7 @@ namespace Galranex.MailServer.Data
 			string sql = "SELECT Uid FROM MailboxData WHERE "+sqlString+" AND MailboxID=@MailboxID";
 			if (sqlString == "")
 			{
-				sql = "SELECT Uid FROM MailboxData WHERE MailboxID=@MailBoxID";
+				sql = "SELECT Uid FROM MailboxData WHERE MailboxID=@MailboxID";
 			}
             using (IDbCommand cmd = DbUtils.CreateCommand(sql, conn))
             {

@@ -311,7 +311,7 @@ namespace MailServerUi
 			// sortByEmailButton
 			// 
 			this.sortByEmailButton.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
-			this.sortByEmailButton.Image = ((System.Drawing.Image)(resources.GetObject("sortByEmailButton.Image")));
+			this.sortByEmailButton.Image = new System.Drawing.Bitmap(16, 16);
 			this.sortByEmailButton.ImageTransparentColor = System.Drawing.Color.Magenta;
 			this.sortByEmailButton.Name = "sortByEmailButton";
 			this.sortByEmailButton.Size = new System.Drawing.Size(80, 22);

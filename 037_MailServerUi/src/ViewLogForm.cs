@@ -713,7 +713,7 @@ namespace MailServerUi
 			// 
 			// imageList1
 			// 
-			this.imageList1.ImageStream = ( (System.Windows.Forms.ImageListStreamer)( resources.GetObject( "imageList1.ImageStream" ) ) );
+			this.imageList1.Images.AddRange( new System.Drawing.Image[] { new System.Drawing.Bitmap( 16, 16 ), new System.Drawing.Bitmap( 16, 16 ), new System.Drawing.Bitmap( 16, 16 ), new System.Drawing.Bitmap( 16, 16 ) } );
 			this.imageList1.TransparentColor = System.Drawing.Color.Magenta;
 			this.imageList1.Images.SetKeyName( 0, "Refresh.bmp" );
 			this.imageList1.Images.SetKeyName( 1, "EXIT.BMP" );

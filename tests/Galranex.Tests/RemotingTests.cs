@@ -14,12 +14,49 @@ using Xunit;
 namespace Galranex.Tests
 {
     /// <summary>
-    /// RemoteAccess and RAdminAccess over the TCP channel that RemotingServer opens as the mail service does.
-    /// Both read Settings.xml (XmlServerSettings), so the file name is redirected here.
+    /// One server for the remoting tests: domain group Acme (acme.test), user john with one message in INBOX and server admin boss,
+    /// Settings.xml redirected to it (RemoteAccess and RAdminAccess read XmlServerSettings) and remoting started as GalraNexMailService
+    /// starts it. Started once: the well-known service types stay registered for the life of the process.
     /// </summary>
-    [Collection("XmlServerSettings")]
-    public class RemotingTests
+    public class RemotingFixture : IDisposable
     {
+        private readonly string oldFileName = XmlServerSettings.SettingsFileName;
+        public TestServer Server { get; }
+        public int Port { get; }
+
+        public RemotingFixture()
+        {
+            TestServer s = Server = TestDb.CreateServer();
+            DomainsAndGroups.InsertDomainGroup(s.ConnectionString, s.Settings.UsersPath, "Acme", "", "", 0, 100, 100, "mail.acme.test", "", "");
+            DomainsAndGroups.InsertDomain(s.ConnectionString, "acme.test", "Acme");
+            TestDb.CreateUser(s, "john", "Secret#123", "Acme");
+            var boss = new UserRecord { UserName = "boss", Password = "Boss#1234", DomainGroup = "Acme", ServerAdmin = true, GroupAdmin = true };
+            Users.InsertUser(s.ConnectionString, s.Settings.UsersPath, boss, s.Options);
+            string inbox = StringUtils.NormalizePath(s.Settings.UsersPath + "/Acme/john/INBOX/", false);
+            Mailboxes.PutToMailbox(s.ConnectionString, inbox, "uidl-remoting-1", DateTime.Now,
+                "From: mary@example.test\r\nTo: john@acme.test\r\nSubject: Remoting\r\n\r\nHello John\r\n");
+
+            XmlServerSettings.SettingsFileName = s.Folder + "Settings.xml";
+            var settings = new XmlServerSettings(false);
+            settings.ConnectionString = s.ConnectionString;
+            settings.DbType = "sqlite";
+            settings.ProgramPath = s.Folder;
+            settings.UsersPath = s.Settings.UsersPath;
+            settings.LogPath = s.Settings.LogPath;
+            settings.SharedPath = s.Settings.SharedPath;
+            settings.Save();
+
+            // Remoting enabled in the ServerSettings table, then read back and started as GalraNexMailService.OnStart does
+            s.Options.DisableRemoting = false;
+            s.Options.RemotingPort = FreePort();
+            s.Options.Update(s.ConnectionString);
+            SqlServerOptions options = SqlServerOptions.Create(s.ConnectionString);
+            Port = options.RemotingPort;
+            Assert.False(options.DisableRemoting);
+            if (!options.DisableRemoting)
+                RemotingServer.Start(options.RemotingPort);
+        }
+
         private static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
@@ -29,95 +66,55 @@ namespace Galranex.Tests
             return port;
         }
 
-        /// <summary>A server with domain group Acme (acme.test), user john with one message in INBOX and server admin boss.</summary>
-        private static TestServer CreateServer()
+        public void Dispose()
         {
-            TestServer s = TestDb.CreateServer();
-            DomainsAndGroups.InsertDomainGroup(s.ConnectionString, s.Settings.UsersPath, "Acme", "", "", 0, 100, 100, "mail.acme.test", "", "");
-            DomainsAndGroups.InsertDomain(s.ConnectionString, "acme.test", "Acme");
-            TestDb.CreateUser(s, "john", "Secret#123", "Acme");
-            var boss = new UserRecord { UserName = "boss", Password = "Boss#1234", DomainGroup = "Acme", ServerAdmin = true, GroupAdmin = true };
-            Users.InsertUser(s.ConnectionString, s.Settings.UsersPath, boss, s.Options);
-            string inbox = StringUtils.NormalizePath(s.Settings.UsersPath + "/Acme/john/INBOX/", false);
-            Mailboxes.PutToMailbox(s.ConnectionString, inbox, "uidl-remoting-1", DateTime.Now,
-                "From: mary@example.test\r\nTo: john@acme.test\r\nSubject: Remoting\r\n\r\nHello John\r\n");
-            return s;
+            RemotingServer.Stop();
+            XmlServerSettings.SettingsFileName = oldFileName;
         }
+    }
 
-        /// <summary>Writes Settings.xml for the server, starts remoting as GalraNexMailService does and runs body with the port.</summary>
-        private static void WithRemoting(TestServer s, Action<int> body)
+    /// <summary>RemoteAccess and RAdminAccess over the TCP channel that RemotingServer opens.</summary>
+    [Collection("XmlServerSettings")]
+    public class RemotingTests : IClassFixture<RemotingFixture>
+    {
+        private readonly int port;
+
+        public RemotingTests(RemotingFixture fixture)
         {
-            string oldFileName = XmlServerSettings.SettingsFileName;
-            XmlServerSettings.SettingsFileName = s.Folder + "Settings.xml";
-            try
-            {
-                var settings = new XmlServerSettings(false);
-                settings.ConnectionString = s.ConnectionString;
-                settings.DbType = "sqlite";
-                settings.ProgramPath = s.Folder;
-                settings.UsersPath = s.Settings.UsersPath;
-                settings.LogPath = s.Settings.LogPath;
-                settings.SharedPath = s.Settings.SharedPath;
-                settings.Save();
-
-                s.Options.DisableRemoting = false;
-                s.Options.RemotingPort = FreePort();
-                Assert.False(s.Options.DisableRemoting);
-                RemotingServer.Start(s.Options.RemotingPort);
-                try
-                {
-                    body(s.Options.RemotingPort);
-                }
-                finally
-                {
-                    RemotingServer.Stop();
-                }
-            }
-            finally
-            {
-                XmlServerSettings.SettingsFileName = oldFileName;
-            }
+            port = fixture.Port;
         }
 
         [Fact]
         public void UserAuthenticatesListsFoldersAndCountsInbox()
         {
-            TestServer s = CreateServer();
-            WithRemoting(s, port =>
-            {
-                var remote = (IRemoteAccess)Activator.GetObject(typeof(IRemoteAccess), "tcp://localhost:" + port + "/RemoteAccess");
-                Assert.True(remote.StatusOk());
-                Assert.Equal("", remote.Authenticate("john@acme.test", "wrong"));
+            var remote = (IRemoteAccess)Activator.GetObject(typeof(IRemoteAccess), "tcp://localhost:" + port + "/RemoteAccess");
+            Assert.True(remote.StatusOk());
+            Assert.Equal("", remote.Authenticate("john@acme.test", "wrong"));
 
-                string token = remote.Authenticate("john@acme.test", "Secret#123");
-                Assert.False(string.IsNullOrEmpty(token));
-                List<string> folders = remote.GetFolders("john@acme.test", token);
-                Assert.Contains("INBOX", folders);
-                Assert.Equal(1, remote.CountMessagesInFolder("john@acme.test", token, "INBOX"));
-                FolderInfo info = remote.CountMessages("john@acme.test", token, "INBOX");
-                Assert.Equal(1, info.TotalMessages);
-                Assert.Equal(1, info.UnseenMessages);
-                Assert.Throws<Exception>(() => remote.GetFolders("john@acme.test", "not-a-token"));
-            });
+            string token = remote.Authenticate("john@acme.test", "Secret#123");
+            Assert.False(string.IsNullOrEmpty(token));
+            List<string> folders = remote.GetFolders("john@acme.test", token);
+            Assert.Contains("INBOX", folders);
+            Assert.Equal(1, remote.CountMessagesInFolder("john@acme.test", token, "INBOX"));
+            FolderInfo info = remote.CountMessages("john@acme.test", token, "INBOX");
+            Assert.Equal(1, info.TotalMessages);
+            Assert.Equal(1, info.UnseenMessages);
+            Assert.Throws<Exception>(() => remote.GetFolders("john@acme.test", "not-a-token"));
         }
 
         [Fact]
         public void SuperAdminListsUsersOfDomainGroup()
         {
-            TestServer s = CreateServer();
-            WithRemoting(s, port =>
-            {
-                var admin = (IRAdmin)Activator.GetObject(typeof(IRAdmin), "tcp://localhost:" + port + "/RAdminAccess");
-                Assert.Equal("", admin.ServerWideAuthenticate("john@acme.test", "Secret#123")); // not a server admin
-                Assert.Equal("", admin.ServerWideAuthenticate("boss@acme.test", "wrong"));
+            var admin = (IRAdmin)Activator.GetObject(typeof(IRAdmin), "tcp://localhost:" + port + "/RAdminAccess");
+            Assert.Equal("", admin.ServerWideAuthenticate("john@acme.test", "Secret#123")); // not a server admin
+            Assert.Equal("", admin.ServerWideAuthenticate("boss@acme.test", "wrong"));
 
-                string token = admin.ServerWideAuthenticate("boss@acme.test", "Boss#1234");
-                Assert.False(string.IsNullOrEmpty(token));
-                List<UserRec> users = admin.SAGetUserRecListForDomainGroup("boss@acme.test", token, "Acme");
-                Assert.Equal(new[] { "boss", "john" }, users.Select(u => u.UserName).OrderBy(n => n).ToArray());
-                Assert.True(users.Single(u => u.UserName == "boss").ServerAdmin);
-                Assert.Contains("Acme", admin.SAGetDomainGroups("boss@acme.test", token).Select(g => g.Name));
-            });
+            string token = admin.ServerWideAuthenticate("boss@acme.test", "Boss#1234");
+            Assert.False(string.IsNullOrEmpty(token));
+            List<UserRec> users = admin.SAGetUserRecListForDomainGroup("boss@acme.test", token, "Acme");
+            Assert.Equal(new[] { "boss", "john" }, users.Select(u => u.UserName).OrderBy(n => n).ToArray());
+            Assert.True(users.Single(u => u.UserName == "boss").ServerAdmin);
+            Assert.Contains("Acme", admin.SAGetDomainGroups("boss@acme.test", token).Select(g => g.Name));
         }
     }
 }
