@@ -26,15 +26,15 @@ namespace MailServerUi
 
 		private void InitializeComponent()
 		{
-			productLabel = new Label { Location = new Point(12, 12), Size = new Size(376, 20), Font = new Font(Font.FontFamily, 10f, FontStyle.Bold), Text = "GalraNex Mail Server .NET" };
-			versionLabel = new Label { Location = new Point(12, 40), Size = new Size(376, 18) };
-			licenseLabel = new Label { Location = new Point(12, 62), Size = new Size(376, 18) };
-			startedLabel = new Label { Location = new Point(12, 84), Size = new Size(376, 18) };
-			Label copyrightLabel = new Label { Location = new Point(12, 106), Size = new Size(376, 18), Text = "Copyright © GalraNex" };
-			okButton = new Button { Text = "OK", Location = new Point(313, 132), Size = new Size(75, 23), DialogResult = DialogResult.OK };
+			productLabel = new Label { Location = new Point(12, 12), Size = new Size(376, 38), Font = new Font(Font.FontFamily, 10f, FontStyle.Bold), Text = "GalraNex Mail Server .NET" };
+			versionLabel = new Label { Location = new Point(12, 54), Size = new Size(376, 18) };
+			licenseLabel = new Label { Location = new Point(12, 76), Size = new Size(376, 18) };
+			startedLabel = new Label { Location = new Point(12, 98), Size = new Size(376, 18) };
+			Label copyrightLabel = new Label { Location = new Point(12, 120), Size = new Size(376, 18), Text = "Copyright © GalraNex" };
+			okButton = new Button { Text = "OK", Location = new Point(313, 146), Size = new Size(75, 23), DialogResult = DialogResult.OK };
 			Controls.AddRange(new Control[] { productLabel, versionLabel, licenseLabel, startedLabel, copyrightLabel, okButton });
 			Text = "About";
-			ClientSize = new Size(400, 167);
+			ClientSize = new Size(400, 181);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
 			MinimizeBox = false;
@@ -50,8 +50,8 @@ namespace MailServerUi
 			versionLabel.Text = "Version " + Assembly.GetExecutingAssembly().GetName().Version;
 			licenseLabel.Text = "License: " + LicenseText(license);
 			TimeSpan up = DateTime.Now - started;
-			startedLabel.Text = "Server started " + started.ToString("MMMM dd yyyy HH:mm:ss")
-				+ (up.Ticks > 0 ? string.Format(" (up {0} days {1:00}:{2:00})", up.Days, up.Hours, up.Minutes) : "");
+			startedLabel.Text = up.Ticks < 0 ? "Server not started" : "Server started " + started.ToString("MMMM dd yyyy HH:mm:ss")
+				+ string.Format(" (up {0} days {1:00}:{2:00})", up.Days, up.Hours, up.Minutes);
 		}
 
 		protected static string LicenseText(string license)

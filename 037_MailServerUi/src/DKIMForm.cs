@@ -6,6 +6,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Galranex.Internet;
 using Galranex.MailServer.Data;
@@ -48,7 +49,7 @@ namespace MailServerUi
 			canonicalizationComboBox.Items.AddRange(new object[] { "simple/simple", "relaxed/simple", "simple/relaxed", "relaxed/relaxed" });
 			algorithmComboBox = new ComboBox { Location = new Point(300, 107), Size = new Size(150, 21), DropDownStyle = ComboBoxStyle.DropDownList };
 			algorithmComboBox.Items.AddRange(new object[] { "rsa-sha256", "rsa-sha1" });
-			privateKeyTextBox = new TextBox { Location = new Point(195, 154), Size = new Size(393, 110), Multiline = true, ScrollBars = ScrollBars.Vertical, Font = new Font(FontFamily.GenericMonospace, 8f) };
+			privateKeyTextBox = new TextBox { Location = new Point(195, 154), Size = new Size(393, 110), Multiline = true, ScrollBars = ScrollBars.Both, WordWrap = false, Font = new Font(FontFamily.GenericMonospace, 8f) };
 			generateButton = new Button { Text = "Generate Key", Location = new Point(488, 126), Size = new Size(100, 23) };
 			dnsRecordTextBox = new TextBox { Location = new Point(195, 288), Size = new Size(393, 82), Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
 			checkDnsButton = new Button { Text = "Check DNS", Location = new Point(488, 262), Size = new Size(100, 23) };
@@ -152,26 +153,35 @@ namespace MailServerUi
 			}
 		}
 
-		private void generateButton_Click(object sender, EventArgs e)
+		private async void generateButton_Click(object sender, EventArgs e)
 		{
 			if (privateKeyTextBox.Text.Trim() != "" && MessageBox.Show("Replace the private key of " + current.DomainName + " with a new one?\r\nThe new public key must then be published in DNS.",
 				"DKIM", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
 				return;
+			DomainKeysRec rec = current;
 			Cursor = Cursors.WaitCursor;
+			generateButton.Enabled = false;
 			try
 			{
-				privateKeyTextBox.Text = GenerateKey(2048);
-				if (selectorTextBox.Text.Trim() == "")
-					selectorTextBox.Text = "mail" + DateTime.Now.ToString("yyyyMM");
+				string key = await Task.Run(() => GenerateKey(2048));
+				if (rec != current)
+					rec.PrivateKey = key;
+				else
+				{
+					privateKeyTextBox.Text = key;
+					if (selectorTextBox.Text.Trim() == "")
+						selectorTextBox.Text = "mail" + DateTime.Now.ToString("yyyyMM");
+				}
 			}
 			finally
 			{
 				Cursor = Cursors.Default;
+				generateButton.Enabled = true;
 			}
 			ShowDnsRecord();
 		}
 
-		private void checkDnsButton_Click(object sender, EventArgs e)
+		private async void checkDnsButton_Click(object sender, EventArgs e)
 		{
 			string selector = selectorTextBox.Text.Trim();
 			if (selector == "" || privateKeyTextBox.Text.Trim() == "")
@@ -181,12 +191,17 @@ namespace MailServerUi
 			}
 			string name = selector + "._domainkey." + current.DomainName;
 			Cursor = Cursors.WaitCursor;
+			checkDnsButton.Enabled = false;
 			try
 			{
 				string expected = PublicKeyBase64(privateKeyTextBox.Text.Trim());
-				bool error = false;
 				string errorStr = "";
-				List<TXTRecord> found = TXTResolver.GetTXTRecords(serverOptions.CurrentDnsServer, name, serverOptions.UseMXService, 1000 * serverOptions.DnsTimeout, ref error, ref errorStr);
+				// off the UI thread: the resolver service client waits on an async call
+				List<TXTRecord> found = await Task.Run(() =>
+				{
+					bool error = false;
+					return TXTResolver.GetTXTRecords(serverOptions.CurrentDnsServer, name, serverOptions.UseMXService, 1000 * serverOptions.DnsTimeout, ref error, ref errorStr);
+				});
 				string published = found == null ? "" : string.Concat(found.Select(r => r.Record));
 				Match p = Regex.Match(Regex.Replace(published, @"\s+", ""), @"(?:^|;)p=([^;]*)");
 				if (!p.Success)
@@ -203,6 +218,7 @@ namespace MailServerUi
 			finally
 			{
 				Cursor = Cursors.Default;
+				checkDnsButton.Enabled = true;
 			}
 		}
 
@@ -346,7 +362,7 @@ namespace MailServerUi
 				ms.WriteByte((byte)len);
 			else
 			{
-				byte[] l = BitConverter.GetBytes(len).Reverse().SkipWhile(b => b == 0).ToArray();
+				byte[] l = Enumerable.Reverse(BitConverter.GetBytes(len)).SkipWhile(b => b == 0).ToArray();
 				ms.WriteByte((byte)(0x80 | l.Length));
 				ms.Write(l, 0, l.Length);
 			}

@@ -223,8 +223,8 @@ namespace MailServerUi
                                 foreach (XmlNode folder in foldersNode.ChildNodes)
                                 {
                                     string currentFolderName = Base64Decode(folder.SelectSingleNode("Name").InnerText);
-                                    string fullFolderName = serverSettings.UsersPath + "\\" + folderName + "\\" + userName + "\\" +
-                                        currentFolderName + "\\";
+                                    string fullFolderName = StringUtils.NormalizePath(serverSettings.UsersPath + "\\" + folderName + "\\" + userName + "\\" +
+                                        currentFolderName + "\\");
                                     if (!Directory.Exists(fullFolderName))
                                     {
                                         AddToLog(string.Format("Creating Folder {0} for user {1} at {2}", currentFolderName, userName,
@@ -309,7 +309,7 @@ namespace MailServerUi
                                             else
                                                 fileName = StringUtils.GenerateUid();
 
-                                            string fullName = importFolderName + "\\" + fileName + ".eml";
+                                            string fullName = Path.Combine(importFolderName, fileName + ".eml");
                                             if (!File.Exists(fullFolderName + "\\" + fileName + ".eml"))
                                             {
                                                 try
@@ -396,7 +396,7 @@ namespace MailServerUi
                             messageNode = distribList.SelectSingleNode("FileName");
                             if (messageNode != null)
                             {
-                                distribListMembers = importFolderName + "\\" + messageNode.InnerText;
+                                distribListMembers = Path.Combine(importFolderName, messageNode.InnerText);
                             }
 
                             if (distribListMembers != "" && distribListName != "" && File.Exists(distribListMembers))

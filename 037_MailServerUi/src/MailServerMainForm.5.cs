@@ -323,7 +323,33 @@ namespace MailServerUi
         
         private void CheckForNewVersion()
         {
-            
+            if (serverSettings.CheckForNewVersionDateTime > DateTime.Now)
+                return;
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += delegate (object o, DoWorkEventArgs args)
+            {
+                using (NewVersionCheck.VersionCheckService service = new NewVersionCheck.VersionCheckService())
+                {
+                    args.Result = new object[] { service.GetMailServerDotNetVersionNumber(), service.GetMailServerDotNetVersionDate() };
+                }
+            };
+            worker.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs args)
+            {
+                // no answer from the version server: nothing to offer
+                if (args.Error != null)
+                    return;
+                object[] result = (object[])args.Result;
+                if (new Version((string)result[0]) > new Version(GetVersion()))
+                {
+                    newVersionDate = (DateTime)result[1];
+                    newVersionLabel.Visible = true;
+                    using (NewVersionsForm form = new NewVersionsForm())
+                    {
+                        form.ShowDialog(this);
+                    }
+                }
+            };
+            worker.RunWorkerAsync();
         }
 
         private void rebuildUserMenuItem_Click(object sender, EventArgs e)
@@ -440,6 +466,13 @@ namespace MailServerUi
 
         private void usageRecalcWorker_DoWork(object sender, DoWorkEventArgs e)
         {
+            foreach (string domainGroup in DomainsAndGroups.GetDomainGroups(serverSettings.ConnectionString))
+            {
+                foreach (string userName in Users.GetPrincipalUsers(serverSettings.ConnectionString, domainGroup))
+                {
+                    Users.GetUsageForUser(serverSettings.ConnectionString, userName, domainGroup);
+                }
+            }
         }
 
         private void usageRecalcWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

@@ -6,6 +6,7 @@ namespace MailServerUi
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
+            // The services are named in the ServiceControllers' constructor (Mono's ServiceName setter throws NotImplementedException).
             this.tabImages = new System.Windows.Forms.ImageList(this.components);
             this.mailServiceController = new System.ServiceProcess.ServiceController("GalraNexMailServerNet");
             this.listViewsImageList = new System.Windows.Forms.ImageList(this.components);
@@ -1839,6 +1840,8 @@ namespace MailServerUi
             this.outboxFilterComboBox.SelectedIndexChanged += new System.EventHandler(this.outboxFilterComboBox_SelectedIndexChanged);
             this.outboxListView.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.outboxListView_ColumnClick);
             this.outboxTabPage.Enter += new System.EventHandler(this.outboxTabPage_Enter);
+            this.paaWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.paaWorker_DoWork);
+            this.paaWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.paaWorker_RunWorkerCompleted);
             this.paranoidMenuItem.Click += new System.EventHandler(this.paranoidMenuItem_Click);
             this.quickSetupWizardMenuItem.Click += new System.EventHandler(this.quickSetupWizardMenuItem_Click);
             this.rebuildDomainGroupMenuItem.Click += new System.EventHandler(this.rebuildDomainGroupMenuItem_Click);
@@ -1867,6 +1870,7 @@ namespace MailServerUi
             this.statisticsMenuItem.Click += new System.EventHandler(this.statisticsMenuItem_Click);
             this.supportMenuItem.Click += new System.EventHandler(this.supportMenuItem_Click);
             this.testOutgoingPort25ToolStripMenuItem.Click += new System.EventHandler(this.testOutgoingPort25ToolStripMenuItem_Click);
+            this.transferMessagesToTheDatabaseToolStripMenuItem.Click += new System.EventHandler(this.transferMessagesToTheDatabaseToolStripMenuItem_Click);
             this.usageRecalcWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.usageRecalcWorker_DoWork);
             this.usageRecalcWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.usageRecalcWorker_RunWorkerCompleted);
             this.usersHelpButton.Click += new System.EventHandler(this.usersHelpButton_Click);

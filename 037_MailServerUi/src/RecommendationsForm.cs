@@ -73,22 +73,22 @@ namespace MailServerUi
 			}
 			if (IpUtils.IpAddressOk(ip))
 			{
-				sb.Append(host + ".\tIN A\t" + ip + nl);
+				sb.Append(host + ".  IN A  " + ip + nl);
 				sb.Append("Reverse DNS (PTR, set by the owner of the address): " + ip + " -> " + host + nl);
 			}
 			else
 				sb.Append(host + " must resolve (A record) to the public IP address of this server, and that address must" + nl
 					+ "resolve back (PTR record, set by the owner of the address) to " + host + "." + nl);
 			if (IpUtils.IpAddressOk(ip6))
-				sb.Append(host + ".\tIN AAAA\t" + ip6 + nl + "Reverse DNS (PTR): " + ip6 + " -> " + host + nl);
+				sb.Append(host + ".  IN AAAA  " + ip6 + nl + "Reverse DNS (PTR): " + ip6 + " -> " + host + nl);
 			sb.Append(nl);
 
 			foreach (string domain in domains)
 			{
 				sb.Append(domain + nl + new string('=', domain.Length) + nl);
-				sb.Append("MX:    " + domain + ".\tIN MX 10\t" + host + "." + nl);
+				sb.Append("MX:    " + domain + ".  IN MX 10  " + host + "." + nl);
 				string spf = "v=spf1 mx a:" + host + (IpUtils.IpAddressOk(ip) ? " ip4:" + ip : "") + (IpUtils.IpAddressOk(ip6) ? " ip6:" + ip6 : "") + " ~all";
-				sb.Append("SPF:   " + domain + ".\tIN TXT\t" + Quote(spf) + nl);
+				sb.Append("SPF:   " + domain + ".  IN TXT  " + Quote(spf) + nl);
 				DomainKeysRec dkim = DomainsAndGroups.GetDomainKeysRec(connString, domain);
 				if (dkim == null || !dkim.Enabled || dkim.Selector == "" || dkim.PrivateKey == "")
 					sb.Append("DKIM:  signing is not set up for this domain (Security - DKIM): set a selector and a key," + nl
@@ -104,9 +104,9 @@ namespace MailServerUi
 					{
 						record = "(the private key of this domain is not valid: set a new one in Security - DKIM)";
 					}
-					sb.Append("DKIM:  " + dkim.Selector + "._domainkey." + domain + ".\tIN TXT\t" + record + nl);
+					sb.Append("DKIM:  " + dkim.Selector + "._domainkey." + domain + ".  IN TXT  " + record + nl);
 				}
-				sb.Append("DMARC: _dmarc." + domain + ".\tIN TXT\t" + Quote("v=DMARC1; p=none; rua=mailto:postmaster@" + domain) + nl + nl);
+				sb.Append("DMARC: _dmarc." + domain + ".  IN TXT  " + Quote("v=DMARC1; p=none; rua=mailto:postmaster@" + domain) + nl + nl);
 			}
 			return sb.ToString();
 		}

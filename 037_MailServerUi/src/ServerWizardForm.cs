@@ -149,7 +149,7 @@ namespace MailServerUi
 				ur.Password = password;
 				Users.InsertUser(serverSettings.ConnectionString, serverSettings.UsersPath, ur, serverOptions);
 
-				string mailBag = serverSettings.UsersPath + "\\_Default\\" + userName + "\\Inbox\\";
+				string mailBag = Galranex.MailServer.Utils.StringUtils.NormalizePath(serverSettings.UsersPath + "\\_Default\\" + userName + "\\Inbox\\");
 
 				Mailboxes.CreateMailbox(serverSettings.ConnectionString, mailBag);
 

@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Galranex.MailServer.Data;
 
 namespace MailServerUi
 {
@@ -45,7 +44,7 @@ namespace MailServerUi
 		private async void testButton_Click(object sender, EventArgs e)
 		{
 			string host = hostTextBox.Text.Trim();
-			if (host == "" || !(IpUtils.DomainNameValid(host) || IpUtils.IpAddressOk(host)))
+			if (host == "" || Uri.CheckHostName(host) == UriHostNameType.Unknown)
 			{
 				MessageBox.Show("Please enter the host name or IP address of a mail server", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				hostTextBox.Focus();

@@ -40,7 +40,7 @@ namespace MailServerUi
 			// loading the data
 			worker.DoWork += new DoWorkEventHandler(delegate( object sender, DoWorkEventArgs e )
 			{
-				String[] lines= dataToDisplay.Split( new string[] { "\r\n" }, StringSplitOptions.None );
+				String[] lines= dataToDisplay.Split( new string[] { "\r\n", "\n" }, StringSplitOptions.None );
 				StringBuilder tb= new StringBuilder();
 				filter= filter.ToUpper();
 				int i=0, total= lines.Length;

@@ -30,8 +30,8 @@ namespace Galranex.MailServer.Webhooks
         public bool Pop3Disconnect { get; set; }
         public bool Pop3Login { get; set; }
         public bool Pop3Logout { get; set; }
-        /// <summary>Seconds to wait for a webhook's reply</summary>
-        public int Timeout { get; set; } = 10;
+        /// <summary>Milliseconds to wait for a webhook's reply (WebhooksForm: "Timeout (msec)", 200..20000)</summary>
+        public int Timeout { get; set; } = 1000;
         public bool Log { get; set; }
 
         public WebhookOptions()

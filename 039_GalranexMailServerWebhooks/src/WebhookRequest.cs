@@ -34,12 +34,12 @@ namespace Galranex.MailServer.Webhooks
             return new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.Serialize(values);
         }
 
-        /// <summary>Posts the event to url, waiting at most timeout seconds; returns the reply's status and body.</summary>
+        /// <summary>Posts the event to url, waiting at most timeout milliseconds; returns the reply's status and body.</summary>
         public string AsyncSendToWebhook(string url, int timeout)
         {
             using (var client = new HttpClient())
             {
-                client.Timeout = TimeSpan.FromSeconds(timeout > 0 ? timeout : 10);
+                client.Timeout = TimeSpan.FromMilliseconds(timeout > 0 ? timeout : 1000);
                 var content = new StringContent(ToJson(), Encoding.UTF8, "application/json");
                 HttpResponseMessage response = client.PostAsync(url, content).GetAwaiter().GetResult();
                 string body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();

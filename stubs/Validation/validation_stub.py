@@ -1,8 +1,10 @@
 #!/usr/bin/env python3
 # Stand-in for the maker's licence/validation web service (Validation.asmx: RegisterStartupWithDbEngine,
-# RegisterStopWithDbEngine, SubmitInstall, SubmitUninstall) that the mail service's SOAP client calls.
-# The real server can't be had; this one reads each SOAP 1.1 request and refuses it with a SOAP fault.
-# Usage: python3 validation_stub.py [port]   (default 8093; the client's address is in Galranex.Service.Mail.exe.config)
+# RegisterStopWithDbEngine, SubmitInstall, SubmitUninstall for the mail service; SubmitTrialWithVersion, RegisterWithVersion
+# for MailServerUI) and its version-check service (VersionCheckService.asmx: GetMailServerDotNetVersionNumber/Date).
+# The real servers can't be had; this one reads each SOAP 1.1 request and refuses it with a SOAP fault.
+# Usage: python3 validation_stub.py [port]   (default 8093; the clients' addresses are in Galranex.Service.Mail.exe.config
+# and MailServerUI.exe.config)
 import sys
 import xml.etree.ElementTree as ET
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
@@ -10,7 +12,13 @@ from xml.sax.saxutils import escape
 
 SOAP_NS = "http://schemas.xmlsoap.org/soap/envelope/"
 SVC_NS = "http://www.galranex.com/"
-OPERATIONS = ("RegisterStartupWithDbEngine", "RegisterStopWithDbEngine", "SubmitInstall", "SubmitUninstall")
+VERSION_NS = "http://www.mailvendor.example/"
+# operations of each service, by the namespace of its requests
+OPERATIONS = {
+    SVC_NS: ("RegisterStartupWithDbEngine", "RegisterStopWithDbEngine", "SubmitInstall", "SubmitUninstall",
+             "SubmitTrialWithVersion", "RegisterWithVersion"),
+    VERSION_NS: ("GetMailServerDotNetVersionNumber", "GetMailServerDotNetVersionDate"),
+}
 
 
 def fault(code, text):
@@ -26,11 +34,15 @@ def refusal(body):
         call = root.find("{%s}Body" % SOAP_NS)[0]
     except Exception as ex:
         return "Client", "Malformed SOAP request: %s" % ex
-    op = call.tag.split("}")[-1]
-    if op not in OPERATIONS:
+    ns, op = call.tag[1:].split("}") if call.tag.startswith("{") else ("", call.tag)
+    if op not in OPERATIONS.get(ns, ()):
         return "Client", "Unknown operation %s" % op
+    if ns == VERSION_NS:
+        return "Server", "%s refused: this version-check server is a local stand-in and knows no released version" % op
     lic = (call.findtext("{%s}license" % SVC_NS) or "").strip()
     who = "no licence" if not lic else "licence %s..." % lic[:8]
+    if op == "SubmitTrialWithVersion":
+        who = "machine %s" % (call.findtext("{%s}machineModifier" % SVC_NS) or "").strip()
     return "Server", "%s refused (%s): this validation server is a local stand-in and validates no licence" % (op, who)
 
 
