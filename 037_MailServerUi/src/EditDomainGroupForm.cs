@@ -71,7 +71,7 @@ namespace MailServerUi
 			Controls.Add(buttons);
 			AcceptButton = okButton;
 			CancelButton = cancelButton;
-			ClientSize = new Size(480, 590);
+			ClientSize = new Size(480, 550);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
 			MinimizeBox = false;

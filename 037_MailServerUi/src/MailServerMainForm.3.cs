@@ -770,7 +770,7 @@ namespace MailServerUi
                 if (editUserForm.ShowDialog() == DialogResult.OK)
                 {
                     string inboxFolderName = MakeUserInboxName
-                        (editUserForm.userNameTextBox.Text, currentDomainGroup).ToUpper();
+                        (editUserForm.userNameTextBox.Text, currentDomainGroup).Replace("/Inbox/", "/INBOX/");
 
                     await Mailboxes.CreateMailboxAsync(
                         serverSettings.ConnectionString,

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -24,11 +25,26 @@ namespace Galranex.Tests
         private static void Invoke(object form, string handler) =>
             form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, EventArgs.Empty });
 
+        // Mono's WindowsFormsSynchronizationContext posts to a control of the first UI thread of the process (maybe a finished
+        // test's), so the forms' awaits resume through this queue instead, run by WaitFor; set after the form is created
+        private class QueueContext : SynchronizationContext
+        {
+            private readonly ConcurrentQueue<Tuple<SendOrPostCallback, object>> posted = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
+            public override void Post(SendOrPostCallback d, object state) => posted.Enqueue(Tuple.Create(d, state));
+            public void RunPosted()
+            {
+                while (posted.TryDequeue(out Tuple<SendOrPostCallback, object> item)) item.Item1(item.Item2);
+            }
+        }
+
+        private static void UseQueueContext() => SynchronizationContext.SetSynchronizationContext(new QueueContext());
+
         private static void WaitFor(Func<bool> done)
         {
             DateTime until = DateTime.Now.AddSeconds(30);
             while (!done() && DateTime.Now < until)
             {
+                (SynchronizationContext.Current as QueueContext)?.RunPosted();
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
@@ -56,7 +72,6 @@ namespace Galranex.Tests
                 {
                     try
                     {
-                        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
                         body(server);
                     }
                     catch (Exception ex)
@@ -85,6 +100,7 @@ namespace Galranex.Tests
                 using (var form = new EditDomainGroupForm(recNo))
                 {
                     form.Show(); // Load reads the record
+                    UseQueueContext();
                     Field<ComboBox>(form, "catchAllComboBox").Text = "catchme";
                     Field<TextBox>(form, "broadcastTextBox").Text = "everyone";
                     Field<NumericUpDown>(form, "quotaUpDown").Value = 50;
@@ -154,6 +170,7 @@ namespace Galranex.Tests
                 using (var form = new DeleteOldMessagesForm())
                 {
                     form.Show(); // Load lists the domain groups; the first entry is all of them
+                    UseQueueContext();
                     Field<NumericUpDown>(form, "ageUpDown").Value = 30;
                     Invoke(form, "deleteButton_Click");
                     var status = Field<Label>(form, "statusLabel");

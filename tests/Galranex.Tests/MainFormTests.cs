@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -13,6 +14,20 @@ namespace Galranex.Tests
     [Collection("XmlServerSettings")]
     public class MainFormTests
     {
+        // Runs the form's await continuations on the test thread (Mono's WinForms context posts to the first WinForms thread of the process).
+        private class TestThreadContext : SynchronizationContext
+        {
+            private readonly ConcurrentQueue<Tuple<SendOrPostCallback, object>> posted = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
+
+            public override void Post(SendOrPostCallback d, object state) => posted.Enqueue(Tuple.Create(d, state));
+
+            public void RunPosted()
+            {
+                while (posted.TryDequeue(out Tuple<SendOrPostCallback, object> item))
+                    item.Item1(item.Item2);
+            }
+        }
+
         [Fact]
         public void MainWindowListsTheUsersOfTheDatabase()
         {
@@ -42,10 +57,14 @@ namespace Galranex.Tests
                         using (var form = new MailServerMainForm())
                         {
                             var users = (ListView)typeof(MailServerMainForm).GetField("usersListView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                            var context = new TestThreadContext();
+                            SynchronizationContext.SetSynchronizationContext(context); // WinForms put its own there
+                            WindowsFormsSynchronizationContext.AutoInstall = false; // and would again for the wait form Load opens
                             form.Show(); // raises Load, which fills the lists from the database
                             DateTime until = DateTime.Now.AddSeconds(30);
                             while (DateTime.Now < until && !users.Items.Cast<ListViewItem>().Any(i => i.Text == "formuser"))
                             {
+                                context.RunPosted();
                                 Application.DoEvents();
                                 Thread.Sleep(20);
                             }
@@ -67,6 +86,7 @@ namespace Galranex.Tests
             }
             finally
             {
+                WindowsFormsSynchronizationContext.AutoInstall = true;
                 XmlServerSettings.SettingsFileName = oldFileName;
             }
         }
