@@ -49,12 +49,12 @@ namespace Galranex.MailServer.DMARC
             {
                 Directory.CreateDirectory(dmarcPath);
             }
-            reportsPath = dmarcPath + "\\Reports\\";
+            reportsPath = dmarcPath + "/Reports/";
             if (!Directory.Exists(reportsPath))
             {
                 Directory.CreateDirectory(reportsPath);
             }
-            sentReportsPath = dmarcPath + "\\SentReports\\";
+            sentReportsPath = dmarcPath + "/SentReports/";
             if (!Directory.Exists(sentReportsPath))
             {
                 Directory.CreateDirectory(sentReportsPath);
@@ -125,7 +125,7 @@ namespace Galranex.MailServer.DMARC
             {
                 Directory.CreateDirectory(dmarcPath);
             }
-            dmarcPath += "\\Reports\\";
+            dmarcPath += "/Reports/";
             if (!Directory.Exists(dmarcPath))
             {
                 Directory.CreateDirectory(dmarcPath);
@@ -406,7 +406,7 @@ namespace Galranex.MailServer.DMARC
 
         public int SendReports(bool testing = false)
         {
-            string path = settings.DMARCPath + "\\Reports\\";
+            string path = settings.DMARCPath + "/Reports/";
             string[] files = Directory.GetFiles(path);
             int count = 0;
             for (int i = 0; i < files.Length; i++)

@@ -37,7 +37,7 @@ namespace Galranex.MailServer.Data
 		{
 			Clear();
 
-			string fileName = folderName + @"\AccessRights.xml";
+			string fileName = Path.Combine(folderName, "AccessRights.xml");
 
 			if (File.Exists(fileName))
 			{
@@ -89,7 +89,7 @@ namespace Galranex.MailServer.Data
 
 		public void Save()
 		{
-			string fileName = folderName + @"\AccessRights.xml";
+			string fileName = Path.Combine(folderName, "AccessRights.xml");
 
 			if (CountUsersWithAnyRights() == 0)
 			{

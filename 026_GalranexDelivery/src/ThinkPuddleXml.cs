@@ -101,7 +101,7 @@ namespace Galranex.Delivery
 
 		private static string MakeXmlFileName(string pgmPath)
 		{
-			string myPath = pgmPath + @"\_Bounces\";
+			string myPath = Path.Combine(pgmPath, "_Bounces") + "/";
 			if (!Directory.Exists(myPath)) Directory.CreateDirectory(myPath);
 			return myPath + DateTime.Now.ToString("yyMMdd") + ".xml";
 		}
