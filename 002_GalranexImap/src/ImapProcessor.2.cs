@@ -395,7 +395,7 @@ namespace Galranex.Imap
                 return;
             }
             int uid = Mailboxes.PutToMailbox(ServerSettings.ConnectionString, folder, StringUtils.GenerateUid(), internalDate, literalData, flags.Contains("\\seen"));
-            using (IDbConnection conn = OpenConnection())
+            using (IDbConnection conn = DbRecords.Open(ServerSettings.ConnectionString))
             {
                 var uids = new List<int>() { uid };
                 if (flags.Contains("\\answered")) Mailboxes.SetAnyFlag(conn, "Answered", folder, uids, true);
@@ -417,13 +417,6 @@ namespace Galranex.Imap
         #endregion
 
         #region Message commands
-        private IDbConnection OpenConnection()
-        {
-            IDbConnection conn = DbUtils.CreateConnection(ServerSettings.ConnectionString);
-            conn.Open();
-            return conn;
-        }
-
         /// <summary>
         /// Indexes (into imapItems) of the messages a sequence set names, by message sequence numbers or UIDs.
         /// </summary>
@@ -466,12 +459,6 @@ namespace Galranex.Imap
             return string.Join(" ", flags);
         }
 
-        private static string FormatInternalDate(DateTime date)
-        {
-            TimeSpan offset = TimeZoneInfo.Local.GetUtcOffset(date);
-            return date.ToString("dd-MMM-yyyy HH:mm:ss ", CultureInfo.InvariantCulture) + (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString("hhmm");
-        }
-
         private void DoFetch(string tag, bool isUid, string arguments)
         {
             string sequence = "", messageDataNames = "";
@@ -493,7 +480,7 @@ namespace Galranex.Imap
                 setSeen |= name.StartsWith("BODY[") || name == "RFC822" || name == "RFC822.TEXT";
             if (setSeen && !readOnly && !item.Seen)
             {
-                using (IDbConnection conn = OpenConnection())
+                using (IDbConnection conn = DbRecords.Open(ServerSettings.ConnectionString))
                     Mailboxes.SetAnyFlag(conn, "Seen", CurrentPhysicalFolder, new List<int>() { item.RecNo }, true);
                 item.Seen = true;
                 if (!dataItems.Contains("FLAGS"))
@@ -506,7 +493,7 @@ namespace Galranex.Imap
                 {
                     case "UID": parts.Add("UID " + item.RecNo); continue;
                     case "FLAGS": parts.Add("FLAGS (" + GetFlagsString(item) + ")"); continue;
-                    case "INTERNALDATE": parts.Add("INTERNALDATE \"" + FormatInternalDate(item.Received) + "\""); continue;
+                    case "INTERNALDATE": parts.Add("INTERNALDATE \"" + MimeUtils.DateTimeToImapDateTime(item.Received) + "\""); continue;
                     case "RFC822.SIZE": parts.Add("RFC822.SIZE " + item.Size); continue;
                 }
                 if (text == null)
@@ -697,7 +684,7 @@ namespace Galranex.Imap
             var uids = new List<int>();
             foreach (int index in indexes)
                 uids.Add(imapItems[index].RecNo);
-            using (IDbConnection conn = OpenConnection())
+            using (IDbConnection conn = DbRecords.Open(ServerSettings.ConnectionString))
             {
                 foreach (KeyValuePair<string, FlagState> state in states)
                 {
@@ -783,7 +770,7 @@ namespace Galranex.Imap
         {
             var uidls = new List<string>();
             var uids = new List<int>();
-            using (IDbConnection conn = OpenConnection())
+            using (IDbConnection conn = DbRecords.Open(ServerSettings.ConnectionString))
                 Mailboxes.GetDeletedMessages(conn, CurrentPhysicalFolder, uidls, uids);
             if (uidSequence != null)
             {
@@ -885,20 +872,20 @@ namespace Galranex.Imap
                     case "before":
                     case "sentbefore":
                     case "savedbefore":
-                        condition = "Received<" + FormatSqlDate(ParseSearchDate(value));
+                        condition = "Received<" + FormatSqlDate(MimeUtils.ImapSearchDateToDateTime(value));
                         break;
                     case "on":
                     case "senton":
                     case "savedon":
                         {
-                            DateTime date = ParseSearchDate(value);
+                            DateTime date = MimeUtils.ImapSearchDateToDateTime(value);
                             condition = "(Received>=" + FormatSqlDate(date) + " AND Received<" + FormatSqlDate(date.AddDays(1)) + ")";
                             break;
                         }
                     case "since":
                     case "sentsince":
                     case "savedsince":
-                        condition = "Received>=" + FormatSqlDate(ParseSearchDate(value));
+                        condition = "Received>=" + FormatSqlDate(MimeUtils.ImapSearchDateToDateTime(value));
                         break;
                     case "uid":
                         condition = maxUid == 0 ? "1=0" : "(" + SequenceParser.SequenceToSql(NormalizeSequence(value, maxUid), maxUid, null) + ")";
@@ -913,7 +900,7 @@ namespace Galranex.Imap
                 negate = false;
             }
             List<int> found;
-            using (IDbConnection conn = OpenConnection())
+            using (IDbConnection conn = DbRecords.Open(ServerSettings.ConnectionString))
                 found = Mailboxes.GetSearchResults(conn, conditions.Count > 0 ? string.Join(" AND ", conditions) : "1=1", CurrentPhysicalFolder);
             if (textFilters.Count > 0)
             {
@@ -940,11 +927,6 @@ namespace Galranex.Imap
             SendLine("* SEARCH" + (results.Count > 0 ? " " + string.Join(" ", results) : ""));
             FlushNotifications();
             SendLine(tag + " OK SEARCH completed");
-        }
-
-        private static DateTime ParseSearchDate(string value)
-        {
-            return DateTime.ParseExact(value, new string[] { "d-MMM-yyyy", "dd-MMM-yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
         }
         #endregion
     }

@@ -9,10 +9,6 @@ namespace Galranex.Web
     /// </summary>
     public class FolderOutline : List<string>
     {
-        public FolderOutline()
-        {
-        }
-
         public FolderOutline(string userRoot)
         {
             if (Directory.Exists(userRoot))

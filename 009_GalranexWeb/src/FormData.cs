@@ -11,10 +11,6 @@ namespace Galranex.Web
     {
         public List<FormDataItem> AllValues { get; set; } = new List<FormDataItem>();
 
-        public FormData()
-        {
-        }
-
         public FormData(byte[] data, string boundary)
         {
             byte[] delimiter = Encoding.ASCII.GetBytes("--" + boundary);
@@ -71,8 +67,9 @@ namespace Galranex.Web
                     item.ContentType = value;
                 else if (string.Compare(name, "Content-Disposition", true) == 0)
                 {
-                    item.Name = GetAttribute(value, "name");
-                    item.FileName = GetAttribute(value, "filename");
+                    var attributes = new HeaderItem() { Name = name, Data = value }.Attributes;
+                    item.Name = attributes["name"] ?? "";
+                    item.FileName = attributes["filename"] ?? "";
                 }
             }
             int contentStart = headersEnd + 4;
@@ -82,17 +79,6 @@ namespace Galranex.Web
             item.Content = new byte[Math.Max(0, contentEnd - contentStart)];
             Array.Copy(data, contentStart, item.Content, 0, item.Content.Length);
             AllValues.Add(item);
-        }
-
-        private static string GetAttribute(string header, string attribute)
-        {
-            foreach (string part in header.Split(';'))
-            {
-                int eq = part.IndexOf('=');
-                if (eq > 0 && string.Compare(part.Substring(0, eq).Trim(), attribute, true) == 0)
-                    return part.Substring(eq + 1).Trim().Trim('"');
-            }
-            return "";
         }
 
         private static int IndexOf(byte[] data, byte[] pattern, int start)

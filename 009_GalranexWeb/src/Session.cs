@@ -15,7 +15,6 @@ namespace Galranex.Web
 
         public string SessionId { get; set; } = "";
         public string UserName { get; set; } = "";
-        public bool IsAdmin { get; set; }
         public UserRecord UserRecord { get; set; }
         public DateTime Expires { get; set; } = DateTime.Now;
 

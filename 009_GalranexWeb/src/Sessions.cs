@@ -15,11 +15,7 @@ namespace Galranex.Web
         private readonly Dictionary<string, Session> items = new Dictionary<string, Session>();
         private readonly object theLock = new object();
         private readonly IServerSettings serverSettings;
-        private readonly int sessionLength = 30;
-
-        public Sessions()
-        {
-        }
+        private readonly int sessionLength;
 
         public Sessions(IServerSettings serverSettings, int sessionLength)
         {
@@ -39,11 +35,6 @@ namespace Galranex.Web
             }
         }
 
-        public int Count
-        {
-            get { lock (theLock) return items.Count; }
-        }
-
         public List<Session> AllValues
         {
             get { lock (theLock) return new List<Session>(items.Values); }
@@ -55,7 +46,7 @@ namespace Galranex.Web
         /// </summary>
         public Session RegisterSession(string userNameOrToken, bool byToken, bool isAdmin)
         {
-            var session = new Session() { SessionId = Guid.NewGuid().ToString("N"), UserName = userNameOrToken, IsAdmin = isAdmin };
+            var session = new Session() { SessionId = Guid.NewGuid().ToString("N"), UserName = userNameOrToken };
             if (!isAdmin)
             {
                 UserRecord userRecord;

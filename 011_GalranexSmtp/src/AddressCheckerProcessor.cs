@@ -59,7 +59,10 @@ namespace Galranex.Smtp {
 				port = Convert.ToInt32(hostAndPort.Substring(i + 1));
 			}
 			TcpClient client = new TcpClient(new IPEndPoint(outgoing, 0));
-			if (!client.ConnectAsync(host, port).Wait(timeoutSec * 1000)) {
+			bool connected;
+			try { connected = client.ConnectAsync(host, port).Wait(timeoutSec * 1000); }
+			catch { client.Close(); throw; }
+			if (!connected) {
 				client.Close();
 				throw new Exception($"Timeout connecting to {host}:{port}");
 			}

@@ -175,7 +175,7 @@ namespace Galranex.Smtp
 				addrVerificationRec = MailServer.Data.AddrVerificationRec.GetRecord(ServerSettings.ConnectionString);
 				greylistingSettings = MailServer.Data.Greylisting.GetSettings(ServerSettings.ConnectionString);
 
-				allensFilters = Directory.Exists(ServerSettings.ProgramPath + "\\~Filters\\");
+				allensFilters = Directory.Exists(Path.Combine(ServerSettings.ProgramPath, "~Filters"));
 
 				LoadPluginEventHandlers();
 

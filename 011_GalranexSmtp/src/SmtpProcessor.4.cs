@@ -108,7 +108,7 @@ namespace Galranex.Smtp {
 		// Each file in ~Filters holds a sequence of recipients (one a line) that is refused
 		bool PassedAllensFilters(DsnRecipientList recipients) {
 			List<string> addresses = recipients.GetAddresses().ToList();
-			foreach (string file in Directory.GetFiles(ServerSettings.ProgramPath + "\\~Filters\\")) {
+			foreach (string file in Directory.GetFiles(Path.Combine(ServerSettings.ProgramPath, "~Filters"))) {
 				List<string> seq = File.ReadAllLines(file).Select(s => s.Trim()).Where(s => s != "").ToList();
 				if (seq.Count > 0 && seq.Count == addresses.Count &&
 					seq.Zip(addresses, (a, b) => String.Compare(a, b, true) == 0).All(x => x)) {
@@ -160,14 +160,6 @@ namespace Galranex.Smtp {
 			string s = data.ToString();
 			int i = s.IndexOf("\r\n\r\n");
 			return i > -1 ? s.Substring(0, i + 2) : s;
-		}
-
-		string GetHeaderField(string data, string name) {
-			List<string> headers = new List<string>();
-			List<string> body = new List<string>();
-			SplitMessage(data, ref headers, ref body);
-			string h = headers.FirstOrDefault(x => x.ToLower().StartsWith(name.ToLower() + ":"));
-			return h == null ? "" : h.Substring(name.Length + 1).Trim();
 		}
 
 		#endregion
@@ -479,7 +471,7 @@ namespace Galranex.Smtp {
 
 		#region DATA pipeline
 
-		bool TextFiltersMatch(string data, string filters, bool caseSensitive, bool scanBodies, string subject) {
+		bool TextFiltersMatch(string data, string filters, bool caseSensitive, bool scanBodies) {
 			string text = scanBodies ? data : GetHeadersAsString(new StringBuilder(data));
 			StringComparison cmp = caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
 			foreach (string line in (filters ?? "").Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)) {
@@ -499,13 +491,13 @@ namespace Galranex.Smtp {
 					StatsManager.IncrementTextFilters(ServerSettings.ConnectionString);
 					return MakeResult(FilterResult.Rejected, "550 Messages with blank subject lines are not accepted");
 				}
-				if (TextFiltersMatch(data, textFilters.Data, textFilters.CaseSensitive, textFilters.ScanMessageBodies, subject)) {
+				if (TextFiltersMatch(data, textFilters.Data, textFilters.CaseSensitive, textFilters.ScanMessageBodies)) {
 					StatsManager.IncrementTextFilters(ServerSettings.ConnectionString);
 					return MakeResult(FilterResult.Rejected, "550 Message has been rejected by text filters");
 				}
 			}
 			foreach (UserRecord ur in LocalRecipientRecords()) {
-				if (!ur.TextFiltersDisabled && TextFiltersMatch(data, ur.TextFilters, ur.TextFiltersCaseSensitive, ur.TextFiltersScanBodies, subject)) {
+				if (!ur.TextFiltersDisabled && TextFiltersMatch(data, ur.TextFilters, ur.TextFiltersCaseSensitive, ur.TextFiltersScanBodies)) {
 					StatsManager.IncrementTextFilters(ServerSettings.ConnectionString);
 					return MakeResult(FilterResult.Rejected, $"550 Message has been rejected by text filters of {ur.UserName}");
 				}

@@ -9,10 +9,6 @@ namespace Galranex.Internet
 
         public string Password { get; set; } = "";
 
-        public AuthInfo()
-        {
-        }
-
         public AuthInfo(string userName, string password)
         {
             UserName = userName;

@@ -13,10 +13,6 @@ namespace Galranex.Internet
 
         public int Ttl { get; set; }
 
-        public MXRecord()
-        {
-        }
-
         public MXRecord(int preference, string exchanger, int ttl)
         {
             Preference = preference;

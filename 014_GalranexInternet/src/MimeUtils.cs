@@ -332,7 +332,7 @@ namespace Galranex.Internet
             tz = tz.Replace(":", "");
             tz = tz.Substring(0, tz.Length - 2);
 
-            return res + " " + tz;
+            return res + " " + (ts < TimeSpan.Zero ? "" : "+") + tz;
         }
 
         /// <summary>

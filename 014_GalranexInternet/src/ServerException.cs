@@ -7,10 +7,6 @@ namespace Galranex.Internet
     /// </summary>
     public class ServerException : Exception
     {
-        public ServerException()
-        {
-        }
-
         public ServerException(string message) : base(message)
         {
         }
@@ -21,10 +17,6 @@ namespace Galranex.Internet
     /// </summary>
     public class FatalSmtpException : Exception
     {
-        public FatalSmtpException()
-        {
-        }
-
         public FatalSmtpException(string message) : base(message)
         {
         }

@@ -104,7 +104,7 @@ namespace DataRestore
                 serverConnection.Open();
                 try
                 {
-                    string source = folderName + @"\MailServerData.bak";
+                    string source = folderName + "/MailServerData.bak";
                     string query = "RESTORE DATABASE MailServerData FROM DISK=@source";
                     var command = new SqlCommand(query, serverConnection);
                     command.Parameters.AddWithValue("@source", source);

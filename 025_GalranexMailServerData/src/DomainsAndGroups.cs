@@ -600,7 +600,7 @@ namespace Galranex.MailServer.Data
 
 					// Create a user directory for the domain group
 					{
-						string folderName = usersRoot + "\\" + domainGroup + "\\";
+						string folderName = usersRoot + "/" + domainGroup + "/";
 					
 						if( !Directory.Exists( folderName ) )
 							IOUtils.CreateDirectory( folderName );

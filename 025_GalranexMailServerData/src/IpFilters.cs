@@ -7,45 +7,18 @@ using Galranex.MailServer.Db;
 
 namespace Galranex.MailServer.Data
 {
-	// One list of the IpFilters table ("allowedonly", "trusted" or "banned"): addresses and CIDR ranges.
-	// The list is kept in memory and read again when it is over a minute old, so entries added meanwhile
-	// (admin program, log viewer) take effect in the running service.
+	// One list of the IpFilters table ("allowedonly", "trusted" or "banned"): addresses and CIDR ranges,
+	// read when constructed (the admin program says changes require a server restart).
 	public class IpFilters : IDisposable
 	{
-		private static readonly TimeSpan ReloadInterval = TimeSpan.FromMinutes(1);
-
-		private readonly string connString;
-		private readonly string filterType;
 		private List<CIDRRec> list;
-		private DateTime loaded;
-		private bool disposed;
 
 		public IpFilters(string connString, string filterType)
 		{
-			this.connString = connString;
-			this.filterType = filterType;
-			list = Load();
-			loaded = DateTime.Now;
+			list = Load(connString, filterType);
 		}
 
-		private List<CIDRRec> CurrentList()
-		{
-			if (!disposed && DateTime.Now - loaded > ReloadInterval)
-			{
-				loaded = DateTime.Now;
-				try
-				{
-					list = Load();
-				}
-				catch
-				{
-					// keep the list read before; the next round tries again
-				}
-			}
-			return list;
-		}
-
-		private List<CIDRRec> Load()
+		private static List<CIDRRec> Load(string connString, string filterType)
 		{
 			List<CIDRRec> recs = new List<CIDRRec>();
 			using (IDbConnection conn = DbUtils.CreateConnection(connString))
@@ -93,7 +66,7 @@ namespace Galranex.MailServer.Data
 
 		public bool IsMatch(string ipAddress)
 		{
-			foreach (CIDRRec rec in CurrentList())
+			foreach (CIDRRec rec in list)
 			{
 				if (CIDRProcessor.InRange(rec.cidrStr, ipAddress))
 					return true;
@@ -126,7 +99,6 @@ namespace Galranex.MailServer.Data
 
 		public void Dispose()
 		{
-			disposed = true;
 			list = new List<CIDRRec>();
 		}
 	}

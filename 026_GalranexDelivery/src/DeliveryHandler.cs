@@ -762,7 +762,7 @@ namespace Galranex.Delivery
 
         private bool XMediaActive()
         {
-            return File.Exists(serverSettings.ProgramPath + "\\XMedia.x");
+            return File.Exists(Path.Combine(serverSettings.ProgramPath, "XMedia.x"));
         }
 
         private int GetSleepTime()

@@ -14,10 +14,6 @@ namespace Galranex.Delivery
 
         public int Count => Items.Count;
 
-        public DeliveryList()
-        {
-        }
-
         public DeliveryList(IEnumerable<string> addresses)
         {
             foreach (string address in addresses)

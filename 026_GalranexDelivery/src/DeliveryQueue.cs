@@ -57,35 +57,6 @@ namespace Galranex.Delivery
             return StringUtils.NormalizePath(GetOutboxPath(connString) + "/" + Path.GetFileName(fileName), true);
         }
 
-        private static IDbConnection Open(string connString)
-        {
-            IDbConnection conn = DbUtils.CreateConnection(connString);
-            conn.Open();
-            return conn;
-        }
-
-        private static int Execute(string connString, string sql, params object[] nameValues)
-        {
-            using (IDbConnection conn = Open(connString))
-            using (IDbCommand cmd = DbUtils.CreateCommand(sql, conn))
-            {
-                for (int i = 0; i < nameValues.Length; i += 2)
-                    DbUtils.AddParameter(cmd, (string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
-                return cmd.ExecuteNonQuery();
-            }
-        }
-
-        private static object Scalar(string connString, string sql, params object[] nameValues)
-        {
-            using (IDbConnection conn = Open(connString))
-            using (IDbCommand cmd = DbUtils.CreateCommand(sql, conn))
-            {
-                for (int i = 0; i < nameValues.Length; i += 2)
-                    DbUtils.AddParameter(cmd, (string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
-                return cmd.ExecuteScalar();
-            }
-        }
-
         private static string Str(IDataRecord r, string name)
         {
             object o = r[name];
@@ -205,7 +176,7 @@ namespace Galranex.Delivery
                 };
                 lock (theLock)
                 {
-                    using (IDbConnection conn = Open(connString))
+                    using (IDbConnection conn = DbRecords.Open(connString))
                         return InsertRow(conn, item, ret, envId);
                 }
             }
@@ -230,7 +201,7 @@ namespace Galranex.Delivery
         {
             lock (theLock)
             {
-                using (IDbConnection conn = Open(connString))
+                using (IDbConnection conn = DbRecords.Open(connString))
                     InsertRow(conn, item, "", "");
             }
         }
@@ -241,7 +212,7 @@ namespace Galranex.Delivery
 
         public static RelayItem GetRelayItemByRecNo(string connString, int recNo)
         {
-            using (IDbConnection conn = Open(connString))
+            using (IDbConnection conn = DbRecords.Open(connString))
             using (IDbCommand cmd = DbUtils.CreateCommand("SELECT " + ItemColumns + " FROM DeliveryQueue WHERE RecNo=@RecNo", conn))
             {
                 DbUtils.AddParameter(cmd, "@RecNo", recNo);
@@ -261,13 +232,13 @@ namespace Galranex.Delivery
 
         public static string GetRelayItemHistory(string connString, int recNo)
         {
-            object o = Scalar(connString, "SELECT History FROM DeliveryQueue WHERE RecNo=@RecNo", "@RecNo", recNo);
+            object o = DbRecords.Scalar(connString, "SELECT History FROM DeliveryQueue WHERE RecNo=@RecNo", "@RecNo", recNo);
             return o == null || o is DBNull ? "" : o.ToString();
         }
 
         public static string GetRelayItemContent(string connString, int recNo)
         {
-            using (IDbConnection conn = Open(connString))
+            using (IDbConnection conn = DbRecords.Open(connString))
             {
                 string fileName = GetFileName(conn, recNo);
                 return fileName == null ? "" : ReadFile(connString, fileName) ?? "";
@@ -294,7 +265,7 @@ namespace Galranex.Delivery
             table.Columns.Add("Attempts", typeof(int));
             table.Columns.Add("MailbagDomain", typeof(string));
             table.Columns.Add("AuthUser", typeof(string));
-            using (IDbConnection conn = Open(connString))
+            using (IDbConnection conn = DbRecords.Open(connString))
             using (IDbCommand cmd = DbUtils.CreateCommand("SELECT " + ItemColumns + " FROM DeliveryQueue WHERE Processed=0", conn))
             using (IDataReader r = cmd.ExecuteReader())
             {
@@ -313,7 +284,7 @@ namespace Galranex.Delivery
         public static List<DeliveryQueueItem> GetDeliveryQueueItems(string connString)
         {
             var items = new List<DeliveryQueueItem>();
-            using (IDbConnection conn = Open(connString))
+            using (IDbConnection conn = DbRecords.Open(connString))
             using (IDbCommand cmd = DbUtils.CreateCommand("SELECT " + ItemColumns + ", History FROM DeliveryQueue", conn))
             using (IDataReader r = cmd.ExecuteReader())
             {
@@ -348,7 +319,7 @@ namespace Galranex.Delivery
 
         public static int CountOutboxItems(string connString)
         {
-            return Convert.ToInt32(Scalar(connString, "SELECT Count(RecNo) FROM DeliveryQueue WHERE Processed=0"));
+            return Convert.ToInt32(DbRecords.Scalar(connString, "SELECT Count(RecNo) FROM DeliveryQueue WHERE Processed=0"));
         }
 
         /// <summary>
@@ -359,7 +330,7 @@ namespace Galranex.Delivery
             var recNos = new List<int>();
             string sql = "SELECT RecNo FROM DeliveryQueue WHERE Processed=0 AND ProcessingStarted IS NULL AND Suspended=0 AND NextAttemptTime<=@Now " +
                 "ORDER BY Priority DESC, NextAttemptTime";
-            using (IDbConnection conn = Open(connString))
+            using (IDbConnection conn = DbRecords.Open(connString))
             using (IDbCommand cmd = DbUtils.CreateCommand(sql, conn))
             {
                 DbUtils.AddParameter(cmd, "@Now", DateTime.Now);
@@ -378,22 +349,22 @@ namespace Galranex.Delivery
 
         public static void SetProcessingFlag(string connString, int recNo)
         {
-            Execute(connString, "UPDATE DeliveryQueue SET ProcessingStarted=@Now WHERE RecNo=@RecNo", "@Now", DateTime.Now, "@RecNo", recNo);
+            DbRecords.Execute(connString, "UPDATE DeliveryQueue SET ProcessingStarted=@Now WHERE RecNo=@RecNo", "@Now", DateTime.Now, "@RecNo", recNo);
         }
 
         public static void ResetProcessingFlag(string connString, int recNo)
         {
-            Execute(connString, "UPDATE DeliveryQueue SET ProcessingStarted=NULL WHERE RecNo=@RecNo", "@RecNo", recNo);
+            DbRecords.Execute(connString, "UPDATE DeliveryQueue SET ProcessingStarted=NULL WHERE RecNo=@RecNo", "@RecNo", recNo);
         }
 
         public static void ResetStuckDeliveryItem(string connString, int recNo)
         {
-            Execute(connString, "UPDATE DeliveryQueue SET ProcessingStarted=NULL WHERE RecNo=@RecNo", "@RecNo", recNo);
+            ResetProcessingFlag(connString, recNo);
         }
 
         public static void ClearProcessingFlags(string connString)
         {
-            Execute(connString, "UPDATE DeliveryQueue SET ProcessingStarted=NULL WHERE ProcessingStarted IS NOT NULL");
+            DbRecords.Execute(connString, "UPDATE DeliveryQueue SET ProcessingStarted=NULL WHERE ProcessingStarted IS NOT NULL");
         }
 
         /// <summary>
@@ -401,18 +372,18 @@ namespace Galranex.Delivery
         /// </summary>
         public static int ClanUpProcessingItems(string connString)
         {
-            return Execute(connString, "UPDATE DeliveryQueue SET ProcessingStarted=NULL WHERE ProcessingStarted IS NOT NULL AND ProcessingStarted<@Limit",
+            return DbRecords.Execute(connString, "UPDATE DeliveryQueue SET ProcessingStarted=NULL WHERE ProcessingStarted IS NOT NULL AND ProcessingStarted<@Limit",
                 "@Limit", DateTime.Now.AddHours(-1));
         }
 
         public static void SetProcessedFlag(string connString, int recNo)
         {
-            Execute(connString, "UPDATE DeliveryQueue SET Processed=1, ProcessingStarted=NULL WHERE RecNo=@RecNo", "@RecNo", recNo);
+            DbRecords.Execute(connString, "UPDATE DeliveryQueue SET Processed=1, ProcessingStarted=NULL WHERE RecNo=@RecNo", "@RecNo", recNo);
         }
 
         public static void TryLater(string connString, int recNo, int minutes, string history)
         {
-            Execute(connString, "UPDATE DeliveryQueue SET Attempts=Attempts+1, NextAttemptTime=@Next, History=@History, ProcessingStarted=NULL WHERE RecNo=@RecNo",
+            DbRecords.Execute(connString, "UPDATE DeliveryQueue SET Attempts=Attempts+1, NextAttemptTime=@Next, History=@History, ProcessingStarted=NULL WHERE RecNo=@RecNo",
                 "@Next", DateTime.Now.AddMinutes(minutes), "@History", history, "@RecNo", recNo);
         }
 
@@ -420,13 +391,13 @@ namespace Galranex.Delivery
         {
             int count = 0;
             foreach (int recNo in recNos)
-                count += Execute(connString, "UPDATE DeliveryQueue SET NextAttemptTime=@Next WHERE RecNo=@RecNo", "@Next", nextAttemptTime, "@RecNo", recNo);
+                count += DbRecords.Execute(connString, "UPDATE DeliveryQueue SET NextAttemptTime=@Next WHERE RecNo=@RecNo", "@Next", nextAttemptTime, "@RecNo", recNo);
             return count;
         }
 
         public static async Task<int> ChangeSuspendedAsync(string connString, string mailbagDomain, bool suspended)
         {
-            return await Task.Run(() => Execute(connString, "UPDATE DeliveryQueue SET Suspended=@Suspended WHERE MailbagDomain=@MailbagDomain",
+            return await Task.Run(() => DbRecords.Execute(connString, "UPDATE DeliveryQueue SET Suspended=@Suspended WHERE MailbagDomain=@MailbagDomain",
                 "@Suspended", suspended, "@MailbagDomain", mailbagDomain));
         }
 
@@ -438,7 +409,7 @@ namespace Galranex.Delivery
         {
             lock (theLock)
             {
-                using (IDbConnection conn = Open(connString))
+                using (IDbConnection conn = DbRecords.Open(connString))
                 {
                     string fileName = GetFileName(conn, recNo);
                     using (IDbCommand cmd = DbUtils.CreateCommand("DELETE FROM DeliveryQueue WHERE RecNo=@RecNo", conn))
@@ -457,7 +428,7 @@ namespace Galranex.Delivery
             int count = 0;
             foreach (int recNo in recNos)
             {
-                if (Scalar(connString, "SELECT RecNo FROM DeliveryQueue WHERE RecNo=@RecNo", "@RecNo", recNo) != null)
+                if (DbRecords.Scalar(connString, "SELECT RecNo FROM DeliveryQueue WHERE RecNo=@RecNo", "@RecNo", recNo) != null)
                 {
                     WipeDeliveryItem(connString, recNo);
                     count++;
@@ -472,7 +443,7 @@ namespace Galranex.Delivery
         public static void ResetOutbox(string connString)
         {
             var processed = new List<int>();
-            using (IDbConnection conn = Open(connString))
+            using (IDbConnection conn = DbRecords.Open(connString))
             using (IDbCommand cmd = DbUtils.CreateCommand("SELECT RecNo FROM DeliveryQueue WHERE Processed<>0", conn))
             using (IDataReader r = cmd.ExecuteReader())
             {
@@ -494,7 +465,7 @@ namespace Galranex.Delivery
             {
                 var known = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 var missing = new List<int>();
-                using (IDbConnection conn = Open(connString))
+                using (IDbConnection conn = DbRecords.Open(connString))
                 {
                     using (IDbCommand cmd = DbUtils.CreateCommand("SELECT RecNo, FileName FROM DeliveryQueue", conn))
                     using (IDataReader r = cmd.ExecuteReader())

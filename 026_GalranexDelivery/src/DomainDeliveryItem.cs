@@ -12,10 +12,6 @@ namespace Galranex.Delivery
 
         public DsnRecipientList Recipients { get; set; } = new DsnRecipientList();
 
-        public DomainDeliveryItem()
-        {
-        }
-
         public DomainDeliveryItem(string domain)
         {
             Domain = domain;

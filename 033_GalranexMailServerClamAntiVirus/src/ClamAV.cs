@@ -33,7 +33,7 @@ namespace Galranex.MailServer.ClamAntiVirus
             return filePath;
         }
 
-        private static bool ServiceIsRunning()
+        public static bool ServiceIsRunning()
         {
             var client = new TcpClient();
             try

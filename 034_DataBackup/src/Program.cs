@@ -104,7 +104,7 @@ namespace DataBackup
         try
         {
           // sql backup
-          string backupDbFilePath = folderName + @"\MailServerData.bak";
+          string backupDbFilePath = folderName + "/MailServerData.bak";
 
           if (File.Exists(backupDbFilePath))
             File.Delete(backupDbFilePath);

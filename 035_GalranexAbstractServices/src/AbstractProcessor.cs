@@ -410,10 +410,6 @@ namespace Galranex.AbstractServices
             return true;
         }
 
-        public override int Peek() { return Fill() ? chars[pos] : -1; }
-
-        public override int Read() { return Fill() ? chars[pos++] : -1; }
-
         public override int Read(char[] buffer, int index, int count)
         {
             if (!Fill()) return 0;
@@ -460,31 +456,6 @@ namespace Galranex.AbstractServices
                 string line = TakeLine(sb);
                 if (line != null) return line;
             }
-        }
-
-        public override async Task<int> ReadAsync(char[] buffer, int index, int count)
-        {
-            if (!await FillAsync().ConfigureAwait(false)) return 0;
-            int n = Math.Min(count, len - pos);
-            Array.Copy(chars, pos, buffer, index, n);
-            pos += n;
-            return n;
-        }
-
-        public override string ReadToEnd()
-        {
-            var sb = new StringBuilder();
-            while (Fill())
-            {
-                sb.Append(chars, pos, len - pos);
-                pos = len;
-            }
-            return sb.ToString();
-        }
-
-        public override Task<string> ReadToEndAsync()
-        {
-            return Task.Run(() => ReadToEnd());
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Drawing;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Data.Sqlite;
@@ -266,24 +265,8 @@ namespace MailServerUi
 			return serverSettings.DbType.Equals("sql");
 		}
 
-		// ClamAV runs as a service when its daemon (clamd) answers on its port, as Galranex.MailServer.ClamAntiVirus.ClamAV checks
-		private bool ServiceIsRunning()
-		{
-			TcpClient client = new TcpClient();
-			try
-			{
-				client.Connect("localhost", 3310);
-				return true;
-			}
-			catch
-			{
-				return false;
-			}
-			finally
-			{
-				client.Close();
-			}
-		}
+		// ClamAV runs as a service when its daemon (clamd) answers on its port
+		private bool ServiceIsRunning() => Galranex.MailServer.ClamAntiVirus.ClamAV.ServiceIsRunning();
 
 		private DbConnection NewConnection()
 		{

@@ -256,7 +256,7 @@ namespace MailServerUi
 			}
 		}
 
-		#region Keys: PKCS#1 PEM private keys, SubjectPublicKeyInfo public keys (DER written and read here)
+		#region Keys: PKCS#1 PEM private keys, SubjectPublicKeyInfo public keys (DER written here, read by DKIMUtils)
 
 		// A new RSA key as a PKCS#1 PEM private key ("BEGIN RSA PRIVATE KEY")
 		internal static string GenerateKey(int bits)
@@ -298,59 +298,10 @@ namespace MailServerUi
 		// Base64 SubjectPublicKeyInfo of the public half of a private key (PKCS#1 or PKCS#8, PEM or bare base64, or .NET XML)
 		internal static string PublicKeyBase64(string privateKey)
 		{
-			byte[] modulus, exponent;
-			if (privateKey.TrimStart().StartsWith("<"))
-			{
-				using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
-				{
-					rsa.PersistKeyInCsp = false;
-					rsa.FromXmlString(privateKey);
-					RSAParameters p = rsa.ExportParameters(false);
-					modulus = p.Modulus;
-					exponent = p.Exponent;
-				}
-			}
-			else
-			{
-				byte[] der = Convert.FromBase64String(Regex.Replace(Regex.Replace(privateKey, "-----[^-]+-----", ""), @"\s+", ""));
-				int pos = 0;
-				byte[] seq = ReadDer(der, ref pos, 0x30);
-				pos = 0;
-				ReadDer(seq, ref pos, 0x02);
-				if (seq[pos] == 0x30)
-				{
-					// PKCS#8: AlgorithmIdentifier, then the PKCS#1 key in an OCTET STRING
-					ReadDer(seq, ref pos, 0x30);
-					byte[] inner = ReadDer(seq, ref pos, 0x04);
-					pos = 0;
-					seq = ReadDer(inner, ref pos, 0x30);
-					pos = 0;
-					ReadDer(seq, ref pos, 0x02);
-				}
-				modulus = ReadDer(seq, ref pos, 0x02);
-				exponent = ReadDer(seq, ref pos, 0x02);
-			}
-			byte[] rsaPublicKey = Der(0x30, DerInt(modulus), DerInt(exponent));
+			RSAParameters key = Galranex.MailServer.DKIM.DKIMUtils.ReadPrivateKey(privateKey);
+			byte[] rsaPublicKey = Der(0x30, DerInt(key.Modulus), DerInt(key.Exponent));
 			byte[] algorithm = Der(0x30, new byte[] { 0x06, 0x09, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x01 }, new byte[] { 0x05, 0x00 });
 			return Convert.ToBase64String(Der(0x30, algorithm, Der(0x03, new byte[] { 0 }, rsaPublicKey)));
-		}
-
-		private static byte[] ReadDer(byte[] data, ref int pos, byte expectedTag)
-		{
-			if (pos >= data.Length || data[pos] != expectedTag) throw new CryptographicException("Unexpected key format");
-			pos++;
-			int len = data[pos++];
-			if ((len & 0x80) != 0)
-			{
-				int n = len & 0x7f;
-				len = 0;
-				for (int i = 0; i < n; i++) len = (len << 8) | data[pos++];
-			}
-			if (pos + len > data.Length) throw new CryptographicException("Truncated key");
-			byte[] value = new byte[len];
-			Array.Copy(data, pos, value, 0, len);
-			pos += len;
-			return value;
 		}
 
 		private static byte[] Der(byte tag, params byte[][] parts)

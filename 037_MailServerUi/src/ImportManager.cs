@@ -310,7 +310,7 @@ namespace MailServerUi
                                                 fileName = StringUtils.GenerateUid();
 
                                             string fullName = Path.Combine(importFolderName, fileName + ".eml");
-                                            if (!File.Exists(fullFolderName + "\\" + fileName + ".eml"))
+                                            if (!File.Exists(fullFolderName + fileName + ".eml"))
                                             {
                                                 try
                                                 {

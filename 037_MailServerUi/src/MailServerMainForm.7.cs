@@ -33,14 +33,7 @@ namespace MailServerUi
         }
 
         /// <summary>Copies the folder src with its files and subfolders into dst.</summary>
-        private void go(string src, string dst)
-        {
-            Directory.CreateDirectory(dst);
-            foreach (string file in Directory.GetFiles(src))
-                File.Copy(file, Path.Combine(dst, Path.GetFileName(file)), true);
-            foreach (string dir in Directory.GetDirectories(src))
-                go(dir, Path.Combine(dst, Path.GetFileName(dir)));
-        }
+        private void go(string src, string dst) => Galranex.MailServer.Utils.IOUtils.CopyDirectory(src, dst);
 
         private void DrawBlankGraph(Chart chart)
         {

@@ -20,12 +20,6 @@ namespace Galranex.MailServer.Webhooks
 
         public WebhookList()
         {
-            LoadFromFile();
-        }
-
-        public void LoadFromFile()
-        {
-            Clear();
             if (!File.Exists(FileName)) return;
             var doc = new XmlDocument();
             doc.XmlResolver = null;

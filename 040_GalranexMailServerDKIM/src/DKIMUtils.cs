@@ -170,7 +170,7 @@ namespace Galranex.MailServer.DKIM
             return Convert.FromBase64String(Regex.Replace(b64, @"\s+", ""));
         }
 
-        private static RSAParameters ReadPrivateKey(string key)
+        public static RSAParameters ReadPrivateKey(string key)
         {
             if (key.TrimStart().StartsWith("<"))
             {

@@ -8,6 +8,7 @@ using Galranex.MailServer.Data;
 using Galranex.MailServer.Settings;
 using MailServerUi;
 using Xunit;
+using static Galranex.Tests.UiTest;
 
 namespace Galranex.Tests
 {
@@ -17,17 +18,6 @@ namespace Galranex.Tests
     {
         private static object Field(object form, string name) =>
             typeof(AntiSpamForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-
-        private static void WaitFor(Func<bool> done)
-        {
-            DateTime until = DateTime.Now.AddSeconds(30);
-            while (!done() && DateTime.Now < until)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Assert.True(done());
-        }
 
         [Fact]
         public void BannedRangeAddedOnTheFormIsSavedToIpFilters()

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Galranex.MailServer.Data;
@@ -11,6 +9,7 @@ using Galranex.MailServer.Data.Records;
 using Galranex.MailServer.Settings;
 using MailServerUi;
 using Xunit;
+using static Galranex.Tests.UiTest;
 
 namespace Galranex.Tests
 {
@@ -19,77 +18,6 @@ namespace Galranex.Tests
     [Collection("XmlServerSettings")]
     public class DialogTests
     {
-        private static T Field<T>(object form, string name) =>
-            (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(form);
-
-        private static void Invoke(object form, string handler) =>
-            form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, EventArgs.Empty });
-
-        // Mono's WindowsFormsSynchronizationContext posts to a control of the first UI thread of the process (maybe a finished
-        // test's), so the forms' awaits resume through this queue instead, run by WaitFor; set after the form is created
-        private class QueueContext : SynchronizationContext
-        {
-            private readonly ConcurrentQueue<Tuple<SendOrPostCallback, object>> posted = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
-            public override void Post(SendOrPostCallback d, object state) => posted.Enqueue(Tuple.Create(d, state));
-            public void RunPosted()
-            {
-                while (posted.TryDequeue(out Tuple<SendOrPostCallback, object> item)) item.Item1(item.Item2);
-            }
-        }
-
-        private static void UseQueueContext() => SynchronizationContext.SetSynchronizationContext(new QueueContext());
-
-        private static void WaitFor(Func<bool> done)
-        {
-            DateTime until = DateTime.Now.AddSeconds(30);
-            while (!done() && DateTime.Now < until)
-            {
-                (SynchronizationContext.Current as QueueContext)?.RunPosted();
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Assert.True(done());
-        }
-
-        // A test install with Settings.xml pointing at it, and body run on an STA thread with a WinForms synchronization context
-        private static void WithServer(Action<TestServer> body)
-        {
-            TestServer server = TestDb.CreateServer();
-            string oldFileName = XmlServerSettings.SettingsFileName;
-            XmlServerSettings.SettingsFileName = server.Folder + "Settings.xml";
-            try
-            {
-                var settings = new XmlServerSettings(false);
-                settings.ConnectionString = server.ConnectionString;
-                settings.DbType = "sqlite";
-                settings.ProgramPath = server.Folder;
-                settings.UsersPath = server.Settings.UsersPath;
-                settings.SharedPath = server.Settings.SharedPath;
-                settings.LogPath = server.Settings.LogPath;
-                settings.Save();
-                Exception error = null;
-                var thread = new Thread(() =>
-                {
-                    try
-                    {
-                        body(server);
-                    }
-                    catch (Exception ex)
-                    {
-                        error = ex;
-                    }
-                });
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                thread.Join();
-                if (error != null) throw new Exception("Dialog test failed", error);
-            }
-            finally
-            {
-                XmlServerSettings.SettingsFileName = oldFileName;
-            }
-        }
-
         [Fact]
         public void EditDomainGroupFormSavesTheGroupAndReadsItBack()
         {
@@ -100,7 +28,7 @@ namespace Galranex.Tests
                 using (var form = new EditDomainGroupForm(recNo))
                 {
                     form.Show(); // Load reads the record
-                    UseQueueContext();
+                    SynchronizationContext.SetSynchronizationContext(new TestThreadContext());
                     Field<ComboBox>(form, "catchAllComboBox").Text = "catchme";
                     Field<TextBox>(form, "broadcastTextBox").Text = "everyone";
                     Field<NumericUpDown>(form, "quotaUpDown").Value = 50;
@@ -170,7 +98,7 @@ namespace Galranex.Tests
                 using (var form = new DeleteOldMessagesForm())
                 {
                     form.Show(); // Load lists the domain groups; the first entry is all of them
-                    UseQueueContext();
+                    SynchronizationContext.SetSynchronizationContext(new TestThreadContext());
                     Field<NumericUpDown>(form, "ageUpDown").Value = 30;
                     Invoke(form, "deleteButton_Click");
                     var status = Field<Label>(form, "statusLabel");

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Concurrent;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -8,6 +6,7 @@ using Galranex.MailServer.Data;
 using Galranex.MailServer.Settings;
 using MailServerUi;
 using Xunit;
+using static Galranex.Tests.UiTest;
 
 namespace Galranex.Tests
 {
@@ -16,77 +15,6 @@ namespace Galranex.Tests
     [Collection("XmlServerSettings")]
     public class ScreenTests
     {
-        private static T Field<T>(object form, string name) =>
-            (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(form);
-
-        private static void Invoke(object form, string handler) =>
-            form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, EventArgs.Empty });
-
-        // Runs the continuations of the screens' awaits on the test thread. Mono's WindowsFormsSynchronizationContext posts to a
-        // control of the first thread that used WinForms in the process, which is another (finished) test's thread here.
-        private class TestThreadContext : SynchronizationContext
-        {
-            private readonly ConcurrentQueue<Tuple<SendOrPostCallback, object>> posted = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
-
-            public override void Post(SendOrPostCallback d, object state) => posted.Enqueue(Tuple.Create(d, state));
-
-            public void RunPosted()
-            {
-                while (posted.TryDequeue(out Tuple<SendOrPostCallback, object> item))
-                    item.Item1(item.Item2);
-            }
-        }
-
-        private static void WaitFor(Func<bool> done)
-        {
-            DateTime until = DateTime.Now.AddSeconds(30);
-            while (!done() && DateTime.Now < until)
-            {
-                (SynchronizationContext.Current as TestThreadContext)?.RunPosted();
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Assert.True(done());
-        }
-
-        // A test install with Settings.xml pointing at it; body runs on an STA thread
-        private static void WithServer(Action<TestServer> body)
-        {
-            TestServer server = TestDb.CreateServer();
-            string oldFileName = XmlServerSettings.SettingsFileName;
-            XmlServerSettings.SettingsFileName = server.Folder + "Settings.xml";
-            try
-            {
-                var settings = new XmlServerSettings(false);
-                settings.ConnectionString = server.ConnectionString;
-                settings.DbType = "sqlite";
-                settings.ProgramPath = server.Folder;
-                settings.UsersPath = server.Settings.UsersPath;
-                settings.LogPath = server.Settings.LogPath;
-                settings.Save();
-                Exception error = null;
-                var thread = new Thread(() =>
-                {
-                    try
-                    {
-                        body(server);
-                    }
-                    catch (Exception ex)
-                    {
-                        error = ex;
-                    }
-                });
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                thread.Join();
-                if (error != null) throw new Exception("Screen test failed", error);
-            }
-            finally
-            {
-                XmlServerSettings.SettingsFileName = oldFileName;
-            }
-        }
-
         [Fact]
         public void EditUserFormSavesANewUserThatUsersFinds()
         {

@@ -150,42 +150,17 @@ namespace Galranex.ResolverService
         Galranex.ResolverService.GetTXTRecordsResponse GetTXTRecords(Galranex.ResolverService.GetTXTRecordsRequest request);
     }
 
-    public interface ResolverServiceSoapChannel : Galranex.ResolverService.ResolverServiceSoap, System.ServiceModel.IClientChannel
-    {
-    }
-
     public partial class ResolverServiceSoapClient : System.ServiceModel.ClientBase<Galranex.ResolverService.ResolverServiceSoap>, Galranex.ResolverService.ResolverServiceSoap
     {
         public enum EndpointConfiguration
         {
             ResolverServiceSoap,
-
-            ResolverServiceSoap12,
         }
 
         private ResolverServiceSoapSync syncChannel;
 
-        public ResolverServiceSoapClient()
-        {
-        }
-
         public ResolverServiceSoapClient(EndpointConfiguration endpointConfiguration) :
                 base(endpointConfiguration.ToString())
-        {
-        }
-
-        public ResolverServiceSoapClient(string endpointConfigurationName) :
-                base(endpointConfigurationName)
-        {
-        }
-
-        public ResolverServiceSoapClient(string endpointConfigurationName, string remoteAddress) :
-                base(endpointConfigurationName, remoteAddress)
-        {
-        }
-
-        public ResolverServiceSoapClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) :
-                base(binding, remoteAddress)
         {
         }
 
@@ -203,14 +178,6 @@ namespace Galranex.ResolverService
         System.Threading.Tasks.Task<Galranex.ResolverService.ResolveResponse> Galranex.ResolverService.ResolverServiceSoap.ResolveAsync(Galranex.ResolverService.ResolveRequest request)
         {
             return System.Threading.Tasks.Task.Run(() => SyncChannel.Resolve(request));
-        }
-
-        public System.Threading.Tasks.Task<Galranex.ResolverService.ResolveResponse> ResolveAsync(string domainName)
-        {
-            Galranex.ResolverService.ResolveRequest inValue = new Galranex.ResolverService.ResolveRequest();
-            inValue.Body = new Galranex.ResolverService.ResolveRequestBody();
-            inValue.Body.domainName = domainName;
-            return ((Galranex.ResolverService.ResolverServiceSoap)(this)).ResolveAsync(inValue);
         }
 
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
