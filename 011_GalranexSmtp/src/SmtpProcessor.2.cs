@@ -991,7 +991,7 @@ namespace Galranex.Smtp
 												WriteToLog("Mail will go to an account " + login);
 											}
 
-											if (login != null)
+											if (Users.GetUserRecord(ServerSettings.ConnectionString, login, domainGroup) != null)
 											{
 												bool execute = true;
 

@@ -135,12 +135,12 @@ namespace Galranex.Smtp {
 
             StringBuilder hs = new StringBuilder();
             foreach (string s1 in headers) {
-                if (s1 != "") hs.AppendLine(s1);
+                if (s1 != "") hs.Append(s1).Append("\r\n");
             }
 
-            hs.AppendLine();
+            hs.Append("\r\n");
             foreach (string s1 in bodyList) {
-                hs.AppendLine(s1);
+                hs.Append(s1).Append("\r\n");
             }
 
             return hs;

@@ -535,7 +535,7 @@ namespace Galranex.Smtp {
 					if (remove) {
 						MimeItem replacement = new MimeItem();
 						replacement.ContentType = "text/plain";
-						replacement.Text = removedText.Replace("##filename##", sub.FileName);
+						replacement.Text = removedText.Replace("{0}", sub.FileName);
 						item.SubItems[i] = replacement;
 					}
 				}
@@ -700,7 +700,7 @@ namespace Galranex.Smtp {
 				r = ApplySpamAssassin(ref data);
 				if (r.Result != FilterResult.Accepted) return r;
 				data = $"Authentication-Results: {localHost}; {spfResultForAuthResultHeader} {dkimResultForAuthResultHeader}" +
-					(dmarcResultForAuthResultHeader != "" ? "; " + dmarcResultForAuthResultHeader : "") + Environment.NewLine + data;
+					(dmarcResultForAuthResultHeader != "" ? "; " + dmarcResultForAuthResultHeader : "") + "\r\n" + data;
 			}
 			if (postProcess != null) {
 				ForceWriteToLog("Calling PostProcess (Plugins)");

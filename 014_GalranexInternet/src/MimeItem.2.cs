@@ -9,7 +9,7 @@ namespace Galranex.Internet
         /// </summary>
         public string GetMultipartContent()
         {
-            using (var sw = new StringWriter())
+            using (var sw = new StringWriter { NewLine = "\r\n" })
             {
                 string b = MimeUtils.UnquoteString(GetBoundary());
                 foreach (MimeItem item in SubItems)

@@ -345,7 +345,7 @@ namespace Galranex.Internet
         /// <param name="sw">TextWriter to save MIME item to.</param>
         public void Write(TextWriter sw)
         {
-
+            sw.NewLine = "\r\n";
             // Writing the headers of MIME item.
             headers.Write(sw);
             // Adding an empty line after headers.

@@ -144,11 +144,11 @@ namespace Galranex.MailServer.Data
 				{
 					int index = line.IndexOf(':');
 					string newSubject = line.Insert(index + 1, " ****SPAM**** (" + score + ") ");
-					stringBuilder.AppendLine(newSubject);
+					stringBuilder.Append(newSubject).Append("\r\n");
 					subjectReplaced = true;
 				}
 				else
-					stringBuilder.AppendLine(line);
+					stringBuilder.Append(line).Append("\r\n");
 			}
 			return stringBuilder.ToString();
 		}

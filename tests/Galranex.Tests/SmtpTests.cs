@@ -174,6 +174,38 @@ namespace Galranex.Tests
                 string stored = FindStored(install, "Local delivery test");
                 Assert.True(stored != null, "message not in the mailbox; log:\n" + string.Join("\n", log));
                 Assert.Contains("Received: from client.test ([127.0.0.1]) by mx.local.test", stored);
+                Assert.Equal(-1, stored.Replace("\r\n", "").IndexOf('\n'));
+
+                // A distribution list is expanded to its members, an unknown user is refused; the attachment filter removes an .exe
+                TestDb.CreateUser(install, "bob", "S3cret!pw");
+                DistribLists.InsertDistribList(install.ConnectionString, new DistribListRecord { ListName = "team", Members = "alice@local.test\r\nbob@local.test" });
+                new AttFilters { Disabled = false, Action = 1, Data = "exe" }.UpdateAsync(install.ConnectionString).Wait();
+                string attached = "From: <sender@remote.test>\r\nTo: <team@local.test>\r\nSubject: List test\r\nMIME-Version: 1.0\r\n" +
+                    "Content-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n--b1\r\nContent-Type: text/plain\r\n\r\nSee the tool.\r\n" +
+                    "--b1\r\nContent-Type: application/octet-stream; name=\"tool.exe\"\r\nContent-Transfer-Encoding: base64\r\n" +
+                    "Content-Disposition: attachment; filename=\"tool.exe\"\r\n\r\nTVqQAAMAAAAEAAAA\r\n--b1--\r\n";
+                using (var c = new Client(smtp.Port))
+                {
+                    Assert.StartsWith("250", c.Send("EHLO client.test"));
+                    Assert.StartsWith("250", c.Send("MAIL FROM:<sender@remote.test>"));
+                    Assert.StartsWith("550 User unknown", c.Send("RCPT TO:<nobody@local.test>"));
+                    Assert.StartsWith("250", c.Send("RCPT TO:<team@local.test>"));
+                    Assert.StartsWith("354", c.Send("DATA"));
+                    Assert.StartsWith("250", c.SendData(attached));
+                }
+                foreach (string user in new[] { "alice", "bob" })
+                {
+                    string inbox = install.Settings.UsersPath + "_Default/" + user + "/INBOX/";
+                    string listed = null;
+                    for (int i = 0; i < 50 && listed == null; i++)
+                    {
+                        Thread.Sleep(100);
+                        listed = Directory.GetFiles(inbox).Select(File.ReadAllText).FirstOrDefault(t => t.Contains("Subject: List test"));
+                    }
+                    Assert.True(listed != null, user + " has no copy of the list message");
+                    Assert.Contains("Attachment tool.exe has been removed by GalraNex Mail Server", listed);
+                    Assert.Equal(-1, listed.Replace("\r\n", "").IndexOf('\n'));
+                }
             }
             finally
             {
