@@ -406,7 +406,7 @@ namespace Galranex.Internet
             }
             else
             {
-                sw.WriteLine(Text);
+                sw.WriteLine(Text.Replace("\r\n", "\n").Replace("\n", "\r\n"));
             }
         }
 

@@ -17,11 +17,11 @@ namespace Galranex.Internet
                 string s_tmp = ss;
                 while (s_tmp.Length > pos)
                 {
-                    sb.AppendLine(s_tmp.Substring(0, pos) + "=");
+                    sb.Append(s_tmp.Substring(0, pos) + "=\r\n");
                     s_tmp = s_tmp.Substring(pos);
                 }
 
-                sb.AppendLine(s_tmp);
+                sb.Append(s_tmp + "\r\n");
             }
 
             return sb.ToString();

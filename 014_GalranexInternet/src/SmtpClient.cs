@@ -229,7 +229,7 @@ namespace Galranex.Internet
 
             Command("DATA", 354);
             var sb = new StringBuilder(data.Length + 256);
-            string[] lines = data.Split(new[] { "\r\n" }, StringSplitOptions.None);
+            string[] lines = data.Replace("\r\n", "\n").Split('\n');
             int count = lines.Length;
             if (count > 0 && lines[count - 1] == "") count--;
             for (int i = 0; i < count; i++)

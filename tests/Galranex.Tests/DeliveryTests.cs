@@ -104,9 +104,13 @@ namespace Galranex.Tests
                     else if (line == "DATA")
                     {
                         writer.WriteLine("354 Go ahead");
-                        var sb = new StringBuilder();
-                        while ((line = reader.ReadLine()) != null && line != ".")
-                            sb.Append(line.StartsWith(".") ? line.Substring(1) : line).Append("\r\n");
+                        // the data as sent, up to CRLF.CRLF; only CRLF ends a line
+                        var sb = new StringBuilder("\r\n");
+                        int c;
+                        while ((sb.Length < 5 || sb.ToString(sb.Length - 5, 5) != "\r\n.\r\n") && (c = reader.Read()) >= 0)
+                            sb.Append((char)c);
+                        sb.Length -= 3;
+                        sb.Replace("\r\n.", "\r\n").Remove(0, 2);
                         if (refuse)
                             writer.WriteLine("554 Message rejected");
                         else
@@ -159,9 +163,9 @@ namespace Galranex.Tests
             return server;
         }
 
-        private static int Queue(TestServer server, string subject)
+        private static int Queue(TestServer server, string subject, string eol = "\r\n")
         {
-            string data = "From: sender@local.test\r\nTo: friend@remote.test\r\nSubject: " + subject + "\r\n\r\nHello there\r\n";
+            string data = ("From: sender@local.test\nTo: friend@remote.test\nSubject: " + subject + "\n\nHello there\n.leading dot line\n").Replace("\n", eol);
             var recipients = new DsnRecipientList() { new DsnRecipient("friend@remote.test") };
             return DeliveryQueue.Append(server.ConnectionString, server.Settings.ProgramPath, "sender@local.test", "", "remote.test", recipients, data,
                 subject, 3, "127.0.0.1", "sender", false, "", false, "", "", "");
@@ -187,7 +191,7 @@ namespace Galranex.Tests
             {
                 TestServer server = CreateServer(dns.Port);
                 var delivery = new DeliveryServer(server.Settings, server.Options, new TpOptions(), null, null, StaticObjects.Expires);
-                Assert.True(Queue(server, "Queued for remote") > 0);
+                Assert.True(Queue(server, "Queued for remote", "\n") > 0);
                 Assert.Equal(1, DeliveryQueue.CountOutboxItems(server.ConnectionString));
                 Assert.Single(Directory.GetFiles(server.Settings.OutboxPath));
                 delivery.Start();
@@ -195,7 +199,8 @@ namespace Galranex.Tests
                 {
                     Assert.True(WaitFor(() => smtp.Messages.Count == 1 && DeliveryQueue.CountOutboxItems(server.ConnectionString) == 0));
                     Assert.Contains("Subject: Queued for remote", smtp.Messages[0]);
-                    Assert.Contains("Hello there", smtp.Messages[0]);
+                    Assert.Contains("Hello there\r\n.leading dot line\r\n", smtp.Messages[0]);
+                    Assert.Equal(-1, smtp.Messages[0].Replace("\r\n", "").IndexOf('\n'));
                     Assert.Empty(Directory.GetFiles(server.Settings.OutboxPath));
                 }
                 finally
@@ -227,6 +232,7 @@ namespace Galranex.Tests
                     Assert.Contains("delivery-status", bounce);
                     Assert.Contains("554", bounce);
                     Assert.Contains("Subject: Will be refused", bounce);
+                    Assert.Equal(-1, bounce.Replace("\r\n", "").IndexOf('\n'));
                 }
                 finally
                 {
