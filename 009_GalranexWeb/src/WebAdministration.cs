@@ -49,5 +49,27 @@ namespace Galranex.Web
                 conn.Close();
             }
         }
+
+        /// <summary>Saves the administrator: a new record when RecNo is -1, else the record RecNo</summary>
+        public void SaveWebAdminRec(WebAdminRecord rec)
+        {
+            IDbConnection conn = DbUtils.CreateConnection(connString);
+            conn.Open();
+            try
+            {
+                IDbCommand cmd = DbUtils.CreateCommand(rec.RecNo == -1 ?
+                    "INSERT INTO WebAdmins (Login,Password,CanAdminister) VALUES (@Login,@Password,@CanAdminister)" :
+                    "UPDATE WebAdmins SET Login=@Login,Password=@Password,CanAdminister=@CanAdminister WHERE RecNo=@RecNo", conn);
+                DbUtils.AddParameter(cmd, "@Login", rec.Login);
+                DbUtils.AddParameter(cmd, "@Password", rec.Password);
+                DbUtils.AddParameter(cmd, "@CanAdminister", rec.CanAdminister ? 1 : 0);
+                DbUtils.AddParameter(cmd, "@RecNo", rec.RecNo);
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                conn.Close();
+            }
+        }
     }
 }

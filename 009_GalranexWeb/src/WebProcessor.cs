@@ -31,6 +31,7 @@ namespace Galranex.Web
     private readonly ImapServer ImapServer;
     private readonly ImapServer SecureImapServer;
     private readonly string userAgent;
+    private readonly System.ServiceProcess.ServiceController mailServiceController = new System.ServiceProcess.ServiceController("GalraNexMailServerNet");
     public WebProcessor(IServerSettings serverSettings, IServerOptions serverOptions, AbstractServer server, ImapServer imapServer, ImapServer secureImapServer, bool isSecure)
     {
       ServerSettings = serverSettings;
@@ -479,13 +480,22 @@ namespace Galranex.Web
     }
     private string GetServerStatus()
     {
-      return "Not implemented";
+      try
+      {
+        return mailServiceController.Status.ToString();
+      }
+      catch (Exception e)
+      {
+        return "Error: " + e.Message;
+      }
     }
     private void StartService()
     {
+      mailServiceController.Start();
     }
     private void StopService()
     {
+      mailServiceController.Stop();
     }
     private int GetMessageCount()
     {
@@ -1974,8 +1984,13 @@ namespace Galranex.Web
         }
         else
         {
-          string fileName = ServerSettings.WebPath + resource.Replace("/", "\\");
+          string fileName = ServerSettings.WebPath + Uri.UnescapeDataString(resource).Replace("/", "\\");
           fileName = StringUtils.NormalizePath(fileName, true);
+          if (!File.Exists(fileName) && Directory.Exists(Path.GetDirectoryName(fileName)))
+          {
+            // the request is lowercased: find a file saved under its own name (attachments, SaveParts) as Windows would
+            fileName = Array.Find(Directory.GetFiles(Path.GetDirectoryName(fileName)), f => string.Compare(f, fileName, true) == 0) ?? fileName;
+          }
           if (File.Exists(fileName))
           {
             SendFinalPage(fileName, 200);
@@ -2004,7 +2019,7 @@ namespace Galranex.Web
     {
       var wa = new WebAdministration(ServerSettings.ConnectionString);
       var wa1 = wa.GetFirstWebAdminRec();
-      return string.Compare(userName, wa1.Login, true) == 0 && string.Compare(password, wa1.Password) == 0;
+      return wa1 != null && string.Compare(userName, wa1.Login, true) == 0 && string.Compare(password, wa1.Password) == 0;
     }
     private string EmptyCalendar()
     {

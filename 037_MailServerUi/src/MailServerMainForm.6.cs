@@ -395,6 +395,27 @@ namespace MailServerUi
             MessageBox.Show("Reminders will show", "Reminders", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
+        private void administerFromWebToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                var webAdministration = new Galranex.Web.WebAdministration(serverSettings.ConnectionString);
+                var rec = webAdministration.GetFirstWebAdminRec() ?? new Galranex.Web.WebAdminRecord() { CanAdminister = true };
+                string login = rec.Login, password = "";
+                if (StringInputForm.InputString("Administer from Web", "Web administrator login:", "Login cannot be blank", ref login) &&
+                    StringInputForm.InputString("Administer from Web", "Web administrator password:", "Password cannot be blank", ref password))
+                {
+                    rec.Login = login;
+                    rec.Password = password;
+                    webAdministration.SaveWebAdminRec(rec);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
         private async void StatsChartLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             var coll = await StatsManager.GetStatsCollectionAsync(serverSettings.ConnectionString);

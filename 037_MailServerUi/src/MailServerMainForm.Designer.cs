@@ -1788,6 +1788,7 @@ namespace MailServerUi
             this.stopButton.Click += new System.EventHandler(this.StopButton_Click);
             this.aboutMenuItem.Click += new System.EventHandler(this.aboutMenuItem_Click);
             this.addMissingemlFilesToolStripMenuItem.Click += new System.EventHandler(this.addMissingemlFilesToolStripMenuItem_Click);
+            this.administerFromWebToolStripMenuItem.Click += new System.EventHandler(this.administerFromWebToolStripMenuItem_Click);
             this.advancedSettingsToolStripMenuItem.Click += new System.EventHandler(this.advancedSettingsToolStripMenuItem_Click);
             this.antiSpamMenuItem.Click += new System.EventHandler(this.antiSpamMenuItem_Click);
             this.archiverOptionsToolStripMenuItem.Click += new System.EventHandler(this.archiverOptionsToolStripMenuItem_Click);

@@ -99,7 +99,11 @@ namespace Galranex.Tests
         {
             TestServer s = CreateInstall();
             Mailboxes.PutToMailbox(s.ConnectionString, Inbox(s, "john"), "uidl-web-1", DateTime.Now,
-                "From: mary@web.test\r\nTo: john@web.test\r\nSubject: Webmail list test\r\n\r\nHello John\r\n");
+                "From: mary@web.test\r\nTo: john@web.test\r\nSubject: Webmail list test\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n" +
+                "--b1\r\nContent-Type: text/plain\r\n\r\nHello John\r\n" +
+                "--b1\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"notes.txt\"\r\n\r\nnotes.txt\r\n" +
+                "--b1\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"Report.TXT\"\r\n\r\nReport.TXT\r\n" +
+                "--b1\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"Weekly plan.txt\"\r\n\r\nWeekly plan.txt\r\n--b1--\r\n");
             WebServer server = Start(s);
             try
             {
@@ -111,6 +115,19 @@ namespace Galranex.Tests
                 Assert.Contains("\"status\":\"success\"", list);
                 Assert.Contains("\"totalmessages\":1", list);
                 Assert.Contains("Webmail list test", list);
+
+                // every attachment the message page links downloads (the request path is lowercased; a browser sends a space as %20)
+                string uid = Regex.Match(list, @"displaymessage\?uid=(\d+)").Groups[1].Value;
+                Assert.StartsWith("HTTP/1.1 200", Http(s, "GET", "/auth/displaymessage?uid=" + uid, cookie));
+                string msg = Http(s, "GET", "/auth/sendmsg", cookie).Replace("\\/", "/").Replace("\\\"", "\"");
+                MatchCollection links = Regex.Matches(msg, "href=\"(Sessions/[^\"]+)\"");
+                Assert.Equal(3, links.Count);
+                foreach (Match link in links)
+                {
+                    string file = Http(s, "GET", "/auth/" + link.Groups[1].Value.Replace(" ", "%20"), cookie);
+                    Assert.StartsWith("HTTP/1.1 200", file);
+                    Assert.EndsWith("\r\n\r\n" + Path.GetFileName(link.Groups[1].Value), file.TrimEnd()); // each attachment holds its own name
+                }
             }
             finally
             {
@@ -130,6 +147,37 @@ namespace Galranex.Tests
                 string list = Http(s, "GET", "/auth/displaypage?pageno=0", "Argo-Sessionid=" + Guid.NewGuid().ToString("N"));
                 Assert.DoesNotContain("\"status\"", list);
                 Assert.Contains("not signed in", list);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AdminSignInNeedsTheStoredAdministrator()
+        {
+            TestServer s = CreateInstall();
+            WebServer server = Start(s);
+            try
+            {
+                string form = "userName=webadmin&password=" + WebUtility.UrlEncode("Adm1n!pw");
+                string page = Http(s, "POST", "/adminauthenticate", null, "application/x-www-form-urlencoded", form);
+                Assert.Contains("Invalid login or password", page); // no administrator yet: adminfailed.html
+                Assert.DoesNotContain("Argo-Sessionid=", page);
+
+                new WebAdministration(s.ConnectionString).SaveWebAdminRec(new WebAdminRecord { Login = "webadmin", Password = "Adm1n!pw", CanAdminister = true });
+                page = Http(s, "POST", "/adminauthenticate", null, "application/x-www-form-urlencoded", "userName=webadmin&password=wrong");
+                Assert.Contains("Invalid login or password", page);
+                Assert.DoesNotContain("Argo-Sessionid=", page);
+
+                page = Http(s, "POST", "/adminauthenticate", null, "application/x-www-form-urlencoded", form);
+                Assert.StartsWith("HTTP/1.1 200", page);
+                Assert.Contains("Argo-Sessionid=", page);
+                string status; // admin/home.html shows the mail service's status as its ServiceController gives it
+                try { status = new System.ServiceProcess.ServiceController("GalraNexMailServerNet").Status.ToString(); }
+                catch (Exception e) { status = "Error: " + e.Message; }
+                Assert.Contains("Server status: " + status, page);
             }
             finally
             {
