@@ -96,7 +96,7 @@ namespace Galranex.MailServer.Data
 			else if (!string.IsNullOrEmpty(serverOptions.CertFileName) && File.Exists(serverOptions.CertFileName))
 			{
 				X509Certificate2 cert = new X509Certificate2(serverOptions.CertFileName, serverOptions.CertFilePassword, X509KeyStorageFlags.Exportable);
-				Insert(connString, new CertRec { IsClient = false, CertData = Convert.ToBase64String(cert.Export(X509ContentType.Pfx)) });
+				Insert(connString, new CertRec { IsClient = false, CertData = Convert.ToBase64String(cert.Export(X509ContentType.Pfx, "")) });
 			}
 		}
 	}

@@ -131,6 +131,12 @@ namespace Galranex.Tests
         /// <summary>A self-signed server certificate made with the openssl tool.</summary>
         private static X509Certificate2 MakeCertificate()
         {
+            return new X509Certificate2(MakeCertificateFile(), "test", X509KeyStorageFlags.Exportable);
+        }
+
+        /// <summary>The .pfx file (password "test") of a self-signed certificate made with the openssl tool.</summary>
+        internal static string MakeCertificateFile()
+        {
             string folder = TestDb.NewFolder();
             foreach (string args in new[] {
                 "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 2 -subj /CN=localhost",
@@ -144,7 +150,7 @@ namespace Galranex.Tests
                     Assert.Equal(0, p.ExitCode);
                 }
             }
-            return new X509Certificate2(folder + "cert.pfx", "test", X509KeyStorageFlags.Exportable);
+            return folder + "cert.pfx";
         }
 
         [Fact]

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -77,8 +79,8 @@ namespace Galranex.Tests
         private class Client : IDisposable
         {
             private readonly TcpClient tcp;
-            private readonly StreamReader reader;
-            private readonly StreamWriter writer;
+            private StreamReader reader;
+            private StreamWriter writer;
             public string Greeting { get; }
 
             public Client(int port)
@@ -106,6 +108,15 @@ namespace Galranex.Tests
             {
                 writer.WriteLine(command);
                 return Reply();
+            }
+
+            /// <summary>The client side of the TLS handshake after "220" to STARTTLS; the commands then go through it.</summary>
+            public void StartTls()
+            {
+                var ssl = new SslStream(tcp.GetStream(), false, (sender, cert, chain, errors) => true);
+                ssl.AuthenticateAsClient("localhost");
+                reader = new StreamReader(ssl, Encoding.ASCII);
+                writer = new StreamWriter(ssl, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
             }
 
             public string SendData(string message)
@@ -229,6 +240,39 @@ namespace Galranex.Tests
             finally
             {
                 smtp.Stop();
+            }
+        }
+
+        [Fact]
+        public void StartTlsWithServerCertificateFromPfxFile()
+        {
+            TestServer install = CreateInstall();
+            install.Options.CertFileName = PopTests.MakeCertificateFile();
+            install.Options.CertFilePassword = "test";
+            install.Options.DisableSmtpStartTls = false;
+            X509Certificate2 saved = GlobalObjects.cert;
+            var log = new List<string>();
+            SmtpServer smtp = null;
+            try
+            {
+                // As the admin program moves the .pfx into the Certificates table and the service's start reads it back
+                Certificates.CatchUpServerCertificate(install.ConnectionString, install.Options);
+                GlobalObjects.cert = Certificates.GetServerCertificate(install.ConnectionString);
+                smtp = StartSmtp(install, log);
+                using (var c = new Client(smtp.Port))
+                {
+                    Assert.StartsWith("250", c.Send("EHLO client.test"));
+                    Assert.StartsWith("220", c.Send("STARTTLS"));
+                    c.StartTls();
+                    Assert.StartsWith("250", c.Send("EHLO client.test"));
+                    Assert.StartsWith("250", c.Send("MAIL FROM:<sender@remote.test>"));
+                }
+                Assert.Contains(log, l => l.Contains("TLS negotiated"));
+            }
+            finally
+            {
+                smtp?.Stop();
+                GlobalObjects.cert = saved;
             }
         }
 
