@@ -367,6 +367,7 @@ namespace MailServerUi
                                         try
                                         {
                                             AddToLog("Adding the entry " + cr.ToString());
+                                            Contacts.AddContactRecord(serverSettings.ConnectionString, cr);
                                         }
                                         catch (Exception ex)
                                         {

@@ -634,10 +634,17 @@ namespace MailServerUi
 
         private void SubmitToGalraNex(string license)
         {
+            Validation validation = new Validation();
+            validation.RegisterWithVersionCompleted += new RegisterWithVersionCompletedEventHandler(validation_RegisterCompleted);
+            validation.RegisterWithVersionAsync(0, license, serverSettings.AccountEmail, GetVersion());
         }
 
         private void validation_RegisterCompleted(object sender, RegisterWithVersionCompletedEventArgs e)
         {
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            else
+                MessageBox.Show(e.Result, "Registration", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
         private void supportMenuItem_Click(object sender, EventArgs e)
@@ -737,15 +744,14 @@ namespace MailServerUi
             BackgroundWorker worker = new BackgroundWorker() { WorkerSupportsCancellation = true, WorkerReportsProgress = true };
             worker.DoWork += new DoWorkEventHandler(delegate (object o, DoWorkEventArgs args)
             {
-                string inPath = serverSettings.ProgramPath + @"\DB" + @"\Server.sqlite3";
+                string inPath = new SqliteConnectionStringBuilder(serverSettings.SQLiteConnString).DataSource;
                 
                 // Create the zip
-                string zipDirectory = serverSettings.ProgramPath;
+                string zipDirectory = Path.GetDirectoryName(inPath);
                 worker.ReportProgress(100);
                 string outPath = Path.GetTempFileName();
-                File.Copy(inPath, outPath, true);
                 BackgroundWorker localWorker = o as BackgroundWorker;
-                Archiver.ZipFile(outPath, new List<string> { Path.GetFileName(outPath) }, zipDirectory + @"\", localWorker);
+                Archiver.ZipFile(outPath, new List<string> { Path.GetFileName(inPath) }, zipDirectory, localWorker);
                 File.Delete(outPath);
                 if (localWorker.CancellationPending)
                 {
@@ -821,32 +827,27 @@ namespace MailServerUi
             {
                 int filesCount = Archiver.CountFiles(zipFileName);
                 int i = 0;
-                foreach (string fileName in Directory.GetFileSystemEntries(serverSettings.ProgramPath))
-                {
-                    string inPath = Path.Combine(serverSettings.ProgramPath, fileName);
-                    if (File.Exists(inPath))
-                        File.Delete(inPath);
-                    else if (Directory.Exists(inPath))
-                        Directory.Delete(inPath, true);
-                }
+                string dbFileName = new SqliteConnectionStringBuilder(serverSettings.SQLiteConnString).DataSource;
 
                 using (FileStream fs = File.OpenRead (zipFileName))
                 using (ZipArchive archive = new ZipArchive (fs, ZipArchiveMode.Read))
                 {
+                    if (archive.GetEntry(Path.GetFileName(dbFileName)) == null)
+                        throw new ApplicationException (Path.GetFileName(dbFileName) + " does not exist in the backup file");
                     foreach (ZipArchiveEntry entry in archive.Entries)
                     {
                         if (entry.Name.EndsWith (@"\") || entry.Name.EndsWith ("/"))
                         {
                             Directory.CreateDirectory (Path.Combine (serverSettings.ProgramPath, entry.Name));
                         }
-                        else
+                        else if (entry.FullName == Path.GetFileName(dbFileName))
                         {
                             BackgroundWorker localWorker = o as BackgroundWorker;
 
                             string outPath = Path.GetTempFileName ();
 
-                            entry.ExtractToFile (outPath, false);
-                            File.Copy (outPath, Path.Combine (serverSettings.ProgramPath, entry.Name), true);
+                            entry.ExtractToFile (outPath, true);
+                            File.Copy (outPath, dbFileName, true);
                             File.Delete (outPath);
                             i++;
 
@@ -860,10 +861,6 @@ namespace MailServerUi
                         }
                     }
                 }
-
-                string dbFileName = serverSettings.ProgramPath + @"\db\Server.sqlite3";
-                if (File.Exists (dbFileName) == false)
-                    throw new ApplicationException (dbFileName + " does not exist in the backup file");
             });
             worker.ProgressChanged += new ProgressChangedEventHandler(delegate (object o, ProgressChangedEventArgs e)
             {

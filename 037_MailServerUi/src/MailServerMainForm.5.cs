@@ -276,11 +276,11 @@ namespace MailServerUi
 		    if (serverOptions.NumberOfLogLines > 0)
 		    {
 			logTextBox.ScrollBars = RichTextBoxScrollBars.Horizontal;
+			KeepLogTextBoxBottomLines(serverOptions.NumberOfLogLines);
 		    }
 		    else
 		    {
 			logTextBox.ScrollBars = RichTextBoxScrollBars.Both;
-			KeepLogTextBoxBottomLines(serverOptions.NumberOfLogLines);
 		    }
 	    }
 	    finally
@@ -622,6 +622,7 @@ namespace MailServerUi
                         {
                             await CheckIfExistsOrIsMailbagAsync(newDomainName);
                             await CheckIfMachesOtherDomainGroupNameAsync(newDomainName, currentDomainGroupName);
+                            await DomainsAndGroups.InsertDomainAsync(serverSettings.ConnectionString, newDomainName, currentDomainGroupName);
 
                             // All checks passed. Add the domain node.
                             TreeNode newNode = new TreeNode(newDomainName);

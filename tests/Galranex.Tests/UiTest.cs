@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -45,6 +46,29 @@ namespace Galranex.Tests
             Assert.True(done());
         }
 
+        // Answers the next form T that match() accepts once it shows: a handler's ShowDialog holds the test thread, and a
+        // timer of its modal loop runs answer on the form
+        public static void WhenShown<T>(Action<T> answer, Func<T, bool> match = null) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (match == null || match(f)));
+                if (form == null) return;
+                timer.Dispose();
+                answer(form);
+            };
+            timer.Start();
+        }
+
+        // Closes the next message box once it shows and gives its text
+        public static void WhenMessageBox(Action<string> text) =>
+            WhenShown<Form>(box =>
+            {
+                text((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                box.Close();
+            }, f => f.GetType().Name == "MessageBoxForm");
+
         // A test install with Settings.xml pointing at it; body runs on an STA thread
         public static void WithServer(Action<TestServer> body)
         {
@@ -62,6 +86,7 @@ namespace Galranex.Tests
                 settings.LogPath = server.Settings.LogPath;
                 settings.OutboxPath = server.Settings.OutboxPath;
                 settings.ArchivePath = server.Settings.ArchivePath;
+                settings.SQLiteConnString = server.ConnectionString;
                 settings.Save();
                 Exception error = null;
                 var thread = new Thread(() =>
@@ -77,7 +102,11 @@ namespace Galranex.Tests
                 });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
-                thread.Join();
+                if (!thread.Join(TimeSpan.FromMinutes(2)))
+                {
+                    thread.Abort(); // a hung handler fails the test instead of holding the run
+                    throw new TimeoutException("UI test hung");
+                }
                 if (error != null) throw new Exception("UI test failed", error);
             }
             finally
