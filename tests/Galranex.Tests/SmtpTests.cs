@@ -75,6 +75,12 @@ namespace Galranex.Tests
             return smtp;
         }
 
+        /// <summary>The log lines so far, read under the lock that the server's thread adds them under.</summary>
+        private static string Joined(List<string> log)
+        {
+            lock (log) return string.Join("\n", log);
+        }
+
         /// <summary>A minimal SMTP client: each command waits for its (possibly multi-line) reply.</summary>
         private class Client : IDisposable
         {
@@ -183,7 +189,7 @@ namespace Galranex.Tests
                     Assert.StartsWith("250", c.SendData(Message("sender@remote.test", "alice@local.test", "Local delivery test")));
                 }
                 string stored = FindStored(install, "Local delivery test");
-                Assert.True(stored != null, "message not in the mailbox; log:\n" + string.Join("\n", log));
+                Assert.True(stored != null, "message not in the mailbox; log:\n" + Joined(log));
                 Assert.Contains("Received: from client.test ([127.0.0.1]) by mx.local.test", stored);
                 Assert.Equal(-1, stored.Replace("\r\n", "").IndexOf('\n'));
 
@@ -267,7 +273,7 @@ namespace Galranex.Tests
                     Assert.StartsWith("354", c.Send("DATA"));
                     Assert.StartsWith("250", c.SendData(Message("alice@local.test", "bob@elsewhere.test", "Queued test")));
                 }
-                Assert.True(DeliveryQueue.CountOutboxItems(install.ConnectionString) == 1, string.Join("\n", log));
+                Assert.True(DeliveryQueue.CountOutboxItems(install.ConnectionString) == 1, Joined(log));
             }
             finally
             {
@@ -299,7 +305,7 @@ namespace Galranex.Tests
                     Assert.StartsWith("250", c.Send("EHLO client.test"));
                     Assert.StartsWith("250", c.Send("MAIL FROM:<sender@remote.test>"));
                 }
-                Assert.Contains(log, l => l.Contains("TLS negotiated"));
+                Assert.Contains("TLS negotiated", Joined(log));
             }
             finally
             {
@@ -368,7 +374,7 @@ namespace Galranex.Tests
                         Assert.StartsWith("250", c.Send("MAIL FROM:<forger@spf.test>"));
                         Assert.StartsWith("250", c.Send("RCPT TO:<alice@local.test>"));
                         string reply = c.Send("DATA");
-                        Assert.True(reply.StartsWith("550") && reply.Contains("SPF"), reply + "\n" + string.Join("\n", log));
+                        Assert.True(reply.StartsWith("550") && reply.Contains("SPF"), reply + "\n" + Joined(log));
                     }
                     Assert.Null(FindStoredNow(install, "SPF rejected test"));
 
@@ -383,7 +389,7 @@ namespace Galranex.Tests
                         Assert.StartsWith("250", c.SendData(Message("forger@spf.test", "alice@local.test", "SPF marked test")));
                     }
                     string stored = FindStored(install, "SPF marked test");
-                    Assert.True(stored != null, string.Join("\n", log));
+                    Assert.True(stored != null, Joined(log));
                     Assert.Contains("Received-SPF: fail", stored);
                     Assert.Contains("X-Spam-Description:  SPF result is fail", stored);
                 }
