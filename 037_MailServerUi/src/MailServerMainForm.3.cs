@@ -216,8 +216,8 @@ namespace MailServerUi
 
         private void RemoveLogTextBoxTopLine()
         {
-            int topLen = logTextBox.Lines[0].Length;
-            logTextBox.Select(0, topLen + 1);
+            logTextBox.Select(logTextBox.TextLength, 0); // Mono keeps the last selection's length and skips a Select of the same length
+            logTextBox.Select(0, logTextBox.GetFirstCharIndexFromLine(1)); // the top line with its line end ("\r\n" on Mono)
             logTextBox.SelectedText = "";
         }
 

@@ -92,25 +92,36 @@ namespace Galranex.Tests
             form.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
 
         [Fact]
-        public void OptionsDialogWithNoLogLinesLimitKeepsTheLog()
+        public void LiveLogKeepsTheLastLinesOfTheLimitSetInOptions()
         {
             WithMainForm((server, form) =>
             {
                 var log = Field<RichTextBox>(form, "logTextBox");
-                Call(form, "AddToLog", form, "log line 1");
-                Call(form, "AddToLog", form, "log line 2");
-                WhenShown<ServerOptionsForm>(options =>
+                Func<string> shown = () => string.Join(",", log.Lines.Where(l => l != ""));
+                for (int i = 1; i <= 4; i++)
+                    Call(form, "AddToLog", form, "log line " + i); // hung on Mono once the limit was passed
+                Assert.Equal("log line 3,log line 4", shown());
+                Action<int> options = lines =>
                 {
-                    WaitFor(() => Field<object>(options, "smartServer") != null);
-                    Field<NumericUpDown>(options, "linesUpDown").Value = 0; // 0: no limit
-                    options.ValidateChildren();
-                    Invoke(options, "OkButton_Click");
-                    WaitFor(() => options.DialogResult == DialogResult.OK);
-                });
-                Invoke(form, "serverOptionsMenuItem_Click"); // Settings > Options...
-                WaitFor(() => log.ScrollBars == RichTextBoxScrollBars.Both);
-                Assert.Contains("log line 1", log.Text);
-                Assert.Contains("log line 2", log.Text);
+                    WhenShown<ServerOptionsForm>(dialog =>
+                    {
+                        WaitFor(() => Field<object>(dialog, "smartServer") != null);
+                        Field<NumericUpDown>(dialog, "linesUpDown").Value = lines; // 0: no limit
+                        dialog.ValidateChildren();
+                        Invoke(dialog, "OkButton_Click");
+                        WaitFor(() => dialog.DialogResult == DialogResult.OK);
+                    });
+                    Invoke(form, "serverOptionsMenuItem_Click"); // Settings > Options...
+                    WaitFor(() => log.ScrollBars == (lines == 0 ? RichTextBoxScrollBars.Both : RichTextBoxScrollBars.Horizontal));
+                };
+                options(0);
+                for (int i = 5; i <= 7; i++)
+                    Call(form, "AddToLog", form, "log line " + i);
+                Assert.Equal("log line 3,log line 4,log line 5,log line 6,log line 7", shown());
+                options(3); // keeps the bottom lines at once (the empty line after the last line end counts as one)
+                Assert.Equal("log line 6,log line 7", shown());
+                Call(form, "AddToLog", form, "log line 8");
+                Assert.Equal("log line 6,log line 7,log line 8", shown());
             }, "UPDATE ServerSettings SET NumberOfLogLines=2"); // the limit the user had set before
         }
 
