@@ -74,8 +74,8 @@ namespace Galranex.Digesting
 							BackgroundWorker worker = new BackgroundWorker();
 							worker.DoWork += new DoWorkEventHandler(worker_DoWork);
 							worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
-							worker.RunWorkerAsync(settings);
 							running = true;
+							worker.RunWorkerAsync(settings);
 						}
 					}
 				}
@@ -99,8 +99,15 @@ namespace Galranex.Digesting
 			{
 				foreach (string userName in Galranex.MailServer.Data.Users.GetUserNamesForDomainGroup(serverSettings.ConnectionString, domainGroup))
 				{
-					if (File.Exists(GetDigestFileName(userName, domainGroup)))
-						SendDigest(userName, domainGroup, settings.BccEmail);
+					try
+					{
+						if (File.Exists(GetDigestFileName(userName, domainGroup)))
+							SendDigest(userName, domainGroup, settings.BccEmail);
+					}
+					catch (Exception ex)
+					{
+						WriteToLog(string.Format("Error sending digest to user {0} at domain group {1}: {2}", userName, domainGroup, ex.Message));
+					}
 				}
 			}
 		}
@@ -207,7 +214,6 @@ namespace Galranex.Digesting
 		public void Stop()
 		{
 			doneEvent.Set();
-			thread.Abort();
 			thread.Join();
 			thread = null;
 		}
