@@ -46,7 +46,10 @@ namespace Galranex.Imap
                 try
                 {
                     tasks[0] = GetDataAsync();
-                    tasks[1] = cancelEvent.WaitAsync();
+                    if (tasks[1] == null)
+                    {
+                        tasks[1] = cancelEvent.WaitAsync();
+                    }
 
                     var task = await Task.WhenAny(tasks);
                     if (task == tasks[0] && !canceled)
@@ -103,6 +106,7 @@ namespace Galranex.Imap
             bool done = false;
             int total = 0;
             var sb = new StringBuilder();
+            var decoder = Encoding.UTF8.GetDecoder();
 
             while (!done)
             {
@@ -116,7 +120,9 @@ namespace Galranex.Imap
                 {
                     break;
                 }
-                sb.Append(Encoding.UTF8.GetString(buffer, 0, bytesRead));
+                char[] chars = new char[decoder.GetCharCount(buffer, 0, bytesRead)];
+                int charCount = decoder.GetChars(buffer, 0, bytesRead, chars, 0);
+                sb.Append(chars, 0, charCount);
                 total += bytesRead;
                 done = total >= count;
             }

@@ -68,6 +68,11 @@ namespace Galranex.Tests
             return lines;
         }
 
+        public void SendBytes(byte[] bytes)
+        {
+            client.GetStream().Write(bytes, 0, bytes.Length);
+        }
+
         public void Dispose()
         {
             client.Close();
@@ -179,6 +184,34 @@ namespace Galranex.Tests
                     Assert.StartsWith("b3 OK", client.ReadLine());
                     Assert.StartsWith("b4 OK", Last(client.Command("b4", "LOGOUT")));
                 }
+            }
+            finally
+            {
+                imap.Stop();
+            }
+        }
+
+        [Fact]
+        public void AppendedLiteralKeepsItsUtf8Text()
+        {
+            TestServer server = CreateServer(out ImapServer imap);
+            try
+            {
+                string body = new string('\u00e9', 10000);
+                byte[] message = Encoding.UTF8.GetBytes("Subject: xy\r\n\r\n" + body + "\r\n"); // two-byte chars from an odd offset: one spans the 16384-byte read
+                using (var client = new TestImapClient(imap.Port))
+                {
+                    Assert.StartsWith("d1 OK", Last(client.Command("d1", "LOGIN user secret")));
+                    client.SendLine("d2 APPEND INBOX {" + message.Length + "}");
+                    Assert.StartsWith("+", client.ReadLine());
+                    client.SendBytes(message);
+                    client.SendLine("");
+                    Assert.StartsWith("d2 OK", client.ReadLine());
+                }
+                string inbox = server.Settings.UsersPath + "_Default/user/INBOX/";
+                var items = new List<ImapItem>();
+                Mailboxes.FillImapItems(server.ConnectionString, inbox, ref items);
+                Assert.Contains(body, Encoding.UTF8.GetString(Mailboxes.GetMessageBytes(server.ConnectionString, inbox, items[0].RecNo)));
             }
             finally
             {
