@@ -263,7 +263,9 @@ namespace Galranex.Imap
                 SendLine(tag + " NO Mailbox already exists");
                 return;
             }
-            if (!HasRight(oldName, oldFolder, r => r.DeleteRight) || IsSharedName(newName) != IsSharedName(oldName))
+            int newParent = newName.LastIndexOf(Separator);
+            if (!HasRight(oldName, oldFolder, r => r.DeleteRight) || IsSharedName(newName) != IsSharedName(oldName)
+                || (IsSharedName(newName) && (newParent <= SharedPrefix.Length || !GetSharedRights(GetPhysicalFolder(newName.Substring(0, newParent))).WriteRight)))
             {
                 SendLine(tag + " NO Access denied");
                 return;
