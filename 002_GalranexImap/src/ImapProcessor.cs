@@ -121,7 +121,7 @@ namespace Galranex.Imap
                 {
                     lock (Connections.Imap.LockObject)
                     {
-                        if (Connections.Imap.Count >= ServerOptions.ImapLimit)
+                        if (Connections.Imap.Count > ServerOptions.ImapLimit)
                         {
                             SendLine("* BYE Server busy, please try later");
                             ForceWriteToLog(string.Format("IMAP server busy: allowed {0}, current {1}", ServerOptions.ImapLimit, Connections.Imap.Count));
@@ -683,14 +683,13 @@ namespace Galranex.Imap
         /// <summary>Tells the sessions that have this folder selected (this one too) how many messages it holds now.</summary>
         private void NotifySessions(string physicalFolder)
         {
-            string folderName = StringUtils.PickJustFolderName(physicalFolder);
             lock (Connections.Imap.LockObject)
             {
                 foreach (AbstractProcessor processor in Connections.Imap)
                 {
                     var imapProcessor = processor as ImapProcessor;
                     if (imapProcessor != null && imapProcessor.CurrentPhysicalFolder != "" &&
-                        string.Compare(StringUtils.PickJustFolderName(imapProcessor.CurrentPhysicalFolder), folderName, true) == 0)
+                        string.Compare(imapProcessor.CurrentPhysicalFolder, physicalFolder, true) == 0)
                     {
                         int count = Mailboxes.GetMessageCount(ServerSettings.ConnectionString, physicalFolder);
                         imapProcessor.NotifyChange(string.Format("* {0} EXISTS", count));

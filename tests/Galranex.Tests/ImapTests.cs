@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Galranex.AbstractServices;
 using Galranex.Delivery;
 using Galranex.Imap;
@@ -121,6 +122,8 @@ namespace Galranex.Tests
         public void SessionFetchesStoresCopiesAndExpunges()
         {
             TestServer server = CreateServer(out ImapServer imap);
+            server.Options.ImapLimit = 1;
+            SpinWait.SpinUntil(() => Connections.Imap.Count == 0, 10000);
             try
             {
                 DeliverLocally(server, imap, "First message");
