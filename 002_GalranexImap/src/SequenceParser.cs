@@ -56,7 +56,7 @@ namespace Galranex.Imap
                     }
                     else
                     {
-                        long current = Convert.ToInt64(currentSequence);
+                        long current = currentSequence == "*" ? maxNumber : Convert.ToInt64(currentSequence);
                         if (imapItems != null)
                         {
                             current = imapItems[(int)current - 1].RecNo;
@@ -120,7 +120,7 @@ namespace Galranex.Imap
                     }
                     else
                     {
-                        long current = Convert.ToInt64(currentSequence);
+                        long current = currentSequence == "*" ? maxNumber : Convert.ToInt64(currentSequence);
                         numbers.Add(current);
                     }
                 }
