@@ -126,7 +126,6 @@ namespace Galranex.MailServer.ConnectionMonitor
         public static void Stop()
         {
             doneEvent.Set();
-            thread.Abort();
             thread.Join();
             thread = null;
             Running = false;
