@@ -218,8 +218,22 @@ namespace Galranex.MailServer.Remoting
         {
             return Galranex.MailServer.Utils.StringUtils.NormalizePath(serverSettings.UsersPath + @"\" + domainGroup + @"\");
         }
+        private static bool HasParentSegment(string name)
+        {
+            if (name == null)
+                return false;
+            foreach (string segment in name.Split('\\', '/'))
+            {
+                string s = segment.Trim();
+                if (s.Length >= 2 && s.TrimEnd('.').Length == 0)
+                    return true;
+            }
+            return false;
+        }
         private string MakeMailboxFolderName(string userName, string domainGroup, string mailboxName)
         {
+            if (HasParentSegment(mailboxName))
+                throw new Exception("Invalid folder name");
             // Check to see if it's user's mailbox:
             string folder = Galranex.MailServer.Utils.StringUtils.NormalizePath(MakeUserFolderName(userName, domainGroup) + @"\" + mailboxName + @"\");
             if (!Directory.Exists(folder))
@@ -290,8 +304,12 @@ namespace Galranex.MailServer.Remoting
                 throw new Exception("Invalid validation token");
             string userName = "";
             string domainGroup = "";
-            GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
+            int recNo = -1;
+            GetUserNameDomainGroupAndRecNo(address, ref userName, ref domainGroup, ref recNo);
             folderName = MakeMailboxFolderName(userName, domainGroup, folderName);
+            RightsRecord rightsRecord = GetRightsRecord(recNo, folderName);
+            if (!rightsRecord.DeleteRight)
+                throw new Exception("You do not have rights to perform this action");
             Galranex.MailServer.Data.Mailboxes.DropMailbox(serverSettings.ConnectionString, folderName);
         }
         private void WriteToDebug(string str)
@@ -308,6 +326,8 @@ namespace Galranex.MailServer.Remoting
             string domainGroup = "";
             GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
             WriteToDebug(folderName);
+            if (HasParentSegment(folderName))
+                throw new Exception("Invalid folder name");
             string mailboxPath = Galranex.MailServer.Utils.StringUtils.NormalizePath(MakeUserFolderName(userName, domainGroup) + @"\" + folderName + @"\");
             Galranex.MailServer.Data.Mailboxes.CreateMailbox(serverSettings.ConnectionString, mailboxPath);
         }
@@ -985,8 +1005,15 @@ namespace Galranex.MailServer.Remoting
             if (!TokenIsValid(address, token))
                 throw new Exception("Invalid validation token");
 
+            string userName = "";
+            string domainGroup = "";
+            int userRecNo = -1;
+            GetUserNameDomainGroupAndRecNo(address, ref userName, ref domainGroup, ref userRecNo);
+
             Galranex.MailServer.Data.ContactRecord contactRecord = Galranex.MailServer.Data.Contacts.GetContactRecord(
                 serverSettings.ConnectionString, recNo);
+            if (contactRecord == null || contactRecord.UserRecNo != userRecNo)
+                throw new Exception("You do not have rights to access this item");
             ContactRec contactRec = new ContactRec();
             contactRec.RecNo = contactRecord.RecNo;
             contactRec.Name = contactRecord.Name;
@@ -1007,6 +1034,11 @@ namespace Galranex.MailServer.Remoting
             int recNo = -1;
             GetUserNameDomainGroupAndRecNo(address, ref userName, ref domainGroup, ref recNo);
 
+            Galranex.MailServer.Data.ContactRecord existingRecord = Galranex.MailServer.Data.Contacts.GetContactRecord(
+                serverSettings.ConnectionString, contactRec.RecNo);
+            if (existingRecord == null || existingRecord.UserRecNo != recNo)
+                throw new Exception("You do not have rights to perform this action");
+
             Galranex.MailServer.Data.ContactRecord contactRecord = new Galranex.MailServer.Data.ContactRecord();
             contactRecord.RecNo = contactRec.RecNo;
             contactRecord.UserRecNo = recNo;
@@ -1022,6 +1054,15 @@ namespace Galranex.MailServer.Remoting
                 address);
             if (!TokenIsValid(address, token))
                 throw new Exception("Invalid validation token");
+
+            string userName = "";
+            string domainGroup = "";
+            int userRecNo = -1;
+            GetUserNameDomainGroupAndRecNo(address, ref userName, ref domainGroup, ref userRecNo);
+            Galranex.MailServer.Data.ContactRecord existingRecord = Galranex.MailServer.Data.Contacts.GetContactRecord(
+                serverSettings.ConnectionString, recNo);
+            if (existingRecord == null || existingRecord.UserRecNo != userRecNo)
+                throw new Exception("You do not have rights to perform this action");
 
             Galranex.MailServer.Data.Contacts.DeleteContactRecord(serverSettings.ConnectionString,
                 recNo);

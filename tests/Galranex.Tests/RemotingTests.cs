@@ -15,6 +15,7 @@ namespace Galranex.Tests
 {
     /// <summary>
     /// One server for the remoting tests: domain group Acme (acme.test), user john with one message in INBOX and server admin boss,
+    /// domain group Beta (beta.test) with its domain administrator ann,
     /// Settings.xml redirected to it (RemoteAccess and RAdminAccess read XmlServerSettings) and remoting started as GalraNexMailService
     /// starts it. Started once: the well-known service types stay registered for the life of the process.
     /// </summary>
@@ -32,6 +33,10 @@ namespace Galranex.Tests
             TestDb.CreateUser(s, "john", "Secret#123", "Acme");
             var boss = new UserRecord { UserName = "boss", Password = "Boss#1234", DomainGroup = "Acme", ServerAdmin = true, GroupAdmin = true };
             Users.InsertUser(s.ConnectionString, s.Settings.UsersPath, boss, s.Options);
+            DomainsAndGroups.InsertDomainGroup(s.ConnectionString, s.Settings.UsersPath, "Beta", "", "", 0, 100, 100, "mail.beta.test", "", "");
+            DomainsAndGroups.InsertDomain(s.ConnectionString, "beta.test", "Beta");
+            var ann = new UserRecord { UserName = "ann", Password = "Ann#12345", DomainGroup = "Beta", GroupAdmin = true };
+            Users.InsertUser(s.ConnectionString, s.Settings.UsersPath, ann, s.Options);
             string inbox = StringUtils.NormalizePath(s.Settings.UsersPath + "/Acme/john/INBOX/", false);
             Mailboxes.PutToMailbox(s.ConnectionString, inbox, "uidl-remoting-1", DateTime.Now,
                 "From: mary@example.test\r\nTo: john@acme.test\r\nSubject: Remoting\r\n\r\nHello John\r\n");
@@ -100,6 +105,19 @@ namespace Galranex.Tests
             Assert.Equal(1, info.TotalMessages);
             Assert.Equal(1, info.UnseenMessages);
             Assert.Throws<Exception>(() => remote.GetFolders("john@acme.test", "not-a-token"));
+        }
+
+        [Fact]
+        public void UserReadsNoContactOfAnotherUser()
+        {
+            var remote = (IRemoteAccess)Activator.GetObject(typeof(IRemoteAccess), "tcp://localhost:" + port + "/RemoteAccess");
+            string annToken = remote.Authenticate("ann@beta.test", "Ann#12345");
+            remote.AddContactRec("ann@beta.test", annToken, new ContactRec { Name = "Bob", Shortcut = "bob", Email = "bob@example.test" });
+            int recNo = remote.GetContactRecs("ann@beta.test", annToken).Single().RecNo;
+            Assert.Equal("Bob", remote.GetContactRec("ann@beta.test", annToken, recNo).Name);
+
+            string token = remote.Authenticate("john@acme.test", "Secret#123");
+            Assert.Throws<Exception>(() => remote.GetContactRec("john@acme.test", token, recNo));
         }
 
         [Fact]
