@@ -501,6 +501,7 @@ namespace Galranex.MailServer.SmtpPlugins
 					{
 						match = true;
 					}//endif
+					if ( result == SpfResult.Pass ) result = MakeResult(prefix);
 				}//endif
 			}
 			else
@@ -646,7 +647,15 @@ namespace Galranex.MailServer.SmtpPlugins
 			{
 				if ( targetName == "" ) targetName = domain;
 
-				IPHostEntry hostEntry = Dns.GetHostEntry(targetName);
+				IPHostEntry hostEntry;
+				try
+				{
+					hostEntry = Dns.GetHostEntry(targetName);
+				}
+				catch ( System.Net.Sockets.SocketException )
+				{
+					return false;
+				}
 
 				foreach ( IPAddress ip in hostEntry.AddressList )
 				{
@@ -679,10 +688,18 @@ namespace Galranex.MailServer.SmtpPlugins
                 
 				foreach ( MXRecord mx in mxList )
 				{
-					IPHostEntry hostEntry = Dns.GetHostEntry(mx.Exchanger);
+					IPHostEntry hostEntry;
+					try
+					{
+						hostEntry = Dns.GetHostEntry(mx.Exchanger);
+					}
+					catch ( System.Net.Sockets.SocketException )
+					{
+						continue;
+					}
 					foreach ( IPAddress iPAddress in hostEntry.AddressList )
 					{
-						string testRecord = iPAddress.ToString() + "/" + cidrLength.ToString();
+						string testRecord = iPAddress.ToString() + "/" + ( iPAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? 128 : cidrLength ).ToString();
 
 						if ( CIDRProcessor.InRange(testRecord,ipAddress) )
 							return true;
@@ -706,7 +723,15 @@ namespace Galranex.MailServer.SmtpPlugins
 
 			// In PTR context, see if the resolved IP matches the target name 
 			// or target name is a compulsory domain name suffix
-			IPHostEntry hostEntry = Dns.GetHostEntry(ipAddress);
+			IPHostEntry hostEntry;
+			try
+			{
+				hostEntry = Dns.GetHostEntry(ipAddress);
+			}
+			catch ( System.Net.Sockets.SocketException )
+			{
+				return false;
+			}
 
 			string resolvedDomain = hostEntry.HostName;
 
@@ -715,7 +740,9 @@ namespace Galranex.MailServer.SmtpPlugins
 				resolvedDomain = resolvedDomain.Substring(1);
 			}
 
-			return string.Compare(resolvedDomain,targetName,true) == 0;
+			return string.Compare(resolvedDomain,targetName,true) == 0 &&
+				( hostEntry.HostName.Length == targetName.Length ||
+				  hostEntry.HostName[hostEntry.HostName.Length - targetName.Length - 1] == '.' );
 		}
 
 		#endregion
@@ -741,7 +768,7 @@ namespace Galranex.MailServer.SmtpPlugins
 
 			do
 			{
-				int indexOfStart = macroToProcess.IndexOf("{%");
+				int indexOfStart = macroToProcess.IndexOf("%{");
 				if ( indexOfStart > -1 )
 				{
 					processedMacro += macroToProcess.Substring(0,indexOfStart);
@@ -841,11 +868,11 @@ namespace Galranex.MailServer.SmtpPlugins
 				char delim = '.';
 				bool bRreversed = false;
 					
-				while ( parsePos < innards.Length )
+				while ( parsePos <= innards.Length )
 				{
 					// Process digits
 					string digitSpec = "";
-					while ( parsePos < innards.Length && char.IsDigit(innards[parsePos-1]) )
+					while ( parsePos <= innards.Length && char.IsDigit(innards[parsePos-1]) )
 					{
 						digitSpec = digitSpec + innards[parsePos-1];
 						parsePos++;
@@ -900,11 +927,11 @@ namespace Galranex.MailServer.SmtpPlugins
 
 			if ( digit > components.Length ) digit = components.Length;
 
-			for ( int z = components.Length - 1 - digit ; z >= 0 ; z-- )
+			for ( int z = components.Length - digit ; z < components.Length ; z++ )
 			{
 				sReturn += components[z];
 	
-				if ( z != 0 ) sReturn += ".";
+				if ( z != components.Length - 1 ) sReturn += ".";
 			}//loop
 
 			return sReturn;
