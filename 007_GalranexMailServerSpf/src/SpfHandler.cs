@@ -299,6 +299,8 @@ namespace Galranex.MailServer.Spf
                     result = spfHandler.check_host(ipAddress, targetName, sender);
                     if (result == SpfResult.Pass || result == SpfResult.PermError)
                         match = true;
+                    if (result == SpfResult.Pass)
+                        result = MakeResult(prefix);
                 }
             }
             else
@@ -431,7 +433,15 @@ namespace Galranex.MailServer.Spf
                 targetName = domain;
             }
 
-            IPAddress[] addresses = Dns.GetHostAddresses(targetName);
+            IPAddress[] addresses;
+            try
+            {
+                addresses = Dns.GetHostAddresses(targetName);
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
 
             foreach (IPAddress address in addresses)
             {
@@ -488,12 +498,27 @@ namespace Galranex.MailServer.Spf
                 {
                     MXRecord record = mxRecords[ii];
 
-                    IPAddress[] addresses = Dns.GetHostAddresses(record.Exchanger);
+                    IPAddress[] addresses;
+                    try
+                    {
+                        addresses = Dns.GetHostAddresses(record.Exchanger);
+                    }
+                    catch (SocketException)
+                    {
+                        continue;
+                    }
                     foreach (IPAddress address in addresses)
                     {
                         string cidr = address.ToString() + "/" + cidrLength.ToString();
 
-                        if (CIDRProcessor.InRange(cidr, ipAddress))
+                        if (address.AddressFamily == AddressFamily.InterNetworkV6)
+                        {
+                            if (IsIpV6() && CIDRProcessor.InRangeIPv6(address.ToString() + "/128", ipAddress))
+                            {
+                                return true;
+                            }
+                        }
+                        else if (!IsIpV6() && CIDRProcessor.InRange(cidr, ipAddress))
                         {
                             return true;
                         }
@@ -515,13 +540,23 @@ namespace Galranex.MailServer.Spf
                 targetName = domain;
             }
 
-            IPHostEntry hostEntry = Dns.GetHostEntry(ipAddress);
+            IPHostEntry hostEntry;
+            try
+            {
+                hostEntry = Dns.GetHostEntry(ipAddress);
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
 
             string fullyQualifiedDomainName = hostEntry.HostName;
+            string hostName = fullyQualifiedDomainName;
 
             for (; fullyQualifiedDomainName.Length > targetName.Length; fullyQualifiedDomainName = fullyQualifiedDomainName.Substring(1)) ;
 
-            return (string.Compare(fullyQualifiedDomainName, targetName, true) == 0);
+            return (string.Compare(fullyQualifiedDomainName, targetName, true) == 0) &&
+                (hostName.Length == targetName.Length || hostName[hostName.Length - targetName.Length - 1] == '.');
         }
 
         private string MacroExpand(string domainSpec)
@@ -536,7 +571,7 @@ namespace Galranex.MailServer.Spf
 
             do
             {
-                int pos = ret.IndexOf("{%");
+                int pos = ret.IndexOf("%{");
                 if (pos > -1)
                 {
                     expanded += ret.Substring(0, pos);
@@ -643,10 +678,10 @@ namespace Galranex.MailServer.Spf
                 char splitter = '.';
                 bool reverse = false;
 
-                while (pos < details.Length)
+                while (pos <= details.Length)
                 {
                     string digits = "";
-                    while (pos < details.Length && char.IsDigit(details[pos - 1]))
+                    while (pos <= details.Length && char.IsDigit(details[pos - 1]))
                     {
                         digits += details[pos - 1];
                         pos++;
@@ -690,10 +725,10 @@ namespace Galranex.MailServer.Spf
             string ret = "";
             if (digit > fields.Length)
                 digit = fields.Length;
-            for (int ii = fields.Length - 1 - digit; ii <= 0; ii--)
+            for (int ii = fields.Length - digit; ii < fields.Length; ii++)
             {
                 ret += fields[ii];
-                if (ii != 0)
+                if (ii != fields.Length - 1)
                     ret += ".";
             }
             return ret;

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using Galranex.AbstractServices;
 using Galranex.Delivery;
 using Galranex.MailServer.Data;
+using Galranex.MailServer.Spf;
 using Galranex.Smtp;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -398,6 +399,17 @@ namespace Galranex.Tests
                     smtp.Stop();
                 }
             }
+        }
+
+        [Fact]
+        public void SpfIncludeQualifierMacrosAndPtrFollowTheRfc()
+        {
+            // %{d} is the domain checked: the include of "127.0.0.1" passes for 127.0.0.1, so "-include" gives fail
+            using (var dns = new TxtDnsServer("v=spf1 ip4:%{d} -include:127.0.0.1 ?all"))
+                Assert.Equal(SpfResult.Fail, new SpfHandler(dns.Address, false, 3000, 0).check_host("127.0.0.1", "spf.test", "forger@spf.test"));
+            // 127.0.0.1 is "localhost", which ends with "host" but is not in the domain host
+            using (var dns = new TxtDnsServer("v=spf1 ptr:host -all"))
+                Assert.Equal(SpfResult.Fail, new SpfHandler(dns.Address, false, 3000, 0).check_host("127.0.0.1", "spf.test", "forger@spf.test"));
         }
 
         private static string FindStoredNow(TestServer install, string subject)
