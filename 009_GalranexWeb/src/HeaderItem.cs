@@ -32,7 +32,7 @@ namespace Galranex.Web
                     var cookieData = cookies.Split(';');
                     foreach (var data in cookieData)
                     {
-                        var temp = data.Split('=');
+                        var temp = data.Split(new[] { '=' }, 2);
                         if (temp.Length == 2)
                         {
                             res[temp[0].Trim()] = temp[1].Trim(' ', '"');
