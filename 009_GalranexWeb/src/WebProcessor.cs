@@ -434,13 +434,17 @@ namespace Galranex.Web
       foreach (WebContact contact in contacts)
       {
         sb.AppendLine("<tr>");
-        sb.AppendLine("<td>" + contact.Name + "</td>");
-        sb.AppendLine("<td>" + contact.Email + "</td>");
-        sb.AppendLine("<td>" + contact.Notes + "</td>");
-        sb.AppendLine("<td style=\"width:150px\"><button class=\"btn btn-link btn-sm\" onclick=\"editContact('" + contact.Uid + "','" + contact.Name + "','" + contact.Email + "','" + contact.Notes + "')\">" + ResourceStrings.EditContact + "</button>&nbsp;&nbsp;<button class=\"btn btn-link btn-sm\" onclick=\"confirmDeleteContact('" + contact.Name + "','" + contact.Uid + "')\">" + ResourceStrings.DeleteContact + "</button></td>");
+        sb.AppendLine("<td>" + WebUtility.HtmlEncode(contact.Name) + "</td>");
+        sb.AppendLine("<td>" + WebUtility.HtmlEncode(contact.Email) + "</td>");
+        sb.AppendLine("<td>" + WebUtility.HtmlEncode(contact.Notes) + "</td>");
+        sb.AppendLine("<td style=\"width:150px\"><button class=\"btn btn-link btn-sm\" onclick=\"editContact('" + contact.Uid + "','" + EncodeJsAttribute(contact.Name) + "','" + EncodeJsAttribute(contact.Email) + "','" + EncodeJsAttribute(contact.Notes) + "')\">" + ResourceStrings.EditContact + "</button>&nbsp;&nbsp;<button class=\"btn btn-link btn-sm\" onclick=\"confirmDeleteContact('" + EncodeJsAttribute(contact.Name) + "','" + contact.Uid + "')\">" + ResourceStrings.DeleteContact + "</button></td>");
         sb.AppendLine("</tr>");
       }
       return sb.ToString();
+    }
+    private string EncodeJsAttribute(string s)
+    {
+      return WebUtility.HtmlEncode((s ?? "").Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n"));
     }
 
     private void SendContactsTable()
@@ -832,43 +836,63 @@ namespace Galranex.Web
 
     private void RelayEmail(MimeMessage mimeMessage)
     {
-      string domain = StringUtils.PickDomain(mimeMessage.To[0].Email);
-      var domainNode = new DomainDeliveryItem(domain);
-      domainNode.Recipients.Add(new DsnRecipient(mimeMessage.To[0].Email));
+      var domainNodes = new Dictionary<string, DomainDeliveryItem>(StringComparer.OrdinalIgnoreCase);
+      var recipients = new List<EmailAddress>();
+      foreach (EmailAddress e in mimeMessage.To) recipients.Add(e);
+      foreach (EmailAddress e in mimeMessage.CC) recipients.Add(e);
+      foreach (EmailAddress e in mimeMessage.BCC) recipients.Add(e);
+      foreach (EmailAddress recipient in recipients)
+      {
+        if (string.IsNullOrEmpty(recipient.Email))
+        {
+          continue;
+        }
+        string recipientDomain = StringUtils.PickDomain(recipient.Email);
+        if (!domainNodes.ContainsKey(recipientDomain))
+        {
+          domainNodes[recipientDomain] = new DomainDeliveryItem(recipientDomain);
+        }
+        domainNodes[recipientDomain].Recipients.Add(new DsnRecipient(recipient.Email));
+      }
       string ipsLocal = "";
       string ipsRemote = "";
       string hdrs = "";
       int timeout = 3;
       string from = mimeMessage.From.Email;
-      string body = mimeMessage.ToString();
-      if (DomainsAndGroups.GetDomainGroupByDomainName(ServerSettings.ConnectionString, domain) != "")
+      foreach (var pair in domainNodes)
       {
-        var ld = new LocalDeliveryHandler(Id, ServerSettings, ServerOptions, ImapServer, SecureImapServer);
-        ld.OnLogCommands += LDWriteToLog;
-        ld.DeliverLocally(domainNode, from, hdrs, body, mimeMessage.Subject, Peer, Session.UserName, false, LocalPeer, ipsLocal, ipsRemote);
-      }
-      else
-      {
-        if (!ServerOptions.AllowRemoteDelivery)
+        string domain = pair.Key;
+        var domainNode = pair.Value;
+        string body = mimeMessage.ToString();
+        if (DomainsAndGroups.GetDomainGroupByDomainName(ServerSettings.ConnectionString, domain) != "")
         {
-          throw new Exception("This server does not allow mail delivery to remote servers.");
-        }
-        // DKIM support
-        string pickedDomain = StringUtils.PickDomain(mimeMessage.From.Email);
-        var rec = DomainsAndGroups.GetDomainKeysRec(ServerSettings.ConnectionString, pickedDomain);
-        if (rec is not null && rec.Enabled)
-        {
-          body = DKIMUtils.InsertDKIMSignature(body, pickedDomain, rec, ServerOptions, new AddToDKIMLogDelegate(WriteToLog));
-        }
-        int result = DeliveryQueue.Append(ServerSettings.ConnectionString, ServerSettings.ProgramPath, from, hdrs, domainNode.Domain, domainNode.Recipients, body, mimeMessage.Subject, timeout, Peer, Session.UserName, false, Mailbags.GetDomainByAlias(ServerSettings.ConnectionString, domainNode.Domain), false, LocalPeer, ipsLocal, ipsRemote);
-        if (result == -1) throw new Exception("Unknown error when appending to delivery queue");
-        if (domainNode.Recipients.Count == 1)
-        {
-          ForceWriteToLog($"Appended to delivery queue (From: {from}, To: {domainNode.Recipients[0].Address} with id {result}).");
+          var ld = new LocalDeliveryHandler(Id, ServerSettings, ServerOptions, ImapServer, SecureImapServer);
+          ld.OnLogCommands += LDWriteToLog;
+          ld.DeliverLocally(domainNode, from, hdrs, body, mimeMessage.Subject, Peer, Session.UserName, false, LocalPeer, ipsLocal, ipsRemote);
         }
         else
         {
-          ForceWriteToLog($"Appended to delivery queue (From: {from}, To: {domainNode.Recipients.Count} recipients at domain {domainNode.Domain}, with id {result}).");
+          if (!ServerOptions.AllowRemoteDelivery)
+          {
+            throw new Exception("This server does not allow mail delivery to remote servers.");
+          }
+          // DKIM support
+          string pickedDomain = StringUtils.PickDomain(mimeMessage.From.Email);
+          var rec = DomainsAndGroups.GetDomainKeysRec(ServerSettings.ConnectionString, pickedDomain);
+          if (rec is not null && rec.Enabled)
+          {
+            body = DKIMUtils.InsertDKIMSignature(body, pickedDomain, rec, ServerOptions, new AddToDKIMLogDelegate(WriteToLog));
+          }
+          int result = DeliveryQueue.Append(ServerSettings.ConnectionString, ServerSettings.ProgramPath, from, hdrs, domainNode.Domain, domainNode.Recipients, body, mimeMessage.Subject, timeout, Peer, Session.UserName, false, Mailbags.GetDomainByAlias(ServerSettings.ConnectionString, domainNode.Domain), false, LocalPeer, ipsLocal, ipsRemote);
+          if (result == -1) throw new Exception("Unknown error when appending to delivery queue");
+          if (domainNode.Recipients.Count == 1)
+          {
+            ForceWriteToLog($"Appended to delivery queue (From: {from}, To: {domainNode.Recipients[0].Address} with id {result}).");
+          }
+          else
+          {
+            ForceWriteToLog($"Appended to delivery queue (From: {from}, To: {domainNode.Recipients.Count} recipients at domain {domainNode.Domain}, with id {result}).");
+          }
         }
       }
 
@@ -1103,7 +1127,6 @@ namespace Galranex.Web
       {
         Session.ErrorMessage = error.ToString();
         Session.KeepMessageContent = true;
-        ComposeMessage();
         SendPageResponse("/auth/compose.html");
       }
       else
@@ -1986,6 +2009,15 @@ namespace Galranex.Web
         {
           string fileName = ServerSettings.WebPath + Uri.UnescapeDataString(resource).Replace("/", "\\");
           fileName = StringUtils.NormalizePath(fileName, true);
+          string webRoot = Path.GetFullPath(ServerSettings.WebPath);
+          string fullName = Path.GetFullPath(fileName);
+          if (!fullName.StartsWith(webRoot, StringComparison.OrdinalIgnoreCase) ||
+            (Session == null && (fullName.StartsWith(Path.Combine(webRoot, "auth") + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) ||
+            fullName.StartsWith(Path.Combine(webRoot, "admin") + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))))
+          {
+            SendError("Page you have requested was not found.", 400);
+            return;
+          }
           if (!File.Exists(fileName) && Directory.Exists(Path.GetDirectoryName(fileName)))
           {
             // the request is lowercased: find a file saved under its own name (attachments, SaveParts) as Windows would

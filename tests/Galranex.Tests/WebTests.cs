@@ -147,6 +147,7 @@ namespace Galranex.Tests
                 string list = Http(s, "GET", "/auth/displaypage?pageno=0", "Argo-Sessionid=" + Guid.NewGuid().ToString("N"));
                 Assert.DoesNotContain("\"status\"", list);
                 Assert.Contains("not signed in", list);
+                Assert.StartsWith("HTTP/1.1 400", Http(s, "GET", "/%2e%2e/MailServerData.db")); // outside the web root
             }
             finally
             {
@@ -195,7 +196,7 @@ namespace Galranex.Tests
                 string cookie = SignIn(s, "john", "S3cret!pw", out _);
                 string boundary = "b" + Guid.NewGuid().ToString("N");
                 var form = new StringBuilder();
-                foreach (var field in new[] { ("to", "mary@web.test"), ("cc", ""), ("bcc", ""), ("subject", "Sent from webmail"), ("body", "Hello Mary") })
+                foreach (var field in new[] { ("to", "mary@web.test"), ("cc", "john@web.test"), ("bcc", ""), ("subject", "Sent from webmail"), ("body", "Hello Mary") })
                     form.Append($"--{boundary}\r\nContent-Disposition: form-data; name=\"{field.Item1}\"\r\n\r\n{field.Item2}\r\n");
                 form.Append($"--{boundary}--\r\n");
                 string reply = Http(s, "POST", "/auth/sendmail", cookie, "multipart/form-data; boundary=" + boundary, form.ToString());
@@ -205,6 +206,7 @@ namespace Galranex.Tests
                 string message = Mailboxes.GetMessageBody(s.ConnectionString, Inbox(s, "mary"), items[0].Uid);
                 Assert.Contains("Subject: Sent from webmail", message);
                 Assert.Contains("Hello Mary", message);
+                Assert.Single(Mailboxes.FillPopItems(s.ConnectionString, Inbox(s, "john"))); // the Cc recipient too
             }
             finally
             {
