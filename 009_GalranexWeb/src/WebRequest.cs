@@ -65,7 +65,7 @@ namespace Galranex.Web
                         var temp = data.Split('=');
                         if (temp.Length == 2)
                         {
-                            QueryData[temp[0]] = WebUtility.HtmlDecode(temp[1]);
+                            QueryData[temp[0]] = WebUtility.UrlDecode(temp[1]);
                         }
                     }
                 }
@@ -226,10 +226,13 @@ namespace Galranex.Web
             }
             SessionId = "";
             Headers.Clear();
+            QueryString = null;
+            QueryData.Clear();
+            RawPostData = null;
             if (PostData != null)
             {
                 PostData.Clear();
-                PostData = null;
+                PostData = new();
             }
         }
 
