@@ -79,7 +79,7 @@ namespace Galranex.Smtp
 				if (Secondary && ServerOptions.SecSmtpLimit>0)
 					lock(Connections.SecSmtp.LockObject)
 					{
-						if (Connections.SecSmtp.Count >= ServerOptions.SecSmtpLimit)
+						if (Connections.SecSmtp.Count > ServerOptions.SecSmtpLimit)
 						{
 							SendLine("421 Server too busy.  Please try later");
 							ForceWriteToLog(String.Format("Secondary SMTP server busy: allowed {0}, current {1}",
@@ -1928,7 +1928,7 @@ namespace Galranex.Smtp
 				if (!ServerOptions.AllowPinging && commandsReceived==0 && ServerOptions.EnableLockout)
 	            {
 					WriteToLog("Connected, then disconneted without issuing any commands. Registering with Lockout manager.");
-					if (!RegisterWithLockout((authUser != ""), "Too many \"empty\" SMTP connections"))
+					if (RegisterWithLockout((authUser != ""), "Too many \"empty\" SMTP connections"))
 					{
 						WriteToLog("IP address has been locked out");
 						ReportWithAbuseIPDB("4", "Kept connecting and disconnecting without issuing any commands");
