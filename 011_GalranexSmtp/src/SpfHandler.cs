@@ -271,6 +271,7 @@ namespace Galranex.Smtp
                 SpfHandler sh = new SpfHandler(this.serverOptions, loopBackCount);                
                 result = sh.check_host(this.ipAddress, targetName, this.sender);
                 if (result == SpfResult.Pass || result == SpfResult.PermError) match = true;
+                if (result == SpfResult.Pass) result = MakeResult(prefix);
                 return;
             }
 
@@ -347,7 +348,15 @@ namespace Galranex.Smtp
                 else return false;
             }
             if (targetName == "") targetName = domain;
-            IPHostEntry ik = Dns.GetHostEntry(targetName);            
+            IPHostEntry ik;
+            try
+            {
+                ik = Dns.GetHostEntry(targetName);
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
+            }
             foreach (IPAddress address in ik.AddressList)
             {
                 string cidr = address.ToString() + "/" + cidrLength.ToString();
@@ -369,10 +378,18 @@ namespace Galranex.Smtp
                 for(int i=0; i < mxList.Count; i++)
                 {
                     MXRecord mx = mxList[i];
-                    IPHostEntry entry = Dns.GetHostEntry(mx.Exchanger);
+                    IPHostEntry entry;
+                    try
+                    {
+                        entry = Dns.GetHostEntry(mx.Exchanger);
+                    }
+                    catch (System.Net.Sockets.SocketException)
+                    {
+                        continue;
+                    }
                     foreach (IPAddress address in entry.AddressList)
                     {
-                        string cidr = address.ToString() + "/" + cidrLength.ToString();
+                        string cidr = address.ToString() + "/" + (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? 128 : cidrLength).ToString();
                         if (CIDRProcessor.InRange(cidr, ipAddress))
                             return true;
                     }
@@ -385,10 +402,18 @@ namespace Galranex.Smtp
         private bool CheckPtr(string targetName)
         {
             if (targetName == "") targetName = domain;
-            IPHostEntry hostName = Dns.GetHostEntry(ipAddress);
+            IPHostEntry hostName;
+            try
+            {
+                hostName = Dns.GetHostEntry(ipAddress);
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
+            }
             string hostname = hostName.HostName;
-            while (hostname.Length > targetName.Length)
-                hostname = hostname.Substring(1);
+            if (hostname.Length > targetName.Length && hostname[hostname.Length - targetName.Length - 1] == '.')
+                hostname = hostname.Substring(hostname.Length - targetName.Length);
 
             return (string.Compare(hostname, targetName, true) == 0);
         }
@@ -403,7 +428,7 @@ namespace Galranex.Smtp
             string result = "";
             do
             {
-                int pos = expandedSpec.IndexOf("{%");
+                int pos = expandedSpec.IndexOf("%{");
                 if (pos > -1)
                 {
                     result += expandedSpec.Substring(0, pos);
@@ -498,10 +523,10 @@ namespace Galranex.Smtp
                 int trunkNumber = 0;
                 char splittingChar = '.';
                 bool reverse = false;
-                while (pos < macroChars.Length)
+                while (pos <= macroChars.Length)
                 {
                     string digits = "";
-                    while (pos < macroChars.Length && char.IsDigit(macroChars[pos - 1]))
+                    while (pos <= macroChars.Length && char.IsDigit(macroChars[pos - 1]))
                     {
                         digits += macroChars[pos - 1].ToString();
                         pos++;
@@ -536,10 +561,10 @@ namespace Galranex.Smtp
             string[] tokens = str.Split(new char[] { '.' });
             string result = ""; 
             if (digit > tokens.Length) digit = tokens.Length;
-            for (int i = tokens.Length - 1 - digit; i <= 0 ; i--)
+            for (int i = tokens.Length - digit; i < tokens.Length ; i++)
             {
                 result += tokens[i];
-                if (i != 0)
+                if (i != tokens.Length - 1)
                     result += ".";
             }
             return result;
