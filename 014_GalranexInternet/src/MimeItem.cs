@@ -430,7 +430,7 @@ namespace Galranex.Internet
             if (contentStream != null)
             {
                 contentStream?.Seek(0, SeekOrigin.Begin);
-                using (TextReader tr = new StreamReader(contentStream))
+                using (TextReader tr = new StreamReader(contentStream, Encoding.UTF8, true, 1024, true))
                 {
                     string line;
 

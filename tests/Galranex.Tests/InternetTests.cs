@@ -45,6 +45,16 @@ namespace Galranex.Tests
         }
 
         [Fact]
+        public void QuotedPrintableBinaryItemWritesTwice()
+        {
+            var msg = new MimeMessage();
+            msg.Content.ContentType = "application/octet-stream";
+            msg.Content.ItemEncoding = MimeEncoding.QuotedPrintable;
+            msg.Content.ContentStream = new MemoryStream(Encoding.GetEncoding("iso-8859-1").GetBytes("Caf\u00e9\r\n"));
+            Assert.Equal(msg.ToString(), msg.ToString());
+        }
+
+        [Fact]
         public void AddressListParses()
         {
             var list = new EmailAddresses();
