@@ -220,6 +220,8 @@ namespace Galranex.Internet
             if (name == "") name = "part" + attachments.Count + "." + MimeInfo.GetExtensionForContentType(item.ContentType);
             name = Path.GetFileName(name.Replace('\\', '/'));
             foreach (char c in Path.GetInvalidFileNameChars()) name = name.Replace(c, '_');
+            string baseName = Path.GetFileNameWithoutExtension(name), ext = Path.GetExtension(name);
+            for (int n = 1; attachments.Exists(a => string.Compare(a, folderName + "|" + name, true) == 0); n++) name = baseName + "(" + n + ")" + ext;
             Directory.CreateDirectory(folder);
             item.SaveContentStream(Path.Combine(folder, name));
             attachments.Add(folderName + "|" + name);

@@ -103,7 +103,8 @@ namespace Galranex.Tests
                 "--b1\r\nContent-Type: text/plain\r\n\r\nHello John\r\n" +
                 "--b1\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"notes.txt\"\r\n\r\nnotes.txt\r\n" +
                 "--b1\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"Report.TXT\"\r\n\r\nReport.TXT\r\n" +
-                "--b1\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"Weekly plan.txt\"\r\n\r\nWeekly plan.txt\r\n--b1--\r\n");
+                "--b1\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"Weekly plan.txt\"\r\n\r\nWeekly plan.txt\r\n" +
+                "--b1\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"NOTES.txt\"\r\n\r\nNOTES(1).txt\r\n--b1--\r\n"); // notes.txt again but for case: saved beside it as NOTES(1).txt
             WebServer server = Start(s);
             try
             {
@@ -121,7 +122,7 @@ namespace Galranex.Tests
                 Assert.StartsWith("HTTP/1.1 200", Http(s, "GET", "/auth/displaymessage?uid=" + uid, cookie));
                 string msg = Http(s, "GET", "/auth/sendmsg", cookie).Replace("\\/", "/").Replace("\\\"", "\"");
                 MatchCollection links = Regex.Matches(msg, "href=\"(Sessions/[^\"]+)\"");
-                Assert.Equal(3, links.Count);
+                Assert.Equal(4, links.Count);
                 foreach (Match link in links)
                 {
                     string file = Http(s, "GET", "/auth/" + link.Groups[1].Value.Replace(" ", "%20"), cookie);
