@@ -42,7 +42,7 @@ namespace Galranex.Internet
                 string s_tmp = "&#" + i.ToString();
                 char[] ch_list = { (char)i };
                 string ch = new string(ch_list);
-                str = str.Replace(s_tmp, ch);
+                str = System.Text.RegularExpressions.Regex.Replace(str, s_tmp + "(?![0-9]);?", ch);
 
             }
             return str;
@@ -463,13 +463,13 @@ namespace Galranex.Internet
                             int p1 = work.IndexOf(" ");
                             int p3 = work.IndexOf("\r\n");
 
-                            if (p1 < p3)
+                            if (p1 != -1 && (p3 == -1 || p1 < p3))
                             {
                                 tmp = work.Substring(0, p1);
                                 list.Add(tmp.Trim());
                                 work = work.Substring(p1 + 1);
                             }
-                            else if (p1 > p3)
+                            else if (p3 != -1)
                             {
                                 tmp = work.Substring(0, p3);
                                 list.Add(tmp.Trim());
@@ -566,8 +566,10 @@ namespace Galranex.Internet
                                 msgBody = msgBody.Replace(loc, string.Format("<a href=\"mailto:{0}\">{0}</a>", html));
                             else if (cur.ToLower().StartsWith("www"))
                                 msgBody = msgBody.Replace(loc, string.Format("<a href=\"http://{0}\" target=\"_blank\">{0}</a>", html));
-                            else
+                            else if (cur.ToLower().StartsWith("http://") || cur.ToLower().StartsWith("https://"))
                                 msgBody = msgBody.Replace(loc, string.Format("<a href=\"{0}\" target=\"_blank\">{0}</a>", html));
+                            else
+                                msgBody = msgBody.Replace(loc, cur);
 
                         }
                     }
@@ -866,7 +868,7 @@ namespace Galranex.Internet
 
         public static string MUTF7ToUTF8(string str)
         {
-            string s = str.Replace("&", "+");
+            string s = ToStandardUTF7(str);
             byte[] ba = Encoding.UTF8.GetBytes(s);
             //From encodings of utf-7....
             string res = Encoding.UTF7.GetString(ba);            
@@ -876,10 +878,44 @@ namespace Galranex.Internet
 
         public static string UTF8ToMUTF(string str)
         {
-            string s = str.Replace("&", "+");
-            byte[] ba = Encoding.UTF7.GetBytes(str);
-            s = Encoding.UTF8.GetString(ba);
-            return s.Replace("+", "&");
+            return ToModifiedUTF7(str);
+        }
+
+        private static string ToStandardUTF7(string str)
+        {
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < str.Length; i++)
+            {
+                if (str[i] == '+') sb.Append("+-");
+                else if (str[i] != '&') sb.Append(str[i]);
+                else
+                {
+                    int end = str.IndexOf('-', i);
+                    if (end == -1) end = str.Length;
+                    sb.Append(end == i + 1 ? "&" : "+" + str.Substring(i + 1, end - i - 1).Replace(',', '/') + "-");
+                    i = end;
+                }
+            }
+            return sb.ToString();
+        }
+
+        private static string ToModifiedUTF7(string str)
+        {
+            StringBuilder sb = new StringBuilder();
+            StringBuilder run = new StringBuilder();
+            for (int i = 0; i <= str.Length; i++)
+            {
+                bool direct = i == str.Length || (str[i] >= 0x20 && str[i] <= 0x7e);
+                if (direct && run.Length > 0)
+                {
+                    sb.Append("&" + Convert.ToBase64String(Encoding.BigEndianUnicode.GetBytes(run.ToString())).TrimEnd('=').Replace('/', ',') + "-");
+                    run.Length = 0;
+                }
+                if (i == str.Length) break;
+                if (!direct) run.Append(str[i]);
+                else sb.Append(str[i] == '&' ? "&-" : str[i].ToString());
+            }
+            return sb.ToString();
         }
     }
 }
