@@ -17,8 +17,11 @@ namespace Galranex.Internet
                 string s_tmp = ss;
                 while (s_tmp.Length > pos)
                 {
-                    sb.Append(s_tmp.Substring(0, pos) + "=\r\n");
-                    s_tmp = s_tmp.Substring(pos);
+                    int cut = pos;
+                    if (s_tmp[pos - 1] == '=') cut = pos - 1;
+                    else if (s_tmp[pos - 2] == '=') cut = pos - 2;
+                    sb.Append(s_tmp.Substring(0, cut) + "=\r\n");
+                    s_tmp = s_tmp.Substring(cut);
                 }
 
                 sb.Append(s_tmp + "\r\n");
@@ -63,7 +66,7 @@ namespace Galranex.Internet
             while (i < buf.Length)
             {
                 byte b = buf[i];
-                if (b == 61) //=
+                if (b == 61 && i + 2 < buf.Length) //=
                 {
                     string h = "";
                     i++;	 //HH

@@ -55,6 +55,20 @@ namespace Galranex.Tests
         }
 
         [Fact]
+        public void LongAccentedQuotedPrintableLineParsesBack()
+        {
+            string text = string.Concat(Enumerable.Repeat("Caf\u00e9 cr\u00e8me ", 20)).Trim();
+            var msg = new MimeMessage();
+            msg.Content.ContentType = "text/plain";
+            msg.Content.CharSet = "ISO-8859-1";
+            msg.Content.ItemEncoding = MimeEncoding.QuotedPrintable;
+            msg.Content.Text = text;
+            var parsed = new MimeMessage();
+            parsed.Read(new StringReader(msg.ToString()));
+            Assert.Equal(text, parsed.Content.Text.Trim());
+        }
+
+        [Fact]
         public void AddressListParses()
         {
             var list = new EmailAddresses();
