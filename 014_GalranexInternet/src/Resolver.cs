@@ -204,7 +204,16 @@ namespace Galranex.Internet
                     host = host.Substring(0, p).Trim('[', ']');
                 else port = 53;
                 if (!IPAddress.TryParse(host, out address))
-                    address = Dns.GetHostAddresses(host)[0];
+                {
+                    try
+                    {
+                        address = Dns.GetHostAddresses(host)[0];
+                    }
+                    catch (SocketException)
+                    {
+                        throw new DnsException("Cannot resolve DNS server " + dnsServer);
+                    }
+                }
             }
             return new IPEndPoint(address, port);
         }
