@@ -22,7 +22,7 @@ namespace Galranex.Internet
         {
             string str = "";
             str = str + "UserName=" + UserName + "\r\n";
-            str = str + "Password=" + Password + "\r\n";
+            str = str + "Password=" + password + "\r\n";
             str = str + "RealName=" + RealName + "\r\n";
             str = str + "ReturnAddress=" + ReturnAddress + "\r\n";
             str = str + "PageSize=" + PageSize.ToString() + "\r\n";
