@@ -174,7 +174,7 @@ namespace Galranex.MailServer.DMARC
 
             foreach (DMARCReportSettings l in this)
             {
-                if (domainList.IndexOf(l.Domain) == -1)
+                if (domainList.FindIndex(x => string.Compare(x, l.Domain, true) == 0) == -1)
                 {
                     toDelete.Add(l);
                     dirty = true;
