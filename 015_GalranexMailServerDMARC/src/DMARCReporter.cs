@@ -78,12 +78,12 @@ namespace Galranex.MailServer.DMARC
 
         private static DateRange GetCurrentDateRange()
         {
-            var yesterday = DateTime.Today.AddDays(-1);
-            var yesterdayEnd = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day, 23, 59, 59);
+            var today = DateTime.UtcNow.Date;
+            var todayEnd = today.AddDays(1).AddSeconds(-1);
             return new DateRange
             {
-                Begin = GetReportSeconds(yesterday),
-                End = GetReportSeconds(yesterdayEnd)
+                Begin = GetReportSeconds(today),
+                End = GetReportSeconds(todayEnd)
             };
         }
 
@@ -316,7 +316,14 @@ namespace Galranex.MailServer.DMARC
             {
                 if (dmarcSettings.SendDMARCReportsTo != "")
                 {
-                    recipients.Add(dmarcSettings.SendDMARCReportsTo);
+                    string[] addresses = dmarcSettings.SendDMARCReportsTo.Split(new char[] { ',' });
+                    foreach (string s in addresses)
+                    {
+                        if (s.Trim() != "")
+                        {
+                            recipients.Add(s.Trim());
+                        }
+                    }
                 }
             }
             if (recipients.Count > 0)
@@ -335,7 +342,7 @@ namespace Galranex.MailServer.DMARC
 
                 foreach (string toEmail in recipients)
                 {
-                    if (string.Compare(toEmail, dmarcSettings.SendDMARCReportsTo, true) == 0 || AuthorizedForReporting(toEmail, sa[1]))
+                    if (IsReportCopyAddress(toEmail) || AuthorizedForReporting(toEmail, sa[1]))
                     {                        
                         MimeMessage message = new MimeMessage
                         {
@@ -396,6 +403,18 @@ namespace Galranex.MailServer.DMARC
                 DMARCLogger.AddToLog("Testing.  Original files was not deleted");
             }
             return c;
+        }
+
+        private bool IsReportCopyAddress(string email)
+        {
+            foreach (string s in dmarcSettings.SendDMARCReportsTo.Split(new char[] { ',' }))
+            {
+                if (s.Trim() != "" && string.Compare(email, s.Trim(), true) == 0)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private string PickToDomain (string fileName)
@@ -468,6 +487,10 @@ namespace Galranex.MailServer.DMARC
                     {
                         SendReports(false);
                     }
+                    catch (Exception e)
+                    {
+                        AddToLog("Error sending reports: " + e.Message);
+                    }
                     finally
                     {
                         processing = false;
@@ -509,7 +532,6 @@ namespace Galranex.MailServer.DMARC
         {
             TimerProc(null);
             doneEvent.Set();
-            thread.Abort();
             thread.Join();
             thread = null;
             AddToLog("DMARC reporting timer stopped.");
