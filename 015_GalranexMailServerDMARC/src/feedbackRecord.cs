@@ -58,7 +58,7 @@ namespace Galranex.MailServer.DMARC {
         
         private string source_ipField;
         
-        private byte countField;
+        private int countField;
         
         private feedbackRecordRowPolicy_evaluated policy_evaluatedField;
         
@@ -73,7 +73,7 @@ namespace Galranex.MailServer.DMARC {
         }
         
         /// <remarks/>
-        public byte count {
+        public int count {
             get {
                 return this.countField;
             }
