@@ -92,6 +92,11 @@ namespace Galranex.MailServer.RAdmin
       int recNo = -1;
       Users.GetUserNameDomainGroupAndRecNo(this.serverSettings.ConnectionString, address, ref userName, ref domainGroup, ref recNo);
     }
+
+    private bool SameGroup(string a, string b)
+    {
+      return a != null && b != null && string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+    }
     #endregion
 
     #region User Methods
@@ -413,7 +418,7 @@ namespace Galranex.MailServer.RAdmin
       GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
 
       UserRecord userRecord = Users.GetUserRecord(this.serverSettings.ConnectionString, recNo);
-      if (userRecord == null)
+      if (userRecord == null || !SameGroup(userRecord.DomainGroup, domainGroup))
         return null;
 
       UserRec userRec = UserRecordToUserRec(userRecord);
@@ -475,6 +480,9 @@ namespace Galranex.MailServer.RAdmin
       string userName = "";
       string domainGroup = "";
       GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
+      UserRecord existingRecord = Users.GetUserRecord(this.serverSettings.ConnectionString, userRec.RecNo);
+      if (existingRecord == null || !SameGroup(existingRecord.DomainGroup, domainGroup) || !SameGroup(userRec.DomainGroup, domainGroup) || (userRec.ServerAdmin && !existingRecord.ServerAdmin && !HasServerAdminRights(address)))
+        throw new Exception("Access denied");
 
       UserRecord userRecord = UserRecToUserRecord(userRec);
       Users.UpdateUser(this.serverSettings.ConnectionString, userRecord, new SqlServerOptions(this.serverSettings.ConnectionString));
@@ -496,6 +504,9 @@ namespace Galranex.MailServer.RAdmin
       string userName = "";
       string domainGroup = "";
       GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
+      UserRecord existingRecord = Users.GetUserRecord(this.serverSettings.ConnectionString, recNo);
+      if (existingRecord == null || !SameGroup(existingRecord.DomainGroup, domainGroup))
+        throw new Exception("Access denied");
 
       Users.DeleteUser(this.serverSettings.ConnectionString, this.serverSettings.UsersPath, recNo);
     }
@@ -515,6 +526,8 @@ namespace Galranex.MailServer.RAdmin
       string userName = "";
       string domainGroup = "";
       GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
+      if (!SameGroup(userRec.DomainGroup, domainGroup) || (userRec.ServerAdmin && !HasServerAdminRights(address)))
+        throw new Exception("Access denied");
 
       UserRecord userRecord = UserRecToUserRecord(userRec);
       Users.InsertUser(this.serverSettings.ConnectionString, this.serverSettings.UsersPath, userRecord, new SqlServerOptions(serverSettings.ConnectionString));
@@ -634,8 +647,13 @@ namespace Galranex.MailServer.RAdmin
     {
       if (!TokenIsValid(address, token))
         throw new Exception("Invalid validation token");
+      string userName = "";
+      string domainGroup = "";
+      GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
 
       DistribListRecord distribListRecord = DistribLists.GetDistribListRecordByRecNo(this.serverSettings.ConnectionString, recNo);
+      if (distribListRecord != null && !SameGroup(distribListRecord.DomainGroup, domainGroup))
+        throw new Exception("Access denied");
 
       return DistribListRecordToDistribListRec(distribListRecord);
     }
@@ -686,6 +704,12 @@ namespace Galranex.MailServer.RAdmin
     {
       if (!TokenIsValid(address, token))
         throw new Exception("Invalid validation token");
+      string userName = "";
+      string domainGroup = "";
+      GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
+      DistribListRecord existingRecord = DistribLists.GetDistribListRecordByRecNo(this.serverSettings.ConnectionString, distribListRec.RecNo);
+      if (existingRecord == null || !SameGroup(existingRecord.DomainGroup, domainGroup))
+        throw new Exception("Access denied");
 
       DistribLists.DeleteDistribList(this.serverSettings.ConnectionString, distribListRec.RecNo);
     }
@@ -702,6 +726,11 @@ namespace Galranex.MailServer.RAdmin
     {
       if (!TokenIsValid(address, token))
         throw new Exception("Invalid validation token");
+      string userName = "";
+      string domainGroup = "";
+      GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
+      if (!SameGroup(distribListRec.DomainGroup, domainGroup))
+        throw new Exception("Access denied");
 
       DistribListRecord distribListRecord = DistribListRecToDistribListRecord(distribListRec);
       DistribLists.InsertDistribList(this.serverSettings.ConnectionString, distribListRecord);
@@ -727,6 +756,12 @@ namespace Galranex.MailServer.RAdmin
     {
       if (!TokenIsValid(address, token))
         throw new Exception("Invalid validation token");
+      string userName = "";
+      string domainGroup = "";
+      GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
+      DistribListRecord existingRecord = DistribLists.GetDistribListRecordByRecNo(this.serverSettings.ConnectionString, distribListRec.RecNo);
+      if (existingRecord == null || !SameGroup(existingRecord.DomainGroup, domainGroup) || !SameGroup(distribListRec.DomainGroup, domainGroup))
+        throw new Exception("Access denied");
 
       DistribListRecord distribListRecord = DistribListRecToDistribListRecord(distribListRec);
       DistribLists.UpdateDistribList(this.serverSettings.ConnectionString, distribListRecord);
@@ -838,6 +873,8 @@ namespace Galranex.MailServer.RAdmin
       string userName = "";
       string domainGroup = "";
       GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
+      if (domainGroupRec.RecNo != Galranex.MailServer.Data.DomainsAndGroups.GetDomainGroupRecNo(this.serverSettings.ConnectionString, domainGroup))
+        throw new Exception("Access denied");
 
       Galranex.MailServer.Data.Records.DomainGroupRecord domainGroupRecord = DomainGroupRecToDomainGroupRecord(domainGroupRec);
 
@@ -958,6 +995,11 @@ namespace Galranex.MailServer.RAdmin
     {
       if (!TokenIsValid(address, token))
         throw new Exception("Invalid validation token");
+      string userName = "";
+      string domainGroup = "";
+      GetUserNameAndDomainGroup(address, ref userName, ref domainGroup);
+      if (!SameGroup(Galranex.MailServer.Data.DomainsAndGroups.GetDomainGroupByDomainName(this.serverSettings.ConnectionString, domainName), domainGroup))
+        throw new Exception("Access denied");
 
       Galranex.MailServer.Data.DomainsAndGroups.DeleteDomain(this.serverSettings.ConnectionString, domainName);
     }

@@ -83,10 +83,12 @@ namespace Galranex.Tests
     public class RemotingTests : IClassFixture<RemotingFixture>
     {
         private readonly int port;
+        private readonly string connectionString;
 
         public RemotingTests(RemotingFixture fixture)
         {
             port = fixture.Port;
+            connectionString = fixture.Server.ConnectionString;
         }
 
         [Fact]
@@ -133,6 +135,18 @@ namespace Galranex.Tests
             Assert.Equal(new[] { "boss", "john" }, users.Select(u => u.UserName).OrderBy(n => n).ToArray());
             Assert.True(users.Single(u => u.UserName == "boss").ServerAdmin);
             Assert.Contains("Acme", admin.SAGetDomainGroups("boss@acme.test", token).Select(g => g.Name));
+        }
+
+        [Fact]
+        public void DomainAdminReachesNoUserOfAnotherGroup()
+        {
+            var admin = (IRAdmin)Activator.GetObject(typeof(IRAdmin), "tcp://localhost:" + port + "/RAdminAccess");
+            string token = admin.Authenticate("ann@beta.test", "Ann#12345");
+            Assert.False(string.IsNullOrEmpty(token));
+            int bossRecNo = Users.GetUserRecord(connectionString, "boss", "Acme").RecNo;
+            Assert.Null(admin.GetUserRec("ann@beta.test", token, bossRecNo));
+            Assert.Throws<Exception>(() => admin.DeleteUserRec("ann@beta.test", token, bossRecNo));
+            Assert.NotNull(Users.GetUserRecord(connectionString, "boss", "Acme"));
         }
     }
 }
