@@ -91,7 +91,7 @@ namespace Galranex.Pop
         {
           lock (Connections.Pop.LockObject)
           {
-            if (Connections.Pop.Count >= ServerOptions.PopLimit)
+            if (Connections.Pop.Count > ServerOptions.PopLimit)
             {
               SendLine("-ERR Server busy, please try later");
               ForceWriteToLog(string.Format("POP server busy: allowed {0}, current {1}", (object)ServerOptions.PopLimit, (object)Connections.Pop.Count));
@@ -858,7 +858,7 @@ namespace Galranex.Pop
         if (!this.ServerOptions.AllowPinging && this.commandsReceived == 0 && this.ServerOptions.EnableLockout)
         {
           this.WriteToLog("Connected, then disconnected without issuing any commands. Registering with Lockout manager.");
-          if (!this.RegisterWithLockout("Too many \"empty\" POP3 connections"))
+          if (this.RegisterWithLockout("Too many \"empty\" POP3 connections"))
             this.WriteToLog("IP address has been locked out");
         }
         if (Connections.Pop.Contains((AbstractProcessor) this))
@@ -956,12 +956,16 @@ namespace Galranex.Pop
         {
           line = stringReader.ReadLine();
           if (line != null)
-            this.SendLine(line);
+            this.SendLine(DotStuffLine(line));
         }
         while (!string.IsNullOrEmpty(line));
         for (int index = 0; index < linesCount && stringReader.Peek() != -1; ++index)
-          this.SendLine(stringReader.ReadLine());
+          this.SendLine(DotStuffLine(stringReader.ReadLine()));
       }
+    }
+    private static string DotStuffLine(string line)
+    {
+      return line.StartsWith(".") ? "." + line : line;
     }
     private string MakeUserInboxName(string userName, string domainGroup)
     {
@@ -974,9 +978,14 @@ namespace Galranex.Pop
     private void SendMessageBody(string userName, string domainGroup, PopItem popItem)
     {
       byte[] mailBytes = this.GetMailBytes(userName, domainGroup, popItem);
-      string str1 = Encoding.UTF8.GetString(mailBytes);
-      string str2 = str1.Replace("\r\n.\r\n", "\r\n..\r\n");
-      byte[] bytes = Encoding.UTF8.GetBytes(str2);
+      Encoding byteEncoding = Encoding.GetEncoding(28591);
+      string str1 = byteEncoding.GetString(mailBytes);
+      string str2 = str1.Replace("\r\n.", "\r\n..");
+      if (str2.StartsWith("."))
+        str2 = "." + str2;
+      if (!str2.EndsWith("\r\n"))
+        str2 += "\r\n";
+      byte[] bytes = byteEncoding.GetBytes(str2);
       this.SendLine("+OK");
       WriteToLog(string.Format("Sending {0} bytes...", (object) bytes.Length));
       this.Stream.Write(bytes, 0, bytes.Length);

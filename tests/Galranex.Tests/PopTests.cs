@@ -91,12 +91,14 @@ namespace Galranex.Tests
             TestServer s = TestDb.CreateServer();
             TestDb.CreateUser(s, "john", "secret");
             string inbox = StringUtils.NormalizePath(s.Settings.UsersPath + "/_Default/john/INBOX/", false);
-            string message = "From: mary@example.test\r\nTo: john@example.test\r\nSubject: POP3 test\r\n\r\nHello John\r\n";
+            string message = "From: mary@example.test\r\nTo: john@example.test\r\nSubject: POP3 test\r\n\r\nHello John\r\n.sig\r\n";
             Mailboxes.PutToMailbox(s.ConnectionString, inbox, "uidl-pop-1", DateTime.Now, message);
 
             DateTime expires = StaticObjects.Expires;
             StaticObjects.Expires = DateTime.Now.AddDays(30);
             var log = new List<string>();
+            s.Options.PopLimit = 1;
+            SpinWait.SpinUntil(() => Connections.Pop.Count == 0, 10000);
             PopServer server = StartServer(s, log);
             try
             {
@@ -115,6 +117,9 @@ namespace Galranex.Tests
                     List<string> body = c.Lines();
                     Assert.Contains("Subject: POP3 test", body);
                     Assert.Contains("Hello John", body);
+                    Assert.Contains("..sig", body);
+                    Assert.StartsWith("+OK", c.Command("TOP 1 2"));
+                    Assert.Contains("..sig", c.Lines());
                     Assert.StartsWith("+OK", c.Command("DELE 1"));
                     Assert.Equal("+OK Goodbye", c.Command("QUIT"));
                     Assert.Null(c.Line());
