@@ -16,7 +16,7 @@ namespace Galranex.MailServer.ModulesInterfaces
 			{
 				Assembly assembly=null;
 
-				if (File.Exists(whitelistsAssembly))
+				if (File.Exists(whitelistsAssembly + ".dll"))
 				{
 					assembly=Assembly.Load(whitelistsAssembly);
 				}
