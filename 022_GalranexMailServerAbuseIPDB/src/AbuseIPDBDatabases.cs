@@ -561,6 +561,8 @@ namespace Galranex.MailServer.AbuseIPDB
 				if (IsBlacklistDbLocked(conn))
 				{
 				    AddToLog("The database is currently locked and cannot be updated.");
+				    UpdateEnded();
+				    return;
 				}
 
 				AddToLog("Updating blacklist database");
