@@ -657,7 +657,7 @@ namespace Galranex.Service.Mail
 				throw;
 
 			}
-			GlobalObjects.secureOnly = File.Exists(Path.Combine(serverSettings.ProgramPath, "SecireOnly.txt"));
+			GlobalObjects.secureOnly = File.Exists(Path.Combine(serverSettings.ProgramPath, "SecureOnly.txt")) || File.Exists(Path.Combine(serverSettings.ProgramPath, "SecireOnly.txt"));
 			RegisterStartup();
 		}
 
