@@ -183,6 +183,9 @@ namespace Galranex.MailServer.Db {
       catch(Exception err) {
         Debug.WriteLine("Possibly badly formatted email." + err.Message + "  Skipping.");
       }
+      if(string.Compare(tableName, "ServerSettings", true) == 0 && !dataTable.Columns.Contains("SecureSmtpPort")) {
+        AdjustServerSettingsTable(conn);
+      }
     }
 
     private string MakeDataStr(DataRow row, DataColumnCollection columns) {
@@ -209,6 +212,9 @@ namespace Galranex.MailServer.Db {
         }
         else if(columns[index].ColumnName == "ImapSeparator") {
           str = "'" + '.' + "'";  // "_" causes an issue on import so just make it a period for everyone
+        }
+        else if(Convert.IsDBNull(o)) {
+          str = "NULL";
         }
         else {
           str = "'" + s.Replace("'", "''") + "'";
