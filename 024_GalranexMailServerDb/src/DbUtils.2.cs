@@ -39,7 +39,7 @@ namespace Galranex.MailServer.Db
                    cmd.ExecuteNonQuery();
                 }
 
-                str = "ALTER TABLE Mailbags DROP COLUMN Selector, DROP COLUMN PrivateKey, DROP COLUMN Canonicalization; DROP RsaSha";
+                str = "ALTER TABLE Mailbags DROP COLUMN Selector; ALTER TABLE Mailbags DROP COLUMN PrivateKey; ALTER TABLE Mailbags DROP COLUMN Canonicalization; ALTER TABLE Mailbags DROP COLUMN RsaSha";
                 using (SqliteCommand cmd = new SqliteCommand(str, conn))
                 {
                    cmd.ExecuteNonQuery();
