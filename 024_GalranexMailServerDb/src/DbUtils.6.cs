@@ -33,7 +33,7 @@ namespace Galranex.MailServer.Db
 		private static void UpdateFieldWidth(SqlConnection conn, string tableName, string fieldName, int newWidth)
 		{
 			int oldWidth = GetFieldWidth(conn, tableName, fieldName);
-			if (oldWidth != -1 && oldWidth < newWidth)
+			if (oldWidth != -1 && oldWidth < newWidth * 2)
 			{
 				SqlCommand cmd = new SqlCommand();
 				cmd.CommandText = string.Format("ALTER TABLE {0} ALTER COLUMN {1} nchar({2})", tableName, fieldName, newWidth);
