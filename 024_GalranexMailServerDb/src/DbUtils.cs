@@ -350,7 +350,7 @@ namespace Galranex.MailServer.Db
 			{
 				cmd.ExecuteNonQuery();
 			}
-			sql = "SELECT Host,Port,UserName,Password,AlwaysSmartServer,HoverSmartServer,SmartServerDomains FROM SmartServer WHERE ProfileName='Default'";
+			sql = "SELECT Host,Port,UserName,Password,AlwaysSmartServer,HoverSmartServer,SmartServerDomains FROM SmartServer" + (SQLiteTableContainsColumn(conn, "SmartServer", "ProfileName") ? " WHERE ProfileName='Default'" : "");
 			string host = "";
 			string userName = "";
 			string password = "";

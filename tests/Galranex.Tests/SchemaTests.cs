@@ -74,5 +74,26 @@ namespace Galranex.Tests
             Assert.Equal(2525, options.SmtpPort);
             Assert.True(options.EnableWeb);
         }
+
+        [Fact]
+        public void CatchUpKeepsSmartServerOfTableWithoutProfileName()
+        {
+            string connString = TestDb.Create();
+            using (var conn = new SqliteConnection(connString))
+            {
+                conn.Open();
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = "DROP TABLE SmartServer; CREATE TABLE SmartServer (Host CHAR(128), Port INT, UserName CHAR(255), Password CHAR(255), " +
+                        "AlwaysSmartServer BIT, HoverSmartServer BIT, SmartServerDomains TEXT); " +
+                        "INSERT INTO SmartServer VALUES ('smart.example.test', 587, 'relay', '" + Galranex.Internet.EncDec.Encrypt("pw") + "', 1, 0, '')";
+                    cmd.ExecuteNonQuery();
+                }
+            }
+            DbUtils.CatchUpSQLite(connString);
+
+            Assert.Equal("smart.example.test", Convert.ToString(Scalar(connString, "SELECT Host FROM SmartServer WHERE ProfileName='Default'")));
+            Assert.Equal(587L, Convert.ToInt64(Scalar(connString, "SELECT Port FROM SmartServer WHERE ProfileName='Default'")));
+        }
     }
 }
