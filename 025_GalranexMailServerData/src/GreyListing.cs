@@ -180,6 +180,7 @@ namespace Galranex.MailServer.Data
         public static bool InExceptions(string connString, string fromAddress)
         {
             GreylistingSettings glSettings = GetSettings(connString);
+            if (glSettings == null) return false;
             string[] exceptions = glSettings.Exceptions.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string singleException in exceptions)
             {
@@ -198,7 +199,7 @@ namespace Galranex.MailServer.Data
         public static GreylistingResult GetResult(string connString, string IPAddress, string fromAddress, string toAddress)
         {
             GreylistingSettings glSettings = GetSettings(connString);
-            if (glSettings.Enabled)
+            if (glSettings != null && glSettings.Enabled)
             {
                 lock (lockObj)
                 {

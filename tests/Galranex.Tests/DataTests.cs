@@ -95,5 +95,22 @@ namespace Galranex.Tests
             Mailbags.DeleteMailbag(connString, "example.org");
             Assert.Null(Mailbags.GetMailbagRecord(connString, "example.org"));
         }
+
+        [Fact]
+        public void GreylistingWithoutSettingsRowLetsMailThrough()
+        {
+            string connString = TestDb.Create();
+            using (var conn = new Microsoft.Data.Sqlite.SqliteConnection(connString))
+            {
+                conn.Open();
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = "DELETE FROM GreylistingSettings";
+                    cmd.ExecuteNonQuery();
+                }
+            }
+            Assert.False(Greylisting.InExceptions(connString, "sender@remote.test"));
+            Assert.Equal(GreylistingResult.LetThrough, Greylisting.GetResult(connString, "10.0.0.1", "sender@remote.test", "user@local.test"));
+        }
     }
 }
