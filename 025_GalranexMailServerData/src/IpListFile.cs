@@ -45,7 +45,7 @@ namespace Galranex.MailServer.Data
         private void AddAddresses(List<string> list, string str)
         {
             string addrStr = str;
-            int cidrLength = 32;
+            int cidrLength = -1;
 
             int slashPos = addrStr.IndexOf("/");
             if (slashPos > -1)
@@ -74,7 +74,7 @@ namespace Galranex.MailServer.Data
 
         private string MakeHostString(string host, int cidrLength)
         {
-            if (cidrLength == 32)
+            if (cidrLength == -1)
                 return host;
             else
                 return string.Format("{0}/{1}", host, cidrLength);
@@ -85,7 +85,7 @@ namespace Galranex.MailServer.Data
             foreach (string s in list)
             {
                 string host = s;
-                int cidrLength = 32;
+                int cidrLength = s.Contains(":") ? 128 : 32;
 
                 int slashPos = host.IndexOf("/");
                 if (slashPos > -1)

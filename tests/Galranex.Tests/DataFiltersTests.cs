@@ -63,5 +63,17 @@ namespace Galranex.Tests
             Assert.Equal("0A1B2C", back.CertSerialNumber);
             Assert.Equal(100, back.Quota);
         }
+
+        [Fact]
+        public void IpListFileMatchesIPv6HostOnly()
+        {
+            string fileName = TestDb.NewFolder() + "smtp_accept_only_from.txt";
+            System.IO.File.WriteAllText(fileName, "2001:db8::1\n10.0.0.1\n");
+            var list = new IpListFile(fileName);
+            Assert.True(list.IsMatch("2001:db8::1"));
+            Assert.False(list.IsMatch("2001:db8::2"));
+            Assert.True(list.IsMatch("10.0.0.1"));
+            Assert.False(list.IsMatch("10.0.0.2"));
+        }
     }
 }
