@@ -283,6 +283,19 @@ namespace Galranex.MailServer.Data
                         DbUtils.AddParameter(cmd, "@OldMailboxID", oldMailboxId);
                         cmd.ExecuteNonQuery();
                     }
+                    if (Directory.Exists(oldUserFolder))
+                    {
+                        foreach (string sub in Directory.GetDirectories(oldUserFolder, "*", SearchOption.AllDirectories))
+                        {
+                            string newSub = Path.Combine(newUserFolder, sub.Substring(oldUserFolder.Length).TrimStart('\\', '/'));
+                            using (IDbCommand subCmd = DbUtils.CreateCommand(sql, conn))
+                            {
+                                DbUtils.AddParameter(subCmd, "@NewMailboxID", MakeMailboxId(newSub));
+                                DbUtils.AddParameter(subCmd, "@OldMailboxID", MakeMailboxId(sub));
+                                subCmd.ExecuteNonQuery();
+                            }
+                        }
+                    }
                     Directory.Move(StringUtils.NormalizePath(oldUserFolder, false), StringUtils.NormalizePath(newUserFolder,false));
 				}
 				finally
@@ -908,7 +921,9 @@ namespace Galranex.MailServer.Data
 			int pos = connString.IndexOf("Data Source=");
 			if (pos > -1)
 			{
-				return connString.Substring(12);
+				string rest = connString.Substring(pos + 12);
+				int end = rest.IndexOf(';');
+				return (end > -1 ? rest.Substring(0, end) : rest).Trim();
 			}
 			return "";
 		}
@@ -1977,7 +1992,22 @@ namespace Galranex.MailServer.Data
                             DbUtils.AddParameter(cmd1, "@FromAddr", fromAddr);
                             cmd1.ExecuteNonQuery();
                         }
-						File.Copy(StringUtils.NormalizePath(oldPath, true), StringUtils.NormalizePath(newPath, true));
+						if (serverSettings.UseFileSystem)
+						{
+							File.Copy(StringUtils.NormalizePath(oldPath, true), StringUtils.NormalizePath(newPath, true));
+						}
+						else
+						{
+							using (DbCommand cmd2 = conn.CreateCommand())
+							{
+								cmd2.CommandText = "UPDATE MailboxData SET Data=(SELECT Data FROM MailboxData WHERE MailboxID=@OldMailboxID AND Uidl=@OldUidl) WHERE MailboxID=@MailboxID AND Uidl=@Uidl";
+								DbUtils.AddParameter(cmd2, "@OldMailboxID", mailboxId);
+								DbUtils.AddParameter(cmd2, "@OldUidl", uidl);
+								DbUtils.AddParameter(cmd2, "@MailboxID", toMailboxId);
+								DbUtils.AddParameter(cmd2, "@Uidl", newUidl);
+								cmd2.ExecuteNonQuery();
+							}
+						}
 						SetNextUid(toMailboxId, toUid + 1, conn);
 						newFolderUidlValidity = GetUidlValidity(toMailboxId, conn);
 						newMessageUid = toUid;
