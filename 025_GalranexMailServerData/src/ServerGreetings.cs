@@ -30,7 +30,7 @@ namespace Galranex.MailServer.Data
 				DbUtils.AddParameter(cmd, "@Protocol", protocol);
 				var result = await cmd.ExecuteScalarAsync();
 
-				return (string)result;
+				return result as string;
 			}
 		}
 		private static async Task<string> GetHeaderParameter(string connString)
@@ -127,7 +127,7 @@ namespace Galranex.MailServer.Data
 			conn.Open();
 			try
 			{
-				string greetings = GetGreetingTextAsync(conn, protocol).Result;
+				string greetings = GetGreetingTextAsync(conn, protocol).Result ?? string.Empty;
 
 				string version = GetVersionNumber();
 
