@@ -356,8 +356,11 @@ namespace Galranex.MailServer.Data
 
         private static async System.Threading.Tasks.Task IncrementFieldValueAsync(System.Data.Common.DbConnection conn, string fieldName)
         {
-            int count = await GetFieldValueAsync(conn, fieldName);
-            await UpdateFieldValueAsync(conn, fieldName, count + 1);
+            using (var cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = "UPDATE Stats SET " + fieldName + "=" + fieldName + "+1";
+                await cmd.ExecuteNonQueryAsync();
+            }
         }
 
         /// <summary>
