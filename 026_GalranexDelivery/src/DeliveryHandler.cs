@@ -1495,6 +1495,8 @@ namespace Galranex.Delivery
                 {
                     AddToLog("Bounce will be not generated, because sender requested NOT to send bounces if delivery to specified");
                     AddToLog("recipient(s) fails (Includes cases, when original message itself was a bounce...)");
+                    if (isWarning)
+                        return;
                     if (serverOptions.KeepOutboxItems)
                         DeliveryQueue.SetProcessedFlag(serverSettings.ConnectionString, RecNo);
                     else
@@ -1507,10 +1509,6 @@ namespace Galranex.Delivery
                     if (rejectedRecipients.Count == 0)
                     {
                         AddToLog("Warning message will be not generated, because sender requested do not send warnings about specified recipients");
-                        if (serverOptions.KeepOutboxItems)
-                            DeliveryQueue.SetProcessedFlag(serverSettings.ConnectionString, RecNo);
-                        else
-                            DeliveryQueue.WipeDeliveryItem(serverSettings.ConnectionString, RecNo);
                         return;
                     }
                 }
@@ -1533,6 +1531,8 @@ namespace Galranex.Delivery
                     if (item.FromAddress.Trim() == "")
                     {
                         AddToLog("Can not send a bounce, or a warning: address of sender is blank.  Will be dropped...");
+                        if (isWarning)
+                            return;
                         if (serverOptions.KeepOutboxItems)
                             DeliveryQueue.SetProcessedFlag(serverSettings.ConnectionString, RecNo);
                         else
@@ -1669,6 +1669,8 @@ namespace Galranex.Delivery
                         else
                         {
                             AddToLog("Cannot retrieve bounce address.  Will be dropped...");
+                            if (isWarning)
+                                return;
                             if (serverOptions.KeepOutboxItems)
                                 DeliveryQueue.SetProcessedFlag(serverSettings.ConnectionString, RecNo);
                             else
@@ -1679,6 +1681,8 @@ namespace Galranex.Delivery
                 else
                 {
                     AddToLog("This is a bounced message.  Will be dropped...");
+                    if (isWarning)
+                        return;
                     if (serverOptions.KeepOutboxItems)
                         DeliveryQueue.SetProcessedFlag(serverSettings.ConnectionString, RecNo);
                     else

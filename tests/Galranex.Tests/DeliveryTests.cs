@@ -163,10 +163,10 @@ namespace Galranex.Tests
             return server;
         }
 
-        private static int Queue(TestServer server, string subject, string eol = "\r\n")
+        private static int Queue(TestServer server, string subject, string eol = "\r\n", string notify = "")
         {
             string data = ("From: sender@local.test\nTo: friend@remote.test\nSubject: " + subject + "\n\nHello there\n.leading dot line\n").Replace("\n", eol);
-            var recipients = new DsnRecipientList() { new DsnRecipient("friend@remote.test") };
+            var recipients = new DsnRecipientList() { new DsnRecipient("friend@remote.test") { Notify = notify } };
             return DeliveryQueue.Append(server.ConnectionString, server.Settings.ProgramPath, "sender@local.test", "", "remote.test", recipients, data,
                 subject, 3, "127.0.0.1", "sender", false, "", false, "", "", "");
         }
@@ -255,6 +255,30 @@ namespace Galranex.Tests
                     Thread.Sleep(2500);
                     Assert.Equal(1, DeliveryQueue.CountOutboxItems(server.ConnectionString));
                     Assert.Empty(delivery.Connections);
+                }
+                finally
+                {
+                    delivery.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void DelayWarningNotWantedKeepsTheMessageQueued()
+        {
+            using (var dns = new TestMxServer())
+            {
+                TestServer server = CreateServer(dns.Port);
+                server.Options.DeliveryWarningsAfter = 1;
+                var delivery = new DeliveryServer(server.Settings, server.Options, new TpOptions(), null, null, StaticObjects.Expires);
+                int recNo = Queue(server, "No exchanger listening", "\r\n", "FAILURE");
+                delivery.Start();
+                try
+                {
+                    RelayItem item = null;
+                    Assert.True(WaitFor(() => (item = DeliveryQueue.GetRelayItemByRecNo(server.ConnectionString, recNo)) == null || item.Attempts > 0));
+                    Assert.NotNull(item);
+                    Assert.Equal(1, DeliveryQueue.CountOutboxItems(server.ConnectionString));
                 }
                 finally
                 {
