@@ -30,6 +30,8 @@ namespace Galranex.Delivery
 		private readonly ImapServer imapServer = null;
 		private readonly ImapServer secureImapServer = null;
 
+		private HashSet<string> visitedLists = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
 		public LocalDeliveryHandler(int id, IServerSettings serverSettings, IServerOptions serverOptions, ImapServer imapServer, ImapServer secureImapServer)
 		{
 			this.id = id;
@@ -648,6 +650,7 @@ namespace Galranex.Delivery
 			catch(Exception exc)
 			{
 				AddToLog("Error putting to the junk folder " + exc.Message);
+				throw;
 			}
 
 		}
@@ -853,11 +856,10 @@ namespace Galranex.Delivery
 						bounceMessage.Headers.Add("Date", MimeUtils.DateTimeToRfc822DateTime(DateTime.Now));
 
 						DsnRecipientList bounceRecipients = new DsnRecipientList();
-						recipient.Address = item.FromAddress;
-						recipient.Notify = "NEVER";
-						bounceRecipients.Add(recipient);
+						DsnRecipient bounceRecipient = new DsnRecipient() { Address = item.FromAddress, Notify = "NEVER" };
+						bounceRecipients.Add(bounceRecipient);
 						
-						DeliveryQueue.Append(serverSettings.ConnectionString, serverSettings.ProgramPath, to, to,
+						DeliveryQueue.Append(serverSettings.ConnectionString, serverSettings.ProgramPath, "", "",
 							StringUtils.PickDomain(item.FromAddress), bounceRecipients, bounceMessage.ToString(), 
 							bounceMessage.Subject, 3, "bounce_ip", "", true,
 							GetMailbagDomain(StringUtils.PickDomain(item.FromAddress)), false, boundIpAddress,
@@ -953,6 +955,12 @@ namespace Galranex.Delivery
 			AddToLog("Delivering to distribution list " + dsnRecipient.Address);
 
 			string memberAccount = StringUtils.PickUserName(dsnRecipient.Address);
+			if(!visitedLists.Add(domainGroup + "/" + memberAccount))
+			{
+				AddToLog("Distribution list already expanded, skipping " + dsnRecipient.Address);
+				item.Recipients.Remove(dsnRecipient);
+				return;
+			}
 			DistribListRecord listRec = DistribLists.GetDistribListRecord(serverSettings.ConnectionString, memberAccount, domainGroup);
 
 			DeliveryList dlist = new DeliveryList(listRec.MemberEmails);
@@ -963,6 +971,7 @@ namespace Galranex.Delivery
 					AddToLog(String.Format("Will deliver to local recipient {0}", dItem.ToString()));
 					LocalDeliveryHandler lh = new LocalDeliveryHandler(this.id, serverSettings, serverOptions, imapServer, secureImapServer);
 					lh.OnLogCommands += OnLogCommands;
+					lh.visitedLists = visitedLists;
 					lh.DeliverLocally(dItem, item.FromAddress, item.ReturnPath, item.Data, item.Subject, item.IPAddress, item.AuthUser, isSpam, boundIpAddress, ret, envId);
 				}
 				else

@@ -286,5 +286,33 @@ namespace Galranex.Tests
                 }
             }
         }
+
+        [Fact]
+        public void LocalBounceGoesToTheSenderWithANullSender()
+        {
+            TestServer server = CreateServer(0);
+            var item = new DomainDeliveryItem("local.test");
+            item.Recipients.Add(new DsnRecipient("nobody@local.test"));
+            new LocalDeliveryHandler(1, server.Settings, server.Options, null, null).DeliverLocally(item, "friend@remote.test", "",
+                "From: friend@remote.test\r\nTo: nobody@local.test\r\nSubject: Unknown user\r\n\r\nHello\r\n", "Unknown user", "127.0.0.1", "", false, "", "", "");
+            DeliveryQueueItem bounce = Assert.Single(DeliveryQueue.GetDeliveryQueueItems(server.ConnectionString));
+            Assert.True(bounce.IsBounce);
+            Assert.Equal("", bounce.FromAddress);
+            Assert.StartsWith("friend@remote.test|", bounce.ToAddresses);
+        }
+
+        [Fact]
+        public void ListsThatIncludeEachOtherDeliverOnce()
+        {
+            TestServer server = CreateServer(0);
+            TestDb.CreateUser(server, "alice", "secret");
+            DistribLists.InsertDistribList(server.ConnectionString, new DistribListRecord { ListName = "team", Members = "alice@local.test\r\nstaff@local.test" });
+            DistribLists.InsertDistribList(server.ConnectionString, new DistribListRecord { ListName = "staff", Members = "team@local.test" });
+            var item = new DomainDeliveryItem("local.test");
+            item.Recipients.Add(new DsnRecipient("team@local.test"));
+            new LocalDeliveryHandler(1, server.Settings, server.Options, null, null).DeliverLocally(item, "friend@remote.test", "",
+                "From: friend@remote.test\r\nTo: team@local.test\r\nSubject: Lists\r\n\r\nHello\r\n", "Lists", "127.0.0.1", "", false, "", "", "");
+            Assert.Equal(1, Mailboxes.GetMessageCount(server.ConnectionString, server.Settings.UsersPath + "_Default/alice/INBOX/"));
+        }
     }
 }
