@@ -116,7 +116,7 @@ namespace ConsoleBackup
 					string[] folders = Directory.GetDirectories(folderName);
 					foreach (string childFolder in folders)
 					{
-						string innerPath = childFolder.Replace(folderName + "/", "");
+						string innerPath = Path.GetFileName(childFolder);
 						string subfolder = prefix + "/" + innerPath;
 
 						Console.WriteLine("Adding folder " + subfolder);
@@ -187,6 +187,14 @@ namespace ConsoleBackup
 			catch (Exception ex)
 			{
 				Console.WriteLine("Error: " + ex.Message);
+				try
+				{
+					StartServices();
+				}
+				catch (Exception startEx)
+				{
+					Console.WriteLine("Error: " + startEx.Message);
+				}
 			}
 		}
 	}
