@@ -132,7 +132,7 @@ namespace Galranex.MailServer.Logging
                 return null;
             }
 
-            this.mutex.WaitOne();
+            rwLock.EnterReadLock();
             try
             {
                 using (StreamReader sr = new StreamReader(file))
@@ -142,7 +142,7 @@ namespace Galranex.MailServer.Logging
             }
             finally
             {
-                this.mutex.ReleaseMutex();
+                rwLock.ExitReadLock();
             }
         }
 
