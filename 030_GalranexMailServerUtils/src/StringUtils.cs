@@ -355,20 +355,12 @@ namespace Galranex.MailServer.Utils
 
         public static string IMAPEncode(string str)
         {
-            byte[] utf7bytes = Encoding.UTF7.GetBytes(str);
-            string s = Encoding.UTF8.GetString(utf7bytes);
-
-            s = s.Replace("+ACY-", "&-");
-            return s.Replace('+', '&');
+            return Galranex.Internet.MimeUtils.UTF8ToMUTF(str);
         }
 
         public static string IMAPDecode(string str)
         {
-            string s = str.Replace("&-", "+ACY-");
-            s = s.Replace('&', '+');
-            byte[] utf7bytes = Encoding.UTF8.GetBytes(s);
-
-            return Encoding.UTF7.GetString(utf7bytes);
+            return Galranex.Internet.MimeUtils.MUTF7ToUTF8(str);
         }
 
         public static bool WCDomainMatch(string domainName, string wcDomainName)
