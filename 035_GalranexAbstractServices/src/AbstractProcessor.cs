@@ -179,6 +179,7 @@ namespace Galranex.AbstractServices
             long maxSize = (long)maxMb * 1024 * 1024;
             var sb = new StringBuilder();
             bool overflow = false;
+            Reader.MaxLineLength = maxSize;
             while (true)
             {
                 string line = Reader.ReadLine();
@@ -197,6 +198,7 @@ namespace Galranex.AbstractServices
                     sb.Clear();
                 }
             }
+            Reader.MaxLineLength = 0;
             return overflow ? "_overflow_" : sb.ToString();
         }
 
@@ -377,6 +379,16 @@ namespace Galranex.AbstractServices
         private char[] chars = new char[8192 + 16];
         private int pos = 0, len = 0;
 
+        /// <summary>Longest line kept (0: no limit); characters beyond it are read and dropped.</summary>
+        public long MaxLineLength { get; set; }
+
+        private void AppendChars(StringBuilder sb, int start, int count)
+        {
+            if (MaxLineLength > 0 && sb.Length + (long)count > MaxLineLength + 1)
+                count = (int)Math.Max(0, MaxLineLength + 1 - sb.Length);
+            sb.Append(chars, start, count);
+        }
+
         public ProcessorReader(Stream stream, Encoding encoding, Func<byte[], int, int, int> readBytes) : base(stream, encoding, false)
         {
             this.stream = stream;
@@ -425,13 +437,13 @@ namespace Galranex.AbstractServices
             {
                 if (chars[i] == '\n')
                 {
-                    sb.Append(chars, pos, i - pos);
+                    AppendChars(sb, pos, i - pos);
                     pos = i + 1;
                     if (sb.Length > 0 && sb[sb.Length - 1] == '\r') sb.Length--;
                     return sb.ToString();
                 }
             }
-            sb.Append(chars, pos, len - pos);
+            AppendChars(sb, pos, len - pos);
             pos = len;
             return null;
         }
