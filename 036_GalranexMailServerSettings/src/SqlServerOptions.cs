@@ -296,6 +296,7 @@ namespace Galranex.MailServer.Settings
             string tmp = dnsServerList[0];
             for (int i = 0; i < j - 1; i++) dnsServerList[i] = dnsServerList[i + 1];
             dnsServerList[j - 1] = tmp;
+            DnsServers = string.Join(",", dnsServerList);
             UpdateDnsServerList(connString, dnsServerList);
         }
 
