@@ -71,7 +71,11 @@ namespace Galranex.MailServer.Settings
 
                 return sqlConnString;
             }
-            set { sqlConnString = value; }
+            set
+            {
+                sqlConnString = value;
+                if (autoSave) Save();
+            }
         }
 
         private string sQLiteConnString = "";
@@ -692,7 +696,7 @@ namespace Galranex.MailServer.Settings
                     writer.WriteElementString("ShowImportContacts", showImportContacts.ToString());
                 if (debugMode)
                     writer.WriteElementString("DebugMode", debugMode.ToString());
-                if (eightBitMime)
+                if (!eightBitMime)
                     writer.WriteElementString("EightBitMime", eightBitMime.ToString());
                 if (!String.IsNullOrEmpty(smsPattern))
                     writer.WriteElementString("SmsPattern", smsPattern);
@@ -747,7 +751,7 @@ namespace Galranex.MailServer.Settings
         public XmlServerSettings(string fileName)
         {
             autoSave = true;
-            Load();
+            Load(fileName);
         }
     }
 }

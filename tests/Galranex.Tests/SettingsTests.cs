@@ -33,6 +33,7 @@ namespace Galranex.Tests
                 settings.Backlog = 25;
                 settings.UseLinger = true;
                 settings.NoBOM = false;
+                settings.EightBitMime = false;
                 settings.DummyDelivery = 2;
                 settings.Started = "11/12/2026 01:02:03";
                 settings.CheckForNewVersionDateTime = checkDate;
@@ -49,6 +50,7 @@ namespace Galranex.Tests
                 Assert.Equal(25, read.Backlog);
                 Assert.True(read.UseLinger);
                 Assert.False(read.NoBOM);
+                Assert.False(read.EightBitMime);
                 Assert.Equal(2, read.DummyDelivery);
                 Assert.Equal("11/12/2026 01:02:03", read.Started);
                 Assert.Equal(checkDate, read.CheckForNewVersionDateTime.ToUniversalTime());
