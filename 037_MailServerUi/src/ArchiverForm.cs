@@ -97,6 +97,10 @@ namespace MailServerUi
 
         async void okButton_Click(object sender, EventArgs e)
         {
+            if (archiverSettings == null)
+            {
+                return;
+            }
             if (useLocalAccountCheckBox.Checked && localAccountComboBox.Text == "")
             {
                 ShowErrorMessage("Please specify local account.");
