@@ -85,7 +85,7 @@ namespace MailServerUi
 				String fileNameBak = MakeBackupDbFileName();
 				if (File.Exists(fileNameBak))
 					File.Delete(fileNameBak);
-				String strCommand = "BACKUP DATABASE MailServerData TO DISK=@disk";
+				String strCommand = "BACKUP DATABASE MailServerData TO DISK=@disk WITH INIT";
 				SqlCommand cmd = new SqlCommand(strCommand, conn);
 				cmd.Parameters.AddWithValue("@disk", fileNameBak);
 				cmd.ExecuteNonQuery();
