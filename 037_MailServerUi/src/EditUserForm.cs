@@ -270,7 +270,10 @@ namespace MailServerUi
                 {
                     userRecord.PageSize = Convert.ToInt32(pageSizeComboBox.Text);
                 }
-                userRecord.SARejectAction = spamAssassinComboBox.SelectedIndex - 1;
+                if (spamAssassinComboBox.SelectedIndex > -1)
+                {
+                    userRecord.SARejectAction = spamAssassinComboBox.SelectedIndex - 1;
+                }
 
                 if (userNameTextBox.Enabled)
                 {
@@ -1976,7 +1979,7 @@ namespace MailServerUi
             csvButton.UseVisualStyleBackColor = true;
             csvButton.Click += csvButton_Click;
             // resetButton
-            resetButton.Location = new Point(415, 350);
+            resetButton.Location = new Point(253, 350);
             resetButton.Name = "resetButton";
             resetButton.Size = new Size(75, 23);
             resetButton.TabIndex = 7;

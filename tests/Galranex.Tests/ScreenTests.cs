@@ -37,6 +37,7 @@ namespace Galranex.Tests
                 UserRecord user = Users.GetUserRecord(server.ConnectionString, "screenuser", "_Default");
                 Assert.NotNull(user);
                 Assert.Equal("", user.AliasOf);
+                Assert.Equal(-1, user.SARejectAction); // no SpamAssassin entry chosen: inherited
                 Assert.Contains("screenuser", Users.GetPrincipalUsers(server.ConnectionString, "_Default"));
                 Assert.True(Users.Authenticate(server.ConnectionString, "screenuser", "_Default", "Screen#123"));
             });
