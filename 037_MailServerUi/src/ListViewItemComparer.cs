@@ -60,8 +60,8 @@ namespace MailServerUi
                         }
                     case 4:
                         {
-                            DateTime dt1 = DateTime.ParseExact(item01.SubItems[4].Text, "MMM dd yy, hh:mm:ss", null);
-                            DateTime dt2 = DateTime.ParseExact(item02.SubItems[4].Text, "MMM dd yy, hh:mm:ss", null);
+                            DateTime dt1 = DateTime.ParseExact(item01.SubItems[4].Text, "MMM dd yy, HH:mm:ss", null);
+                            DateTime dt2 = DateTime.ParseExact(item02.SubItems[4].Text, "MMM dd yy, HH:mm:ss", null);
                             intCoparingResult = DateTime.Compare(dt1, dt2);
                             break;
                         }
