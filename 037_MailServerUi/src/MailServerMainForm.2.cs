@@ -517,6 +517,18 @@ namespace MailServerUi
                 if (waitForm != null) waitForm.Show();
                 await Task.Delay(500);
                 DbUtils.DbType = serverSettings.DbType;
+                if (DbUtils.DbType.Equals("sql") && serverSettings.ConnectionString == "" && serverSettings.SqlInstance == "Remote")
+                {
+                    MessageBox.Show("Please specify the Connection String to connect to the MailServerData database");
+                    connectionStringMenuItem_Click(sender, new EventArgs());
+                    if (serverSettings.ConnectionString == "")
+                    {
+                        MessageBox.Show("Connection string must be specified", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        Close();
+                        Application.Exit();
+                        return;
+                    }
+                }
                 if (DbUtils.DbType.Equals("sql"))
                 {
                     DbUtils.CatchUp(serverSettings.ConnectionString);
@@ -544,19 +556,6 @@ namespace MailServerUi
                 if (serverSettings.ProgramPath == "") serverSettings.ProgramPath = GetExePath();
                 if (DbUtils.DbType.Equals("sql"))
                 {
-                    if (serverSettings.ConnectionString == "" && serverSettings.SqlInstance == "Remote")
-                    {
-                        MessageBox.Show("Please specify the Connection String to connect to the MailServerData database");
-                        connectionStringMenuItem_Click(sender, new EventArgs());
-                        if (serverSettings.ConnectionString == "")
-                        {
-                            MessageBox.Show("Connection string must be specified", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            Close();
-                            Application.Exit();
-                            return;
-                        }
-                    }
-                    else
                     if (string.Compare(GetVersion(), serverSettings.LastVersionUsed, true) != 0)
                     {
                         if (DbUtils.DbType.Equals("sql")) DbUtils.CatchUp(serverSettings.ConnectionString);
