@@ -308,8 +308,11 @@ namespace MailServerUi
                         serverOptions.DeliveryIsSuspended = true;
                         serverOptions.Update(serverSettings.ConnectionString);
                     }
-                    suspendResumeDeliveryButton.Text = "Resume Delivery";
-                    deliveryIsSuspendedLabel.Visible = true;
+                    Invoke((MethodInvoker)delegate
+                    {
+                        suspendResumeDeliveryButton.Text = "Resume Delivery";
+                        deliveryIsSuspendedLabel.Visible = true;
+                    });
                 }
                 else
                 {
@@ -586,7 +589,7 @@ namespace MailServerUi
                         else
                         {
 
-                            if ((string.Compare(oldValue, e.Label, true) != 0))
+                            if (e.Label != null && (string.Compare(oldValue, e.Label, true) != 0))
                             {
                                 if (IpUtils.DomainNameValid(e.Label))
                                 {
