@@ -22,6 +22,8 @@ namespace MailServerUi
         {
             System.Drawing.Point targetPoint = domainsTreeView.PointToClient(new System.Drawing.Point(e.X, e.Y));
             TreeNode targetNode = domainsTreeView.GetNodeAt(targetPoint);
+            if (targetNode == null)
+                return;
             if (e.Data.GetDataPresent(typeof(ListViewItem)))
             {
                 if (targetNode.Level > 0)
@@ -741,6 +743,7 @@ namespace MailServerUi
         
         private void ProcessBackup(string zipFileName)
         {
+            string tempZipFileName = null;
             BackgroundWorker worker = new BackgroundWorker() { WorkerSupportsCancellation = true, WorkerReportsProgress = true };
             worker.DoWork += new DoWorkEventHandler(delegate (object o, DoWorkEventArgs args)
             {
@@ -750,6 +753,7 @@ namespace MailServerUi
                 string zipDirectory = Path.GetDirectoryName(inPath);
                 worker.ReportProgress(100);
                 string outPath = Path.GetTempFileName();
+                tempZipFileName = outPath + ".zip";
                 BackgroundWorker localWorker = o as BackgroundWorker;
                 Archiver.ZipFile(outPath, new List<string> { Path.GetFileName(inPath) }, zipDirectory, localWorker);
                 File.Delete(outPath);
@@ -773,7 +777,7 @@ namespace MailServerUi
                 {
                     try
                     {
-                        File.Delete(zipFileName);
+                        File.Delete(tempZipFileName);
                     }
                     catch { }
                 }
