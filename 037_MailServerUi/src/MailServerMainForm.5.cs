@@ -789,7 +789,7 @@ namespace MailServerUi
                     UserRecord or = Users.GetUserRecord(serverSettings.ConnectionString, item.Text, currentDomainGroup);
                     string imapName = StringUtils.IMAPEncode(or.InboxFolderName);
                     if (imapName == "") imapName = "INBOX";
-                    string folderName = serverSettings.UsersPath + currentDomainGroup + "/" + imapName + "/";
+                    string folderName = serverSettings.UsersPath + currentDomainGroup + "/" + item.Text + "/" + imapName + "/";
 
                     int added = 0;
                     for (int i = 0; i < fileNames.Length; i++)

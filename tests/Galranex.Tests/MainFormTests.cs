@@ -144,6 +144,30 @@ namespace Galranex.Tests
         }
 
         [Fact]
+        public void DroppedMessageFilesGoToTheUsersInbox()
+        {
+            WithMainForm((server, form) =>
+            {
+                string file = TestDb.NewFolder() + "dropped.eml";
+                File.WriteAllText(file, "From: a@example.com\r\nTo: formuser@example.com\r\nSubject: dropped\r\n\r\nBody\r\n");
+                string message = null;
+                WhenShown<Form>(question =>
+                {
+                    WhenShown<Form>(done =>
+                    {
+                        message = done.Text;
+                        done.Close();
+                    }, f => f != question && f.GetType().Name == "MessageBoxForm");
+                    question.DialogResult = DialogResult.Yes;
+                }, f => f.GetType().Name == "MessageBoxForm");
+                Call(form, "ImportEmailFiles", new ListViewItem("formuser"), new[] { file }); // the files dropped onto the user
+                WaitFor(() => message != null);
+                Assert.Equal("Adding messages", message);
+                Assert.Equal(1, Mailboxes.GetMessageCount(server.ConnectionString, server.Settings.UsersPath + "_Default/formuser/INBOX/"));
+            });
+        }
+
+        [Fact]
         public void BackupAndRestoreTheInstallDatabase()
         {
             WithMainForm((server, form) =>
