@@ -584,9 +584,14 @@ namespace MailServerUi
                 dbcWaitForm.Status = @"Processed " + e.ProgressPercentage + @" users, " + dbcWaitForm.CurrentEta;
             };
 
-            par.RunWorkerCompleted += delegate
+            par.RunWorkerCompleted += delegate(object sender, RunWorkerCompletedEventArgs e)
             {
                 dbcWaitForm.Dispose();
+
+                if (e.Error != null)
+                {
+                    MessageBox.Show(e.Error.Message, @"Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             };
 
             SaveFileDialog saveFileDialog = new SaveFileDialog
