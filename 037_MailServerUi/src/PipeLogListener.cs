@@ -3,29 +3,33 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO.Pipes;
 using System.Text;
+using System.Threading;
 
 namespace MailServerUi
 {
     public class PipeLogListener
     {
         private BackgroundWorker worker;
+        private CancellationTokenSource cancellation;
 
         public UpdateLogDelegate OnUpdateLog { get; set; } = null;
 
         public void Start()
         {
+            cancellation = new CancellationTokenSource();
+            CancellationToken token = cancellation.Token;
             worker = new BackgroundWorker
             {
                 WorkerSupportsCancellation = true
             };
             worker.DoWork += new DoWorkEventHandler((sender, e) => {
-                NamedPipeServerStream pipeServer = new NamedPipeServerStream("GalraNexMailServer");
+                NamedPipeServerStream pipeServer = new NamedPipeServerStream("GalraNexMailServer", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 try
                 {
                     BackgroundWorker backgroundWorker = (BackgroundWorker)sender;
                     while (!backgroundWorker.CancellationPending)
                     {
-                        pipeServer.WaitForConnection();
+                        pipeServer.WaitForConnectionAsync(token).Wait(token);
                         try
                         {
                             Byte[] bytes = new Byte[512];
@@ -68,6 +72,7 @@ namespace MailServerUi
         public void Cancel()
         {
             worker.CancelAsync();
+            cancellation?.Cancel();
         }
     }
 }
