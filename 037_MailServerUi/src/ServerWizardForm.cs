@@ -116,7 +116,15 @@ namespace MailServerUi
 			else
 			{
 				// do it!
-				AddDomainAndUser(domainNameTextBox.Text, userNameTextBox.Text, passwordTextBox.Text);
+				try
+				{
+					AddDomainAndUser(domainNameTextBox.Text, userNameTextBox.Text, passwordTextBox.Text);
+				}
+				catch
+				{
+					// the error has already been shown; stay on this tab
+					return;
+				}
 			
 				// move to the next tab
 				tabControl.SelectedIndex = 1;
@@ -157,6 +165,7 @@ namespace MailServerUi
 			catch(Exception ex)
 			{
 				MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				throw;
 			}
 		}
 
