@@ -187,9 +187,11 @@ namespace MailServerUi
 							{
 								// looks like we don't have this file
 								SqliteCommand cmdDelRec = new SqliteCommand();
+								cmdDelRec.Connection = conn;
 								cmdDelRec.CommandText="DELETE FROM MailboxData WHERE MailboxID=@MailboxID AND Uidl=@NewUidl";
 								cmdDelRec.Parameters.AddWithValue("@MailboxID", mailboxId);
 								cmdDelRec.Parameters.AddWithValue("@NewUidl", newUidl);
+								cmdDelRec.ExecuteNonQuery();
 							}
 						}
 					}
@@ -281,8 +283,11 @@ namespace MailServerUi
 			try
 			{
 				this.TransferEmailsForDirectory(conn, serverSettings.UsersPath, e);
-				if(wipeFiles)
+				if(wipeFiles && !e.Cancel)
+				{
 					WipeMessages(serverSettings.UsersPath, e);
+					e.Cancel = false;
+				}
 			}
 			finally
 			{
