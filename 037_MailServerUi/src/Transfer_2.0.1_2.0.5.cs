@@ -235,7 +235,7 @@ namespace MailServerUi
 			try
 			{
 				this.TransferEmailsToDirectory(conn, serverSettings.UsersPath, e);
-				if(wipeDb)
+				if(wipeDb && !e.Cancel)
 					this.WipeDbMessages(conn);
 			}
 			finally
