@@ -133,7 +133,6 @@ namespace MailServerUi
         public void Stop()
         {
             this.doneEvent.Set();
-            this.thread.Abort();
             this.thread.Join();
             this.thread = null;
         }
