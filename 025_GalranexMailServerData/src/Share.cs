@@ -1,7 +1,7 @@
 namespace Galranex.MailServer.Data
 {
 	/// <summary>
-	/// Name under which the management UI imports this part (037 MailServerMainForm.3.cs: using Share = Galranex.MailServer.Data.Share).
+	/// Name under which the management UI imports this part (037 MailServerMainForm.DomainsAndUsers.cs: using Share = Galranex.MailServer.Data.Share).
 	/// </summary>
 	public static class Share
 	{

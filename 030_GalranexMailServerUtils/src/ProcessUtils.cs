@@ -1,6 +1,6 @@
 namespace Galranex.MailServer.Utils
 {
-    // Named by an alias in 011 SmtpProcessor.3.cs; no member of it is called
+    // Named by an alias in 011 SmtpProcessor.Headers.cs; no member of it is called
     public static class ProcessUtils
     {
     }
