@@ -10,7 +10,7 @@ using static Galranex.Tests.UiTest;
 
 namespace Galranex.Tests
 {
-    // The admin program's own screens (issue 15), driven through their handlers. Needs a display: run under Xvfb (xvfb-run).
+    // The admin program's own screens, driven through their handlers. Needs a display: run under Xvfb (xvfb-run).
     // The screens read Settings.xml, so the file name is redirected to the test install.
     [Collection("XmlServerSettings")]
     public class ScreenTests
