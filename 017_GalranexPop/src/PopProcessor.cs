@@ -33,14 +33,14 @@ namespace Galranex.Pop
     {
       if (ServerOptions.LogPop)
       {
-        string msg1 = string.Format("[{0} {1:d6} {2}] {3}", (object)logStr, (object)Id, (object)DateTime.Now.ToString(ServerOptions.LogDateTimeFormat), (object)RemovePassword(msg));
-        base.WriteToLog(msg1);
+        string logLine = string.Format("[{0} {1:d6} {2}] {3}", logStr, Id, DateTime.Now.ToString(ServerOptions.LogDateTimeFormat), RemovePassword(msg));
+        base.WriteToLog(logLine);
       }
     }
     public override void ForceWriteToLog(string msg)
     {
-      string msg1 = string.Format("[{0} {1:d6} {2}] {3}", (object)logStr, (object)Id, (object)DateTime.Now.ToString(ServerOptions.LogDateTimeFormat), (object)msg);
-      base.WriteToLog(msg1);
+      string logLine = string.Format("[{0} {1:d6} {2}] {3}", logStr, Id, DateTime.Now.ToString(ServerOptions.LogDateTimeFormat), msg);
+      base.WriteToLog(logLine);
     }
     public override void RunService()
     {
@@ -61,7 +61,7 @@ namespace Galranex.Pop
     }
     private string GenerateAPOPBanner()
     {
-      return string.Format("<{0}.{1}@{2}>", (object)Id, (object)DateTime.Now.Ticks, (object)ServerOptions.LocalHost);
+      return string.Format("<{0}.{1}@{2}>", Id, DateTime.Now.Ticks, ServerOptions.LocalHost);
     }
     public void RunPopService()
     {
@@ -74,10 +74,10 @@ namespace Galranex.Pop
       if (isWhitelistingConnection)
         ForceWriteToLog("Recieved WhiteListing management connection");
       else
-        ForceWriteToLog(string.Format("Received POP3 connection on {0} ({1}) from {2} ({3})", (object)LocalPeer, (object)LocalPort, (object)Peer, (object)RemotePort));
+        ForceWriteToLog(string.Format("Received POP3 connection on {0} ({1}) from {2} ({3})", LocalPeer, LocalPort, Peer, RemotePort));
       Connections.Pop.SafeAdd(this);
-      ForceWriteToLog(string.Format("Number of current POP3 connections: {0}", (object)Connections.Pop.Count));
-      ProcessorId = string.Format("POP3: {0},{1}", (object)StartDateTime, (object)Peer);
+      ForceWriteToLog(string.Format("Number of current POP3 connections: {0}", Connections.Pop.Count));
+      ProcessorId = string.Format("POP3: {0},{1}", StartDateTime, Peer);
       StatsManager.IncrementTotalPop3(ServerSettings.ConnectionString);
       string sender = "";
       string recipient = "";
@@ -94,7 +94,7 @@ namespace Galranex.Pop
             if (Connections.Pop.Count > ServerOptions.PopLimit)
             {
               SendLine("-ERR Server busy, please try later");
-              ForceWriteToLog(string.Format("POP server busy: allowed {0}, current {1}", (object)ServerOptions.PopLimit, (object)Connections.Pop.Count));
+              ForceWriteToLog(string.Format("POP server busy: allowed {0}, current {1}", ServerOptions.PopLimit, Connections.Pop.Count));
               throw new Exception("Too many POP3 connections");
             }
           }
@@ -132,7 +132,7 @@ namespace Galranex.Pop
             {
               this.SendLine("-ERR Sorry, your IP address is blacklisted by AbuseIPDB.com. Rejecting.");
               StatsManager.IncrementAbuseIPDB(this.ServerSettings.ConnectionString);
-              throw new Exception(string.Format("Connection from AbuseIPDB blocked IP address. Confidence score: {0}", (object) totalReports));
+              throw new Exception(string.Format("Connection from AbuseIPDB blocked IP address. Confidence score: {0}", totalReports));
             }
           }
           else
@@ -159,7 +159,7 @@ namespace Galranex.Pop
           greeting = greeting + " " + banner;
         }
         this.SendLine("+OK " + greeting);
-        bool flag = false;
+        bool quit = false;
         do
         {
           string line = this.ReceiveLine();
@@ -211,17 +211,17 @@ namespace Galranex.Pop
                 }
                 else
                 {
-                  string str1 = (string) null;
+                  string credentials = null;
                   if (serverCommand.Arguments.Count == 0)
                   {
                     this.SendLine("+ ");
-                    str1 = this.ReceiveLine();
+                    credentials = this.ReceiveLine();
                   }
                   else if (serverCommand.Arguments.Count == 1)
-                    str1 = serverCommand.Arguments[0];
-                  if (str1 != null)
+                    credentials = serverCommand.Arguments[0];
+                  if (credentials != null)
                   {
-                    byte[] bytes = Convert.FromBase64String(str1);
+                    byte[] bytes = Convert.FromBase64String(credentials);
                     string[] strArray = Encoding.ASCII.GetString(bytes).Trim(new char[1]).Split(new char[1]);
                     userName = "";
                     string user = "";
@@ -268,8 +268,8 @@ namespace Galranex.Pop
                           PopBeforeSmtp.UpdateValidation(this.ServerSettings.ConnectionString, this.Peer);
                         if (InterfaceConstructors.AutoWhitelistingInstalled())
                           Users.WipeWhitelistQueue(this.ServerSettings, userName, domainGroup);
-                        this.ForceWriteToLog(string.Format("User {0} has been logged in.  Mailbox contains {1} messages", (object) userName, (object) this.popItems.Count));
-                        this.ProcessorId = string.Format("POP3: {0},{1},{2},{3}", (object) this.StartDateTime, (object) this.Peer, (object) userName, (object) domainGroup);
+                        this.ForceWriteToLog(string.Format("User {0} has been logged in.  Mailbox contains {1} messages", userName, this.popItems.Count));
+                        this.ProcessorId = string.Format("POP3: {0},{1},{2},{3}", this.StartDateTime, this.Peer, userName, domainGroup);
                       }
                     }
                     else
@@ -300,7 +300,7 @@ namespace Galranex.Pop
                   {
                     this.SendLine("-ERR You have been locked out...");
                     ReportWithAbuseIPDB("18", "Too many invalid login attempts");
-                    flag = true;
+                    quit = true;
                   }
                   else
                     this.SendLine("-ERR Invalid parameters");
@@ -364,8 +364,8 @@ namespace Galranex.Pop
                           PopBeforeSmtp.UpdateValidation(this.ServerSettings.ConnectionString, this.Peer);
                         if (InterfaceConstructors.AutoWhitelistingInstalled())
                           Users.WipeWhitelistQueue(this.ServerSettings, userName, domainGroup);
-                        this.ForceWriteToLog(string.Format("User {0} has been logged in.  Mailbox contains {1} messages", (object) userName, (object) this.popItems.Count));
-                        this.ProcessorId = string.Format("POP3: {0},{1},{2},{3}", (object) this.StartDateTime, (object) this.Peer, (object) userName, (object) domainGroup);
+                        this.ForceWriteToLog(string.Format("User {0} has been logged in.  Mailbox contains {1} messages", userName, this.popItems.Count));
+                        this.ProcessorId = string.Format("POP3: {0},{1},{2},{3}", this.StartDateTime, this.Peer, userName, domainGroup);
                       }
                     }
                     else
@@ -392,7 +392,7 @@ namespace Galranex.Pop
                   {
                     ReportWithAbuseIPDB("18", "Too many invalid login attempts");
                     this.SendLine("-ERR You have been locked out...");
-                    flag = true;
+                    quit = true;
                   }
                   else
                     this.SendLine("-ERR Invalid parameters");
@@ -413,7 +413,7 @@ namespace Galranex.Pop
                   sender = strArray[0];
                   recipient = strArray[1];
                   uidl = strArray[2];
-                  this.SendLine(string.Format("+OK Send password. AWL Installed {0} Licensed {1}", (object) InterfaceConstructors.AutoWhitelistingInstalled().ToString(), (object) this.GetAWLLicensed()));
+                  this.SendLine(string.Format("+OK Send password. AWL Installed {0} Licensed {1}", InterfaceConstructors.AutoWhitelistingInstalled().ToString(), this.GetAWLLicensed()));
                   continue;
                 }
                 else
@@ -426,7 +426,7 @@ namespace Galranex.Pop
                     {
                       this.ReportWithAbuseIPDB("18", "Too many invalid login attempts");
                       this.SendLine("-ERR You have been locked out...");
-                      flag = true;
+                      quit = true;
                     }
                     else
                       this.SendLine("-ERR Invalid parameters");
@@ -455,7 +455,7 @@ namespace Galranex.Pop
                   {
                     this.ReportWithAbuseIPDB("18", "Too many invalid login attempts");
                     this.SendLine("-ERR You have been locked out...");
-                    flag = true;
+                    quit = true;
                   }
                   else
                     this.SendLine("-ERR Invalid parameters");
@@ -466,7 +466,7 @@ namespace Galranex.Pop
                   {
                     this.ReportWithAbuseIPDB("18", "Too many invalid login attempts");
                     this.SendLine("-ERR You have been locked out...");
-                    flag = true;
+                    quit = true;
                   }
                   else
                     this.SendLine("-ERR Send User Name first");
@@ -503,8 +503,8 @@ namespace Galranex.Pop
                         PopBeforeSmtp.UpdateValidation(this.ServerSettings.ConnectionString, this.Peer);
                       if (InterfaceConstructors.AutoWhitelistingInstalled())
                         Users.WipeWhitelistQueue(this.ServerSettings, userName, domainGroup);
-                      this.ForceWriteToLog(string.Format("User {0} has been logged in.  Mailbox contains {1} messages", (object) userName, (object) this.popItems.Count));
-                      this.ProcessorId = string.Format("POP3: {0},{1},{2},{3}", (object) this.StartDateTime, (object) this.Peer, (object) userName, (object) domainGroup);
+                      this.ForceWriteToLog(string.Format("User {0} has been logged in.  Mailbox contains {1} messages", userName, this.popItems.Count));
+                      this.ProcessorId = string.Format("POP3: {0},{1},{2},{3}", this.StartDateTime, this.Peer, userName, domainGroup);
                       if (this.webhooksActive && this.webhookOptions.Pop3Login)
                         this.PostWebhookEvent(this.Id, this.Peer, "pop3.login", "success", userName, "User " + userName + " logged in");
                     }
@@ -520,7 +520,7 @@ namespace Galranex.Pop
                       if (this.ServerOptions.ShowFailedPasswords)
                         WriteToLog("Invalid password used: " + password);
                       ReportWithAbuseIPDB("18", "Too many invalid login attempts");
-                      flag = true;
+                      quit = true;
                     }
                     else
                     {
@@ -541,12 +541,12 @@ namespace Galranex.Pop
                 this.SendLine("-ERR Not yet authenticated");
               else
               {
-                int num2 = 0;
+                int totalSize = 0;
                 if (this.popItems != null)
                 {
                   foreach (PopItem popItem in this.popItems)
-                    num2 += popItem.Size;
-                  this.SendLine(string.Format("+OK {0} {1}", (object) this.popItems.Count, (object) num2));
+                    totalSize += popItem.Size;
+                  this.SendLine(string.Format("+OK {0} {1}", this.popItems.Count, totalSize));
                 }
                 else
                   this.SendLine("+OK 0 0");
@@ -567,7 +567,7 @@ namespace Galranex.Pop
                   {
                     StringBuilder messages = new StringBuilder();
                     for (int index = 0; index < this.popItems.Count; ++index)
-                      messages.AppendLine(string.Format("{0} {1}", (object) (index + 1), (object) this.popItems[index].Size));
+                      messages.AppendLine(string.Format("{0} {1}", index + 1, this.popItems[index].Size));
                     this.SendLineNoLogging(messages.ToString().Trim());
                   }
                   this.SendLine(".");
@@ -577,9 +577,9 @@ namespace Galranex.Pop
                 {
                   try
                   {
-                    int num2 = Convert.ToInt32(serverCommand.Arguments[0]);
-                    if (num2 > 0 && num2 <= this.popItems.Count)
-                      this.SendLine(string.Format("+OK {0} {1}", (object) num2, (object) this.popItems[num2 - 1].Size));
+                    int messageNumber = Convert.ToInt32(serverCommand.Arguments[0]);
+                    if (messageNumber > 0 && messageNumber <= this.popItems.Count)
+                      this.SendLine(string.Format("+OK {0} {1}", messageNumber, this.popItems[messageNumber - 1].Size));
                     else
                       this.SendLine("-ERR Parameter out of range");
                   }
@@ -605,7 +605,7 @@ namespace Galranex.Pop
                   {
                     StringBuilder messages = new StringBuilder();
                     for (int index = 0; index < this.popItems.Count; ++index)
-                      messages.AppendLine(string.Format("{0} {1}", (object) (index + 1), (object) this.popItems[index].UIDL));
+                      messages.AppendLine(string.Format("{0} {1}", index + 1, this.popItems[index].UIDL));
                     this.SendLineNoLogging(messages.ToString().Trim());
                   }
                   this.SendLine(".");
@@ -615,9 +615,9 @@ namespace Galranex.Pop
                 {
                   try
                   {
-                    int num2 = Convert.ToInt32(serverCommand.Arguments[0]);
-                    if (num2 > 0 && num2 <= this.popItems.Count)
-                      this.SendLine(string.Format("+OK {0} {1}", (object) num2, (object) this.popItems[num2 - 1].UIDL));
+                    int messageNumber = Convert.ToInt32(serverCommand.Arguments[0]);
+                    if (messageNumber > 0 && messageNumber <= this.popItems.Count)
+                      this.SendLine(string.Format("+OK {0} {1}", messageNumber, this.popItems[messageNumber - 1].UIDL));
                     else
                       this.SendLine("-ERR Parameter out of range");
                   }
@@ -647,7 +647,7 @@ namespace Galranex.Pop
                     this.SendLine(".");
                   }
                   else
-                    this.SendLine(string.Format("-ERR Message no {0} does not exist", (object) recNo));
+                    this.SendLine(string.Format("-ERR Message no {0} does not exist", recNo));
                 }
                 catch
                 {
@@ -668,14 +668,14 @@ namespace Galranex.Pop
               }
               else
               {
-                int num2 = 0;
+                int totalSize = 0;
                 foreach (PopItem popItem in this.popItems)
                 {
                   if (popItem.Deleted)
                     popItem.Deleted = false;
-                  num2 += popItem.Size;
+                  totalSize += popItem.Size;
                 }
-                this.SendLine(string.Format("+OK Mailbox has {0} messages ({1} octets)", (object) this.popItems.Count, (object) num2));
+                this.SendLine(string.Format("+OK Mailbox has {0} messages ({1} octets)", this.popItems.Count, totalSize));
                 continue;
               }
             case "retr":
@@ -700,11 +700,11 @@ namespace Galranex.Pop
                       }
                       else
                       {
-                        string str1 = this.ServerSettings.ProgramPath + "ConfirmationError.htm";
-                        if (File.Exists(str1))
+                        string fileName = this.ServerSettings.ProgramPath + "ConfirmationError.htm";
+                        if (File.Exists(fileName))
                         {
                           this.SendLine("+OK Confirmation Error template follows...");
-                          string msgData = this.GetMsgData(str1);
+                          string msgData = this.GetMsgData(fileName);
                           this.SendLine(msgData);
                           this.SendLine(".");
                         }
@@ -715,11 +715,11 @@ namespace Galranex.Pop
                     }
                     else
                     {
-                      string str1 = this.ServerSettings.ProgramPath + "ConfirmationSuccess.htm";
-                      if (File.Exists(str1))
+                      string fileName = this.ServerSettings.ProgramPath + "ConfirmationSuccess.htm";
+                      if (File.Exists(fileName))
                       {
                         this.SendLine("+OK Confirmation Success template follows...");
-                        string msgData = this.GetMsgData(str1);
+                        string msgData = this.GetMsgData(fileName);
                         this.SendLine(msgData);
                         this.SendLine(".");
                       }
@@ -743,7 +743,7 @@ namespace Galranex.Pop
                     }
                     else
                     {
-                      this.SendLine(string.Format("-ERR User \"{0}\" not found", (object) recipient));
+                      this.SendLine(string.Format("-ERR User \"{0}\" not found", recipient));
                       continue;
                     }
                   }
@@ -764,11 +764,11 @@ namespace Galranex.Pop
                     if (recNo >= 1 && recNo <= this.popItems.Count)
                       this.SendMessageBody(userName, domainGroup, this.popItems[recNo - 1]);
                     else
-                      this.SendLine(string.Format("-ERR Message no {0} does not exist", (object) recNo));
+                      this.SendLine(string.Format("-ERR Message no {0} does not exist", recNo));
                   }
                   catch (Exception ex)
                   {
-                    this.SendLine(string.Format("-ERR Invalid parameters ({0})", (object) ex.Message));
+                    this.SendLine(string.Format("-ERR Invalid parameters ({0})", ex.Message));
                   }
                   continue;
                 }
@@ -794,10 +794,10 @@ namespace Galranex.Pop
                     if (recNo >= 1 && recNo <= this.popItems.Count)
                     {
                       this.popItems[recNo - 1].Deleted = true;
-                      this.SendLine(string.Format("+OK Message no {0} marked", (object) recNo));
+                      this.SendLine(string.Format("+OK Message no {0} marked", recNo));
                     }
                     else
-                      this.SendLine(string.Format("-ERR Message no {0} does not exist", (object) recNo));
+                      this.SendLine(string.Format("-ERR Message no {0} does not exist", recNo));
                   }
                   catch
                   {
@@ -812,9 +812,9 @@ namespace Galranex.Pop
               this.SendLineSync("+OK Goodbye");
               PurgeMessages(this.popItems, userName, domainGroup);
               if (this.webhooksActive && this.webhookOptions.Pop3Logout)
-                this.PostWebhookEvent(this.Id, this.Peer, "pop3.logout", "success", userName, string.Format("User {0} logged out", (object)userName));
+                this.PostWebhookEvent(this.Id, this.Peer, "pop3.logout", "success", userName, string.Format("User {0} logged out", userName));
               Thread.Sleep(200);
-              flag = true;
+              quit = true;
               continue;
             case "connlist":
               if (this.isTrustedConnection)
@@ -832,7 +832,7 @@ namespace Galranex.Pop
               continue;
           }
         }
-        while (!flag);
+        while (!quit);
       }
       catch (Exception ex)
       {
@@ -854,7 +854,7 @@ namespace Galranex.Pop
         {
           this.ForceWriteToLog("Error closing the socket: " + ex.GetExtendedExceptionMessage());
         }
-        this.ForceWriteToLog(string.Format("POP3 Connection {0:d6} on {1} ({2}) with {3} ({4}) ended", (object) this.Id, (object) this.LocalPeer, (object) this.LocalPort, (object) this.Peer, (object) this.RemotePort));
+        this.ForceWriteToLog(string.Format("POP3 Connection {0:d6} on {1} ({2}) with {3} ({4}) ended", this.Id, this.LocalPeer, this.LocalPort, this.Peer, this.RemotePort));
         if (!this.ServerOptions.AllowPinging && this.commandsReceived == 0 && this.ServerOptions.EnableLockout)
         {
           this.WriteToLog("Connected, then disconnected without issuing any commands. Registering with Lockout manager.");
@@ -863,7 +863,7 @@ namespace Galranex.Pop
         }
         if (Connections.Pop.Contains((AbstractProcessor) this))
           Connections.Pop.SafeRemove((AbstractProcessor) this);
-        this.ForceWriteToLog(string.Format("Number of current POP3 connections: {0}", (object) Connections.Pop.Count));
+        this.ForceWriteToLog(string.Format("Number of current POP3 connections: {0}", Connections.Pop.Count));
         if (this.webhooksActive && this.webhookOptions.Pop3Disconnect)
           this.PostWebhookEvent(this.Id, this.Peer, "pop3.disconnect", "success", "", "POP3 connection closed");
       }
@@ -908,7 +908,7 @@ namespace Galranex.Pop
         }
       }
       else
-        this.SendLine(string.Format("-ERR User \"{0}\" not found", (object) recipient));
+        this.SendLine(string.Format("-ERR User \"{0}\" not found", recipient));
     }
     private string GetMsgData(string fileName)
     {
@@ -943,7 +943,7 @@ namespace Galranex.Pop
       if (intList.Count <= 0)
         return;
       Mailboxes.DeleteMessages(this.ServerSettings.ConnectionString, userInboxName, intList.ToArray(), stringList.ToArray());
-      this.WriteToLog(string.Format("Purged {0} messages", (object) intList.Count));
+      this.WriteToLog(string.Format("Purged {0} messages", intList.Count));
     }
     private void SendTopNLines(string userName, string domainGroup, int recNo, int linesCount)
     {
@@ -979,15 +979,15 @@ namespace Galranex.Pop
     {
       byte[] mailBytes = this.GetMailBytes(userName, domainGroup, popItem);
       Encoding byteEncoding = Encoding.GetEncoding(28591);
-      string str1 = byteEncoding.GetString(mailBytes);
-      string str2 = str1.Replace("\r\n.", "\r\n..");
-      if (str2.StartsWith("."))
-        str2 = "." + str2;
-      if (!str2.EndsWith("\r\n"))
-        str2 += "\r\n";
-      byte[] bytes = byteEncoding.GetBytes(str2);
+      string text = byteEncoding.GetString(mailBytes);
+      string stuffed = text.Replace("\r\n.", "\r\n..");
+      if (stuffed.StartsWith("."))
+        stuffed = "." + stuffed;
+      if (!stuffed.EndsWith("\r\n"))
+        stuffed += "\r\n";
+      byte[] bytes = byteEncoding.GetBytes(stuffed);
       this.SendLine("+OK");
-      WriteToLog(string.Format("Sending {0} bytes...", (object) bytes.Length));
+      WriteToLog(string.Format("Sending {0} bytes...", bytes.Length));
       this.Stream.Write(bytes, 0, bytes.Length);
       this.SendLine(".");
     }
