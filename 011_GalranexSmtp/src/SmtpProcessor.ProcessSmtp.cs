@@ -927,46 +927,46 @@ namespace Galranex.Smtp
 									{
 										//No greylisting here...
 
-										string str1 = PickAddress(cmdObj.Arguments[0]);
+										string recipient = PickAddress(cmdObj.Arguments[0]);
 
 										if (GlobalObjects.bannedSmtpDomains != null)
-											if (GlobalObjects.bannedSmtpDomains.Matches(str1))
+											if (GlobalObjects.bannedSmtpDomains.Matches(recipient))
 											{
-												SendLine("550 This server does not allow delivery to " + Galranex.MailServer.Utils.StringUtils.PickDomain(str1));
+												SendLine("550 This server does not allow delivery to " + Galranex.MailServer.Utils.StringUtils.PickDomain(recipient));
 												StatsManager.IncrementInvalidRecipients(ServerSettings.ConnectionString);
 												ForceWriteToLog("Banned SMTP address");
 												lockRequested = true;
 												break;
 											}
 
-										string recS1 = "";
-										string recS2 = "";
+										string recipientUser = "";
+										string recipientDomain = "";
 
-										string s1 = "";
-										string s2 = "";
+										string notify = "";
+										string orcpt = "";
 										if (esmtp && cmdObj.Arguments.Count > 1)
 										{
-											s1 = GetNotifyParameter(cmdObj);
-											s2 = GetOrcptParameter(cmdObj);
+											notify = GetNotifyParameter(cmdObj);
+											orcpt = GetOrcptParameter(cmdObj);
 										}
 
-										Galranex.MailServer.Utils.StringUtils.SplitAddress(str1, ref recS1, ref recS2);
+										Galranex.MailServer.Utils.StringUtils.SplitAddress(recipient, ref recipientUser, ref recipientDomain);
 
-										string login=recS1;
-
-
-										domainGroup = Galranex.MailServer.Data.DomainsAndGroups.GetDomainGroupByDomainName(ServerSettings.ConnectionString, recS2);
+										string login=recipientUser;
 
 
-										string RecipientMailbag = GetMailbagDomain(recS2);
+										domainGroup = Galranex.MailServer.Data.DomainsAndGroups.GetDomainGroupByDomainName(ServerSettings.ConnectionString, recipientDomain);
+
+
+										string RecipientMailbag = GetMailbagDomain(recipientDomain);
 
 										if (!isPlus && domainGroup != "")
 										{
-											if (IsBroadcastAccount(str1))
+											if (IsBroadcastAccount(recipient))
 											{
 												if (rcptTo.Count != 0)
 												{
-													SendLine("550 Cannot deliver to " + str1);
+													SendLine("550 Cannot deliver to " + recipient);
 													StatsManager.IncrementInvalidRecipients(ServerSettings.ConnectionString);
 													ForceWriteToLog("Broadcast account must be used all by itself");
 												}
@@ -986,7 +986,7 @@ namespace Galranex.Smtp
 											login = Users.GetPrincipalUserName(ServerSettings.ConnectionString,
 												login, domainGroup, IsDistributionList(login, domainGroup));
 
-											if (!String.IsNullOrEmpty(login) && String.Compare(recS1, login, true) != 0)
+											if (!String.IsNullOrEmpty(login) && String.Compare(recipientUser, login, true) != 0)
 											{
 												WriteToLog("Mail will go to an account " + login);
 											}
@@ -1007,7 +1007,7 @@ namespace Galranex.Smtp
 														else
 														{
 															GreylistingResult grResult = Greylisting.GetResult(ServerSettings.ConnectionString,
-																Peer, mailFrom, str1);
+																Peer, mailFrom, recipient);
 															if (grResult == GreylistingResult.FirstTimeAccepted)
 															{
 																greylist = true;
@@ -1041,7 +1041,7 @@ namespace Galranex.Smtp
 														bool termSmtp = false;
 														string comment = "";
 														ForceWriteToLog("Calling AfterRcptTo (Plugins)");
-														afterRcptTo(this, Peer, str1, true, ref termSmtp, ref comment);
+														afterRcptTo(this, Peer, recipient, true, ref termSmtp, ref comment);
 														if (termSmtp)
 														{
 															if (comment != "") SendLine(comment); //Allow plugin to specify its own text if required...
@@ -1066,7 +1066,7 @@ namespace Galranex.Smtp
 													{
 														if (rcptTo.Count != 0)
 														{
-															SendLine("550 Cannot deliver to " + str1);
+															SendLine("550 Cannot deliver to " + recipient);
 															ForceWriteToLog("Domain group broadcast account must be used all by itself");
 															StatsManager.IncrementInvalidRecipients(ServerSettings.ConnectionString);
 														}
@@ -1086,7 +1086,7 @@ namespace Galranex.Smtp
 
 													if (QuotaExceeded(login, domainGroup))
 													{
-														SendLine("550 Mailbox of user \"" + str1 + "\" is full...");
+														SendLine("550 Mailbox of user \"" + recipient + "\" is full...");
 													}
 													else if (DomainQuotaExceeded(domainGroup))
 													{
@@ -1094,7 +1094,7 @@ namespace Galranex.Smtp
 													}
 													else if (!WhiteListOk(mailFrom, login, domainGroup))
 													{
-														SendLine("550 User \"" + str1 + "\" does not accept mail from \"" + mailFrom + "\"");
+														SendLine("550 User \"" + recipient + "\" does not accept mail from \"" + mailFrom + "\"");
 													}
 													else if (uRecord.Disabled)
 													{
@@ -1106,12 +1106,12 @@ namespace Galranex.Smtp
 													}
 													else
 													{
-														SendLine("250 Local recipient \"" + str1 + "\" OK...");
+														SendLine("250 Local recipient \"" + recipient + "\" OK...");
 														DsnRecipient r = new DsnRecipient()
 														{
-															Address = str1,
-															Notify = s1,
-															Orcpt = s2
+															Address = recipient,
+															Notify = notify,
+															Orcpt = orcpt
 														};
 
 														rcptTo.Add(r);
@@ -1125,7 +1125,7 @@ namespace Galranex.Smtp
 											}
 											else
 											{
-												DistribListRecord r = DistribLists.GetDistribListRecord(ServerSettings.ConnectionString, recS1, domainGroup);
+												DistribListRecord r = DistribLists.GetDistribListRecord(ServerSettings.ConnectionString, recipientUser, domainGroup);
 												if (r != null)
 												{
 													//Check for closed lists
@@ -1155,7 +1155,7 @@ namespace Galranex.Smtp
 															}
 															else
 															{
-																SendLine("550 You cannot send to \"" + str1 + "\"");
+																SendLine("550 You cannot send to \"" + recipient + "\"");
 																WriteToLog("Unauthoried user is attempting to send mail to closed distribution list");
 																StatsManager.IncrementOtherErrors(ServerSettings.ConnectionString);
 															}
@@ -1175,7 +1175,7 @@ namespace Galranex.Smtp
 													{
 														bool termSmtp = false;
 														string comment = "";
-														afterRcptTo(this, Peer, str1, true, ref termSmtp, ref comment);
+														afterRcptTo(this, Peer, recipient, true, ref termSmtp, ref comment);
 														if (termSmtp)
 														{
 															if (comment != "") SendLine(comment); //Allow plugin to specify its own text if required...
@@ -1198,19 +1198,19 @@ namespace Galranex.Smtp
 													//lists that contain remote users...
 													if (!allowRemoteDelivery && DistribLists.CountExternals(ServerSettings.ConnectionString, r.Members) > 0)
 													{
-														SendLine(String.Format("550 Distribution list {0} contains remote users. Cannot send, because relay is not allowed", str1));
+														SendLine(String.Format("550 Distribution list {0} contains remote users. Cannot send, because relay is not allowed", recipient));
 													}
 													else
 													{
 														DsnRecipient r2 = new DsnRecipient()
 														{
-															Address = str1,
-															Notify = s1,
-															Orcpt = s2
+															Address = recipient,
+															Notify = notify,
+															Orcpt = orcpt
 														};
 
 														rcptTo.Add(r2);
-														SendLine(String.Format("250 Distribution list {0} OK", str1));
+														SendLine(String.Format("250 Distribution list {0} OK", recipient));
 
 														int locals = DistribLists.CountLocals(ServerSettings.ConnectionString, r.Members);
 														containsLocals = (locals > 0);
@@ -1231,7 +1231,7 @@ namespace Galranex.Smtp
 														SendLine("501 You have been locked out...");
 														lockRequested = true;
 													}
-													else SendLine(String.Format("550 User unknown \"{0}\"", str1));
+													else SendLine(String.Format("550 User unknown \"{0}\"", recipient));
 													StatsManager.IncrementInvalidRecipients(ServerSettings.ConnectionString);
 												}
 											}
@@ -1250,7 +1250,7 @@ namespace Galranex.Smtp
 													else
 													{
 														GreylistingResult grResult = Greylisting.GetResult(ServerSettings.ConnectionString,
-															Peer, mailFrom, str1);
+															Peer, mailFrom, recipient);
 														if (grResult == GreylistingResult.FirstTimeAccepted)
 														{
 															greylist = true;
@@ -1291,7 +1291,7 @@ namespace Galranex.Smtp
 												{
 													bool termSmtp = false;
 													string comment = "";
-													afterRcptTo(this, Peer, str1, true, ref termSmtp, ref comment);
+													afterRcptTo(this, Peer, recipient, true, ref termSmtp, ref comment);
 													if (termSmtp)
 													{
 														if (comment != "") SendLine(comment); //Allow plugin to specify its own text if required...
@@ -1311,14 +1311,14 @@ namespace Galranex.Smtp
 
 											if (execute)
 											{
-												if (MailbagRecipientOK(str1, RecipientMailbag))
+												if (MailbagRecipientOK(recipient, RecipientMailbag))
 												{
-													SendLine(String.Format("250 Mailbag recipient \"{0}\" OK...", str1));
+													SendLine(String.Format("250 Mailbag recipient \"{0}\" OK...", recipient));
 													DsnRecipient r = new DsnRecipient()
 													{
-														Address = str1,
-														Notify = s1,
-														Orcpt = s2
+														Address = recipient,
+														Notify = notify,
+														Orcpt = orcpt
 													};
 													rcptTo.Add(r);
 													containsLocals = true;
@@ -1333,7 +1333,7 @@ namespace Galranex.Smtp
 													}
 													else
 													{
-														SendLine("550 Mailbag recipient " + str1 + " is invalid");
+														SendLine("550 Mailbag recipient " + recipient + " is invalid");
 													}
 													StatsManager.IncrementInvalidRecipients(ServerSettings.ConnectionString);
 												}
@@ -1360,14 +1360,14 @@ namespace Galranex.Smtp
 
 
 											//Check to see if delivery is for one of the exception domains
-											if (InExceptionDomains(Galranex.MailServer.Utils.StringUtils.PickDomain(str1)))
+											if (InExceptionDomains(Galranex.MailServer.Utils.StringUtils.PickDomain(recipient)))
 											{
-												SendLine("250 Exception domain recipient \"" + str1 + "\" OK...");
+												SendLine("250 Exception domain recipient \"" + recipient + "\" OK...");
 												DsnRecipient r = new DsnRecipient()
 												{
-													Address = str1,
-													Notify = s1,
-													Orcpt = s2
+													Address = recipient,
+													Notify = notify,
+													Orcpt = orcpt
 												};
 
 												rcptTo.Add(r);
@@ -1394,7 +1394,7 @@ namespace Galranex.Smtp
 													{
 														bool termSmtp = false;
 														string comment = "";
-														afterRcptTo(this, Peer, str1, false, ref termSmtp, ref comment);
+														afterRcptTo(this, Peer, recipient, false, ref termSmtp, ref comment);
 														if (termSmtp)
 														{
 															if (comment != "") SendLine(comment); //Allow plugin to specify its own text if required...
@@ -1417,17 +1417,17 @@ namespace Galranex.Smtp
 													{
 														if (ServerOptions.CheckRouting && CannotBeRouted())
 														{
-															SendLine(String.Format("550 Unable to route to \"{0}\"", str1));
+															SendLine(String.Format("550 Unable to route to \"{0}\"", recipient));
 														}
 														else
 														{
 															containsExternals = true;
-															SendLine(String.Format("250 Recipient \"{0}\" OK...", str1));
+															SendLine(String.Format("250 Recipient \"{0}\" OK...", recipient));
 															DsnRecipient r = new DsnRecipient()
 															{
-																Address = str1,
-																Notify = s1,
-																Orcpt = s2
+																Address = recipient,
+																Notify = notify,
+																Orcpt = orcpt
 															};
 															rcptTo.Add(r);
 														}
@@ -1441,7 +1441,7 @@ namespace Galranex.Smtp
 													SendLine("501 You have been locked out...");
 													lockRequested = true;
 												}
-												else SendLine(String.Format("551 User not local. We don't relay", str1));
+												else SendLine(String.Format("551 User not local. We don't relay", recipient));
 												StatsManager.IncrementOtherErrors(ServerSettings.ConnectionString);
 											}
 										}
