@@ -33,7 +33,7 @@ namespace MailServerUi
         }
 
         /// <summary>Copies the folder src with its files and subfolders into dst.</summary>
-        private void go(string src, string dst) => Galranex.MailServer.Utils.IOUtils.CopyDirectory(src, dst);
+        private void CopyDirectory(string src, string dst) => Galranex.MailServer.Utils.IOUtils.CopyDirectory(src, dst);
 
         private void DrawBlankGraph(Chart chart)
         {

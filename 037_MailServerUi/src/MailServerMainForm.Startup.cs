@@ -670,7 +670,7 @@ namespace MailServerUi
             {
                 var target = XmlServerSettings.AppDataDir + "_archives/";
                 var source = serverSettings.ArchivePath;
-                go(source, target);
+                CopyDirectory(source, target);
                 Galranex.MailServer.Utils.IOUtils.WipeDirectory(serverSettings.ArchivePath);
                 serverSettings.ArchivePath = target;
             }
