@@ -841,11 +841,11 @@ namespace MailServerUi
                             currentDomainGroup,
                             true), selectedItem.Text, true) != 0)
                     {
-                        selectedItem.ImageIndex = 3;
+                        selectedItem.ImageIndex = (int)Images.Alias;
                     }
                     else
                     {
-                        selectedItem.ImageIndex = 0;
+                        selectedItem.ImageIndex = (int)Images.User;
                     }
 
                 }

@@ -131,19 +131,19 @@ namespace MailServerUi
                     if (String.Compare((await Users.GetPrincipalUserNameAsync(
                         serverSettings.ConnectionString, userName, domainGroup, true)), userName, true) != 0)
                     {
-                        item.ImageIndex = 3; // alias
+                        item.ImageIndex = (int)Images.Alias;
                         item.ToolTipText = "Alias";
                     }
                     else
                     {
-                        item.ImageIndex = 0; // user
+                        item.ImageIndex = (int)Images.User;
                         item.ToolTipText = "User";
                     }
                 }
                 catch (Exception ex)
                 {
                     item.Text = "Error - " + userName;
-                    item.ImageIndex = 3; // alias
+                    item.ImageIndex = (int)Images.Alias;
                     userInfo.ErrorMessage = ex.Message;
                     item.ToolTipText = ex.Message;
                 }
@@ -154,7 +154,7 @@ namespace MailServerUi
             foreach (var listName in distribLists)
             {
                 var item = new ListViewItem(listName);
-                item.ImageIndex = 2; // distrib list
+                item.ImageIndex = (int)Images.DistribList;
                 item.Tag = null;
                 item.ToolTipText = "Distribution List";
                 usersListView.Items.Add(item);
@@ -168,7 +168,7 @@ namespace MailServerUi
             foreach (var mailbagRecord in mailbagList)
             {
                 var item = new ListViewItem(mailbagRecord.DomainName);
-                item.ImageIndex = 1; // mailbag
+                item.ImageIndex = (int)Images.Mailbag;
                 mailbagsListView.Items.Add(item);
             }
         }
