@@ -806,7 +806,7 @@ namespace Galranex.Imap
             bool hasHighChars = false;
             foreach (char c in str)
             {
-                int i = (int)c;
+                int i = c;
                 hasHighChars = (i > 127);
                 if (hasHighChars)
                 {

@@ -212,7 +212,7 @@ namespace Galranex.Service.Web
 
                 if (serverOptions.EnableWeb)
                 {
-                    webServer = new WebServer(serverSettings, serverOptions, (ImapServer)null, (ImapServer)null, false);
+                    webServer = new WebServer(serverSettings, serverOptions, null, null, false);
                     webServer.OnLogCommands += LogCommands;
                     webServer.Port = serverOptions.WebPort;
                     webServer.Start(IPBinding.GetIPBinding(serverSettings.ConnectionString, "WEB").ToArray());
@@ -227,7 +227,7 @@ namespace Galranex.Service.Web
                     }
                     else
                     {
-                        secureWebServer = new WebServer(serverSettings, serverOptions, (ImapServer)null, (ImapServer)null, true);
+                        secureWebServer = new WebServer(serverSettings, serverOptions, null, null, true);
                         secureWebServer.OnLogCommands += LogCommands;
                         secureWebServer.Port = serverOptions.SecureWebPort;
                         secureWebServer.Start(IPBinding.GetIPBinding(serverSettings.ConnectionString, "WEB").ToArray());
