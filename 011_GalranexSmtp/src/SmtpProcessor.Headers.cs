@@ -119,9 +119,8 @@ namespace Galranex.Smtp {
             returnPath = GetHeaderValue(headers, "return-path:");
             // Priority rules process //
             if (TpOptions != null && TpOptions.Use) {
-                bool hasPriorityHeader = false;
                 string pheader = TpOptions.PriorityHeader;
-                hasPriorityHeader = pheader != "" && AnyItemBeginsWith(headers, pheader.ToLower() + ":");
+                bool hasPriorityHeader = pheader != "" && AnyItemBeginsWith(headers, pheader.ToLower() + ":");
                 if (!hasPriorityHeader) {
                     int priority = -2;
                     TPPriorities.GetPriorityAndNewSubject(GetSubject(msgData.ToString()), this.ServerSettings.ProgramPath, out priority, out string newSubject);

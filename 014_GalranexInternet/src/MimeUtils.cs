@@ -40,9 +40,7 @@ namespace Galranex.Internet
             for (int i = 32; i < 255; ++i)
             {
                 string s_tmp = "&#" + i.ToString();
-                char[] ch_list = { (char)i };
-                string ch = new string(ch_list);
-                str = System.Text.RegularExpressions.Regex.Replace(str, s_tmp + "(?![0-9]);?", ch);
+                str = System.Text.RegularExpressions.Regex.Replace(str, s_tmp + "(?![0-9]);?", ((char)i).ToString());
 
             }
             return str;
