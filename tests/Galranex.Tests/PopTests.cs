@@ -143,7 +143,9 @@ namespace Galranex.Tests
         internal static string MakeCertificateFile()
         {
             string folder = TestDb.NewFolder();
-            foreach (string args in new[] {
+            // Mono's Pfx export pads a private exponent shorter than the modulus, and Mono's TLS then finds no private key
+            // in what the catch-up stored (see README, "On Mono"): such a key is made again
+            do foreach (string args in new[] {
                 "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 2 -subj /CN=localhost",
                 "pkcs12 -export -inkey key.pem -in cert.pem -out cert.pfx -passout pass:test -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1" })
             {
@@ -155,6 +157,7 @@ namespace Galranex.Tests
                     Assert.Equal(0, p.ExitCode);
                 }
             }
+            while (((System.Security.Cryptography.RSA)new X509Certificate2(folder + "cert.pfx", "test", X509KeyStorageFlags.Exportable).PrivateKey).ExportParameters(true).D[0] == 0);
             return folder + "cert.pfx";
         }
 
