@@ -303,29 +303,16 @@ namespace Galranex.MailServer.DMARC
                 {
                     throw new Exception("Test email is not specified");
                 }
-                string[] sa = dmarcSettings.SendDMARCReportsTo.Split(new char[] { ',' });
-                foreach (string s in sa)
-                {
-                    if (s.Trim() != "")
-                    {
-                        recipients.Add(s.Trim());
-                    }
-                }
             }
-            else
+            var reportCopies = new List<string>();
+            foreach (string s in dmarcSettings.SendDMARCReportsTo.Split(new char[] { ',' }))
             {
-                if (dmarcSettings.SendDMARCReportsTo != "")
+                if (s.Trim() != "")
                 {
-                    string[] addresses = dmarcSettings.SendDMARCReportsTo.Split(new char[] { ',' });
-                    foreach (string s in addresses)
-                    {
-                        if (s.Trim() != "")
-                        {
-                            recipients.Add(s.Trim());
-                        }
-                    }
+                    reportCopies.Add(s.Trim());
                 }
             }
+            recipients.AddRange(reportCopies);
             if (recipients.Count > 0)
             {
                 Feedback feedback = new Feedback();
@@ -342,7 +329,7 @@ namespace Galranex.MailServer.DMARC
 
                 foreach (string toEmail in recipients)
                 {
-                    if (IsReportCopyAddress(toEmail) || AuthorizedForReporting(toEmail, sa[1]))
+                    if (reportCopies.Exists(a => string.Compare(a, toEmail, true) == 0) || AuthorizedForReporting(toEmail, sa[1]))
                     {                        
                         MimeMessage message = new MimeMessage
                         {
@@ -403,18 +390,6 @@ namespace Galranex.MailServer.DMARC
                 DMARCLogger.AddToLog("Testing.  Original files was not deleted");
             }
             return c;
-        }
-
-        private bool IsReportCopyAddress(string email)
-        {
-            foreach (string s in dmarcSettings.SendDMARCReportsTo.Split(new char[] { ',' }))
-            {
-                if (s.Trim() != "" && string.Compare(email, s.Trim(), true) == 0)
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         private string PickToDomain (string fileName)
