@@ -874,10 +874,6 @@ namespace Galranex.Internet
             return res;
         }
 
-        public static string UTF8ToMUTF(string str)
-        {
-            return ToModifiedUTF7(str);
-        }
 
         private static string ToStandardUTF7(string str)
         {
@@ -897,7 +893,7 @@ namespace Galranex.Internet
             return sb.ToString();
         }
 
-        private static string ToModifiedUTF7(string str)
+        public static string UTF8ToMUTF(string str)
         {
             StringBuilder sb = new StringBuilder();
             StringBuilder run = new StringBuilder();
