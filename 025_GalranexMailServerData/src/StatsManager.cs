@@ -408,23 +408,6 @@ namespace Galranex.MailServer.Data
         }
 
         /// <summary>
-        /// Updates the count in the database.
-        /// </summary>
-        /// <param name="conn">The conn object.</param>
-        /// <param name="fieldName">Name of the field.</param>
-        /// <param name="count">The count.</param>
-        private static async System.Threading.Tasks.Task UpdateFieldValueAsync(System.Data.Common.DbConnection conn, string fieldName, int count)
-        {
-            string cmdString = "UPDATE Stats SET " + fieldName + "=@Count";
-            using (var cmd = conn.CreateCommand())
-            {
-                cmd.CommandText = cmdString;
-                DbUtils.AddParameter(cmd, "@Count", count);
-                await cmd.ExecuteNonQueryAsync();
-            }
-        }
-
-        /// <summary>
         /// Gets the stats record.
         /// </summary>
         /// <param name="connString">
