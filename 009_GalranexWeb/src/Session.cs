@@ -17,6 +17,7 @@ namespace Galranex.Web
         public string UserName { get; set; } = "";
         public UserRecord UserRecord { get; set; }
         public DateTime Expires { get; set; } = DateTime.Now;
+        public bool IsAdmin { get; set; }
 
         /// <summary>Root of the user's mailbox folders (UsersPath/DomainGroup/UserName/)</summary>
         public string UserRoot { get; set; } = "";

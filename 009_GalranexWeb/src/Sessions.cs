@@ -46,7 +46,7 @@ namespace Galranex.Web
         /// </summary>
         public Session RegisterSession(string userNameOrToken, bool byToken, bool isAdmin)
         {
-            var session = new Session() { SessionId = Guid.NewGuid().ToString("N"), UserName = userNameOrToken };
+            var session = new Session() { SessionId = Guid.NewGuid().ToString("N"), UserName = userNameOrToken, IsAdmin = isAdmin };
             if (!isAdmin)
             {
                 UserRecord userRecord;

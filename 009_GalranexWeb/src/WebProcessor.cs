@@ -2193,7 +2193,7 @@ namespace Galranex.Web
         else
         if (resource.StartsWith("/admin/"))
         {
-          bool sessionIdValid = WebRequest.SessionId != "" && Sessions[WebRequest.SessionId] != null && Sessions[WebRequest.SessionId].Expires > DateTime.Now;
+          bool sessionIdValid = WebRequest.SessionId != "" && Sessions[WebRequest.SessionId] != null && Sessions[WebRequest.SessionId].Expires > DateTime.Now && Sessions[WebRequest.SessionId].IsAdmin;
           if (sessionIdValid)
           {
             Session = Sessions[WebRequest.SessionId];

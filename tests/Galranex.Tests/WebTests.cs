@@ -167,6 +167,8 @@ namespace Galranex.Tests
                 string page = Http(s, "POST", "/adminauthenticate", null, "application/x-www-form-urlencoded", form);
                 Assert.Contains("Invalid login or password", page); // no administrator yet: adminfailed.html
                 Assert.DoesNotContain("Argo-Sessionid=", page);
+                string userCookie = SignIn(s, "john", "S3cret!pw", out _); // a webmail session opens no administration page
+                Assert.Contains("Invalid login or password", Http(s, "GET", "/admin/home.html", userCookie));
 
                 new WebAdministration(s.ConnectionString).SaveWebAdminRec(new WebAdminRecord { Login = "webadmin", Password = "Adm1n!pw", CanAdminister = true });
                 page = Http(s, "POST", "/adminauthenticate", null, "application/x-www-form-urlencoded", "userName=webadmin&password=wrong");
