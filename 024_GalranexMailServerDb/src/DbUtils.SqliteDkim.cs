@@ -27,13 +27,13 @@ namespace Galranex.MailServer.Db
         {
             if(!SQLiteTableExists(conn, "DKIM"))
             {
-                string str = "CREATE TABLE [DKIM] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT NOT NULL,[Domain] char[128],[Selector] char[128],[PublicKey] char[2048],[PrivateKey] char[2048],[Algorithm] char[16],[KeyVersion] char[128])";
+                string str = "CREATE TABLE [DKIM] ([RecNo] INTEGER PRIMARY KEY AUTOINCREMENT,[DomainName] char[128],[PrivateKey] char[2048],[Enabled] bit,[Canonicalization] char[16],[Selector] char[128],[RsaSha] char[32])";
                 using (SqliteCommand cmd = new SqliteCommand(str, conn))
                 {
                    cmd.ExecuteNonQuery();
                 }
 
-                str = "INSERT INTO DKIM (Domain,Selector,PublicKey,PrivateKey,Algorithm,KeyVersion) SELECT Domain,Selector,'',PrivateKey,Canonicalization,RsaSha FROM Mailbags";
+                str = "INSERT INTO DKIM (DomainName,PrivateKey,Enabled,Canonicalization,Selector,RsaSha) SELECT DomainName,PrivateKey,UseDomainKeys,Canonicalization,Selector,RsaSha FROM Mailbags";
                 using (SqliteCommand cmd = new SqliteCommand(str, conn))
                 {
                    cmd.ExecuteNonQuery();

@@ -10,7 +10,7 @@ namespace Galranex.Tests
 {
     public class SchemaTests
     {
-        static object Scalar(string connString, string sql)
+        internal static object Scalar(string connString, string sql)
         {
             using (var conn = new SqliteConnection(connString))
             {
@@ -76,7 +76,7 @@ namespace Galranex.Tests
         }
 
         [Fact]
-        public void CatchUpKeepsSmartServerOfTableWithoutProfileName()
+        public void CatchUpKeepsSmartServerAndDkimKeysOfOlderTables()
         {
             string connString = TestDb.Create();
             using (var conn = new SqliteConnection(connString))
@@ -86,7 +86,9 @@ namespace Galranex.Tests
                 {
                     cmd.CommandText = "DROP TABLE SmartServer; CREATE TABLE SmartServer (Host CHAR(128), Port INT, UserName CHAR(255), Password CHAR(255), " +
                         "AlwaysSmartServer BIT, HoverSmartServer BIT, SmartServerDomains TEXT); " +
-                        "INSERT INTO SmartServer VALUES ('smart.example.test', 587, 'relay', '" + Galranex.Internet.EncDec.Encrypt("pw") + "', 1, 0, '')";
+                        "INSERT INTO SmartServer VALUES ('smart.example.test', 587, 'relay', '" + Galranex.Internet.EncDec.Encrypt("pw") + "', 1, 0, ''); " +
+                        // DKIM keys were kept in Mailbags before the DKIM table
+                        "DROP TABLE DKIM; INSERT INTO Mailbags (DomainName, UseDomainKeys, PrivateKey, Canonicalization, Selector, RsaSha) VALUES ('bag.test', 1, 'KEY', 'relaxed/simple', 'sel1', 'rsa-sha1')";
                     cmd.ExecuteNonQuery();
                 }
             }
@@ -94,6 +96,9 @@ namespace Galranex.Tests
 
             Assert.Equal("smart.example.test", Convert.ToString(Scalar(connString, "SELECT Host FROM SmartServer WHERE ProfileName='Default'")));
             Assert.Equal(587L, Convert.ToInt64(Scalar(connString, "SELECT Port FROM SmartServer WHERE ProfileName='Default'")));
+            DomainKeysRec keys = DomainsAndGroups.GetDomainKeysRecAsync(connString, "bag.test").Result;
+            Assert.True(keys.Enabled);
+            Assert.Equal(new[] { "KEY", "relaxed/simple", "sel1", "rsa-sha1" }, new[] { keys.PrivateKey, keys.Canonicalization, keys.Selector, keys.RsaSha });
         }
     }
 }
