@@ -642,6 +642,17 @@ namespace Galranex.MailServer.Remoting
                 address);
             if (!TokenIsValid(address, token))
                 throw new Exception("Invalid validation token");
+            string userName = "";
+            string domainGroup = "";
+            int recNo = -1;
+            GetUserNameDomainGroupAndRecNo(address, ref userName, ref domainGroup, ref recNo);
+
+            // the message must be in one of the user's folders, or in a shared folder that the user may write to
+            string mailboxId = Galranex.MailServer.Data.Mailboxes.GetMailboxId(serverSettings.ConnectionString, dbRecNo);
+            string folderName = mailboxId.StartsWith(Galranex.MailServer.Data.Mailboxes.MakeMailboxId(MakeUserFolderName(userName, domainGroup)) + "_") ? MakeUserFolderName(userName, domainGroup)
+                : Array.Find(Directory.GetDirectories(serverSettings.SharedPath, "*", SearchOption.AllDirectories), dir => Galranex.MailServer.Data.Mailboxes.MakeMailboxId(dir) == mailboxId);
+            if (folderName == null || !GetRightsRecord(recNo, folderName).WriteRight)
+                throw new Exception("You do not have rights to perform this action");
             Galranex.MailServer.Data.Mailboxes.ToggleFlaggedFlag(serverSettings.ConnectionString, dbRecNo);
         }
         public void SetSeenFlag(string address, string token, string folderName, int uid, bool onOff)
@@ -1132,7 +1143,8 @@ namespace Galranex.MailServer.Remoting
                 address);
             if (!TokenIsValid(address, token))
                 throw new Exception("Invalid validation token");
-
+            if (string.Compare(u + "@" + d, address, true) != 0)
+                throw new Exception("You do not have rights to access this item");
 
             return Galranex.MailServer.Data.ParanoidLists.GetAllRecords(MakeParanoidConnectionString(), u, d, whiteList);
         }
@@ -1143,6 +1155,9 @@ namespace Galranex.MailServer.Remoting
                 address);
             if (!TokenIsValid(address, token))
                 throw new Exception("Invalid validation token");
+            if (!Galranex.MailServer.Data.ParanoidLists.IsAccountRecord(MakeParanoidConnectionString(), paranoidListRecord.RecNo,
+                Galranex.MailServer.Utils.StringUtils.PickUserName(address), Galranex.MailServer.Utils.StringUtils.PickDomain(address)))
+                throw new Exception("You do not have rights to perform this action");
             Galranex.MailServer.Data.ParanoidLists.DeleteRecord(MakeParanoidConnectionString(), paranoidListRecord);
         }
 
@@ -1153,6 +1168,9 @@ namespace Galranex.MailServer.Remoting
             if (!TokenIsValid(address, token))
                 throw new Exception("Invalid validation token");
 
+            if (!Galranex.MailServer.Data.ParanoidLists.IsAccountRecord(MakeParanoidConnectionString(), paranoidListRecord.RecNo,
+                Galranex.MailServer.Utils.StringUtils.PickUserName(address), Galranex.MailServer.Utils.StringUtils.PickDomain(address)))
+                throw new Exception("You do not have rights to perform this action");
             Galranex.MailServer.Data.ParanoidLists.UpdateRecord(MakeParanoidConnectionString(), paranoidListRecord);
         }
 

@@ -3638,6 +3638,12 @@ namespace Galranex.MailServer.Data
 			}
 		}
 
+		/// <summary>The mailbox key of the message with this database record number, "" when there is none</summary>
+		public static string GetMailboxId(string connString, int dbRecNo)
+		{
+			return Convert.ToString(DbRecords.Scalar(connString, "SELECT MailboxID FROM MailboxData WHERE RecNo=@RecNo", "@RecNo", dbRecNo)).Trim();
+		}
+
 		/// <summary>
 		/// Toggles the flagged flag
 		/// </summary>

@@ -27,6 +27,13 @@ namespace Galranex.MailServer.Data
 				"@UserName", (userName ?? "").ToUpper(), "@Domain", (domain ?? "").ToUpper()), 0) > 0;
 		}
 
+		/// <summary>True when the list entry recNo belongs to the account.</summary>
+		public static bool IsAccountRecord(string connString, int recNo, string userName, string domain)
+		{
+			return DbRecords.Scalar(connString, "SELECT RecNo FROM ParanoidLists WHERE RecNo=@RecNo AND UPPER(UserName)=@UserName AND UPPER(Domain)=@Domain",
+				"@RecNo", recNo, "@UserName", (userName ?? "").ToUpper(), "@Domain", (domain ?? "").ToUpper()) != null;
+		}
+
 		public static void UpdateRecord(string connString, ParanoidListRecord record)
 		{
 			DbRecords.Execute(connString, "UPDATE ParanoidLists SET ListText=@ListText WHERE RecNo=@RecNo", "@ListText", record.ListText, "@RecNo", record.RecNo);

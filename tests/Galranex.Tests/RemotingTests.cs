@@ -49,7 +49,18 @@ namespace Galranex.Tests
             settings.UsersPath = s.Settings.UsersPath;
             settings.LogPath = s.Settings.LogPath;
             settings.SharedPath = s.Settings.SharedPath;
+            settings.ParanoidConnectionString = "Data Source=" + s.Folder + "Paranoid.db";
             settings.Save();
+            using (var paranoid = new Microsoft.Data.Sqlite.SqliteConnection(settings.ParanoidConnectionString))
+            {
+                paranoid.Open();
+                using (var cmd = paranoid.CreateCommand())
+                {
+                    cmd.CommandText = "CREATE TABLE ParanoidLists (RecNo INTEGER PRIMARY KEY AUTOINCREMENT, UserName nchar(128), Domain nchar(128), WhiteList int, ListText nchar(255)); " +
+                        "INSERT INTO ParanoidLists (UserName, Domain, WhiteList, ListText) VALUES ('ann', 'beta.test', 1, 'friend@example.test')";
+                    cmd.ExecuteNonQuery();
+                }
+            }
 
             // Remoting enabled in the ServerSettings table, then read back and started as GalraNexMailService.OnStart does
             s.Options.DisableRemoting = false;
@@ -110,7 +121,7 @@ namespace Galranex.Tests
         }
 
         [Fact]
-        public void UserReadsNoContactOfAnotherUser()
+        public void UserReachesNoContactMessageOrListOfAnotherUser()
         {
             var remote = (IRemoteAccess)Activator.GetObject(typeof(IRemoteAccess), "tcp://localhost:" + port + "/RemoteAccess");
             string annToken = remote.Authenticate("ann@beta.test", "Ann#12345");
@@ -120,6 +131,21 @@ namespace Galranex.Tests
 
             string token = remote.Authenticate("john@acme.test", "Secret#123");
             Assert.Throws<Exception>(() => remote.GetContactRec("john@acme.test", token, recNo));
+
+            // john's message is flagged by john only; ann's white list is read and changed by ann only
+            int dbRecNo = Convert.ToInt32(SchemaTests.Scalar(connectionString, "SELECT RecNo FROM MailboxData WHERE Uidl='uidl-remoting-1'"));
+            Assert.Throws<Exception>(() => remote.ToggleFlaggedFlag("ann@beta.test", annToken, dbRecNo));
+            Assert.Equal(0L, Convert.ToInt64(SchemaTests.Scalar(connectionString, "SELECT Flagged FROM MailboxData WHERE RecNo=" + dbRecNo)));
+            remote.ToggleFlaggedFlag("john@acme.test", token, dbRecNo);
+            Assert.Equal(1L, Convert.ToInt64(SchemaTests.Scalar(connectionString, "SELECT Flagged FROM MailboxData WHERE RecNo=" + dbRecNo)));
+            remote.ToggleFlaggedFlag("john@acme.test", token, dbRecNo);
+
+            ParanoidListRecord entry = remote.GetParanoidListRecords("ann@beta.test", annToken, "ann", "beta.test", 1).Single();
+            Assert.Throws<Exception>(() => remote.GetParanoidListRecords("john@acme.test", token, "ann", "beta.test", 1));
+            Assert.Throws<Exception>(() => remote.DeleteParanoidListRecord("john@acme.test", token, entry));
+            entry.ListText = "changed@example.test";
+            Assert.Throws<Exception>(() => remote.UpdateParanoidListRecord("john@acme.test", token, entry));
+            Assert.Equal("friend@example.test", remote.GetParanoidListRecords("ann@beta.test", annToken, "ann", "beta.test", 1).Single().ListText);
         }
 
         [Fact]
