@@ -118,16 +118,16 @@ namespace Galranex.Web
                 int length = GetContentLength();
                 if (length > -1)
                 {
-                    var buffer = new byte[length];
-                    var readBytes = 0;
-                    while (readBytes < length)
+                    var buffer = new MemoryStream();
+                    var block = new byte[Math.Min(length, 65536)];
+                    while (buffer.Length < length)
                     {
-                        var received = processor.Stream.Read(buffer, readBytes, length - readBytes);
+                        var received = processor.Stream.Read(block, 0, (int)Math.Min(block.Length, length - buffer.Length));
                         if (received <= 0)
                             break;
-                        readBytes += received;
+                        buffer.Write(block, 0, received);
                     }
-                    return buffer;
+                    return buffer.ToArray();
                 }
                 else if (Headers["Transfer-Encoding"] != null
                     && Headers["Transfer-Encoding"].HeaderValue.ToLower() == "chunked")
@@ -140,16 +140,16 @@ namespace Galranex.Web
                         currentLength = Convert.ToInt32(asciiLength, 16);
                         if (currentLength > 0)
                         {
-                            byte[] currentBlock = new byte[currentLength];
+                            byte[] currentBlock = new byte[Math.Min(currentLength, 65536)];
                             int blockRead = 0;
                             while (blockRead < currentLength)
                             {
-                                int received = processor.Stream.Read(currentBlock, blockRead, currentLength - blockRead);
+                                int received = processor.Stream.Read(currentBlock, 0, Math.Min(currentBlock.Length, currentLength - blockRead));
                                 if (received <= 0)
                                     break;
                                 blockRead += received;
+                                buffer.AddRange(new ArraySegment<byte>(currentBlock, 0, received));
                             }
-                            buffer.AddRange(currentBlock);
                         }
                         processor.AsyncReadLineFromStream();
                     }
