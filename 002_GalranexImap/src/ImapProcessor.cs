@@ -246,19 +246,19 @@ namespace Galranex.Imap
                     if (count < 0)
                         break;
                     SendLine("+ Ready for literal data");
-                    var buffer = new char[count];
-                    int read = 0;
-                    while (read < count)
+                    var literal = new StringBuilder();
+                    var buffer = new char[Math.Min(count, 16384)];
+                    while (literal.Length < count)
                     {
-                        int n = Reader.Read(buffer, read, count - read);
+                        int n = Reader.Read(buffer, 0, Math.Min(buffer.Length, count - literal.Length));
                         if (n <= 0)
                             return null;
-                        read += n;
+                        literal.Append(buffer, 0, n);
                     }
                     string rest = ReceiveLine();
                     if (rest == null)
                         return null;
-                    line = line.Substring(0, i) + StringUtils.Quote(new string(buffer)) + rest;
+                    line = line.Substring(0, i) + StringUtils.Quote(literal.ToString()) + rest;
                 }
                 return line;
             }
