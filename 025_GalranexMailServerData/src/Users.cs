@@ -422,7 +422,8 @@ namespace Galranex.MailServer.Data
 					"@NewDomainGroup", newDomainGroup, "@DomainGroup", domainGroup.ToUpper(), "@UserName", ur.UserName.ToUpper());
 				if (ur.AliasOf != "")
 					return;
-				RenameMailboxIds(connString, MailboxIdPart(domainGroup) + MailboxIdPart(ur.UserName), MailboxIdPart(newDomainGroup) + MailboxIdPart(ur.UserName));
+				RenameMailboxIds(connString, MailboxIdPart(domainGroup) + MailboxIdPart(ur.UserName), MailboxIdPart(newDomainGroup) + MailboxIdPart(ur.UserName),
+					DbRecords.Strings(connString, "SELECT UserName FROM Users WHERE UPPER(DomainGroup)=@DomainGroup", "@DomainGroup", domainGroup.ToUpper()).ConvertAll(user => MailboxIdPart(domainGroup) + MailboxIdPart(user)));
 				string oldRoot = StringUtils.NormalizePath(usersRoot + "/" + domainGroup + "/" + ur.UserName + "/", false);
 				string newRoot = StringUtils.NormalizePath(usersRoot + "/" + newDomainGroup + "/" + ur.UserName + "/", false);
 				if (Directory.Exists(oldRoot))
@@ -444,7 +445,8 @@ namespace Galranex.MailServer.Data
 						"@NewDomainGroup", newDomainGroup, "@OldDomainGroup", oldDomainGroup);
 					DbRecords.Execute(connString, "UPDATE DistribLists SET DomainGroup=@NewDomainGroup WHERE DomainGroup=@OldDomainGroup",
 						"@NewDomainGroup", newDomainGroup, "@OldDomainGroup", oldDomainGroup);
-					RenameMailboxIds(connString, MailboxIdPart(oldDomainGroup), MailboxIdPart(newDomainGroup));
+					RenameMailboxIds(connString, MailboxIdPart(oldDomainGroup), MailboxIdPart(newDomainGroup),
+						DbRecords.Strings(connString, "SELECT DomainGroup FROM DomainGroups WHERE DomainGroup<>@NewDomainGroup", "@NewDomainGroup", newDomainGroup).ConvertAll(MailboxIdPart));
 				}
 			});
 		}
@@ -455,12 +457,13 @@ namespace Galranex.MailServer.Data
 			return "_" + name.ToLower().Trim().Replace(' ', '_');
 		}
 
-		private static void RenameMailboxIds(string connString, string oldPrefix, string newPrefix)
+		// others: the keys of the other users or groups beside it, whose keys may begin with oldPrefix + "_" as well
+		private static void RenameMailboxIds(string connString, string oldPrefix, string newPrefix, List<string> others)
 		{
 			List<string> ids = DbRecords.Strings(connString, "SELECT MailboxID FROM MailboxInfo");
 			foreach (string id in ids)
 			{
-				if (id != oldPrefix && !id.StartsWith(oldPrefix + "_"))
+				if (id != oldPrefix && !id.StartsWith(oldPrefix + "_") || others.Exists(other => other.StartsWith(oldPrefix + "_") && (id + "_").StartsWith(other + "_")))
 					continue;
 				string newId = newPrefix + id.Substring(oldPrefix.Length);
 				DbRecords.Execute(connString, "UPDATE MailboxInfo SET MailboxID=@NewID WHERE MailboxID=@OldID", "@NewID", newId, "@OldID", id);

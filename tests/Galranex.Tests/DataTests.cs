@@ -64,6 +64,28 @@ namespace Galranex.Tests
         }
 
         [Fact]
+        public void RenamedGroupAndMovedUserLeaveTheOtherMailboxesAlone()
+        {
+            string connString = TestDb.Create();
+            DbUtils.DbType = "sqlite";
+            string usersRoot = NewUsersRoot();
+            var options = new SqlServerOptions();
+            foreach (string group in new[] { "acme", "acme_eu", "beta" })
+                DomainsAndGroups.InsertDomainGroup(connString, usersRoot, group, "", "", 0, 100, 100, "", "", "");
+            foreach (string[] user in new[] { new[] { "bob", "acme" }, new[] { "bob", "acme_eu" }, new[] { "ann", "beta" }, new[] { "ann_x", "beta" } })
+            {
+                Users.InsertUser(connString, usersRoot, new UserRecord { UserName = user[0], Password = "S3cret!pw", DomainGroup = user[1] }, options);
+                Mailboxes.PutToMailbox(connString, usersRoot + "/" + user[1] + "/" + user[0] + "/INBOX/", "uidl-" + user[0] + "-" + user[1], DateTime.Now, "Subject: Hello\r\n\r\nHello\r\n");
+            }
+
+            // "acme_eu" and "ann_x" begin with the key of the renamed group and of the moved user, and an underscore
+            DomainsAndGroups.RenameDomainGroupAsync(connString, usersRoot, "acme", "acme2").Wait();
+            Users.MoveUserToDomainGroup(connString, usersRoot, "ann", "beta", "acme2");
+            foreach (string mailboxId in new[] { "_acme2_bob_inbox", "_acme_eu_bob_inbox", "_acme2_ann_inbox", "_beta_ann_x_inbox" })
+                Assert.Equal(1L, Convert.ToInt64(SchemaTests.Scalar(connString, "SELECT COUNT(*) FROM MailboxData WHERE MailboxID='" + mailboxId + "'")));
+        }
+
+        [Fact]
         public void MailbagIsWrittenAndReadBack()
         {
             string connString = TestDb.Create();
