@@ -72,11 +72,15 @@ namespace Galranex.AbstractServices
                     Socket s;
                     try
                     {
-                        s = Listeners[0].AcceptSocket();
+                        List<Socket> ready = Listeners.ConvertAll(listener => listener.Server);
+                        Socket.Select(ready, null, null, -1);
+                        s = ready[0].Accept();
                     }
                     catch
                     {
                         s = null;
+                        if (!Listeners[0].Server.IsBound)
+                            break; // Stop has closed the listeners
                     }
 
                     if (s != null)
@@ -187,9 +191,11 @@ namespace Galranex.AbstractServices
                         {
                             AddToConnectionLog("Error in ProcessConnectionAsync while creating processor: " + GetExtendedExceptionMessage(ex));
                         }
-                        tasks.RemoveAt(i);
-                        tasks.Insert(i, AcceptConnectionAsync(Listeners[i]));
                     }
+                    else if (!Listeners[i].Server.IsBound)
+                        break; // Stop has closed the listeners
+                    tasks.RemoveAt(i);
+                    tasks.Insert(i, AcceptConnectionAsync(Listeners[i]));
                 }
             }
             catch (Exception ex)
