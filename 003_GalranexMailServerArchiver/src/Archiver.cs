@@ -46,7 +46,8 @@ namespace Galranex.MailServer.Archiver
 				{
 					Host = archiverSettings.ServerAddress,
 					Port = archiverSettings.ServerPort,
-					LocalHost = sqlServerSettings.LocalHost
+					LocalHost = sqlServerSettings.LocalHost,
+					Auth = new AuthInfo(archiverSettings.UserName, archiverSettings.Password)
 				};
 
 				if (archiverSettings.SecurityType == 1)
