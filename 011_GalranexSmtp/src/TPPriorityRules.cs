@@ -44,7 +44,6 @@ namespace Galranex.Smtp
                             newSubject = rule.NewSubject;
                         }
                     }
-                    priority = -2;
                 }
             }
             catch

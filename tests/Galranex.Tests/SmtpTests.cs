@@ -11,7 +11,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Galranex.AbstractServices;
 using Galranex.Delivery;
+using Galranex.MailServer.Archiver;
 using Galranex.MailServer.Data;
+using Galranex.MailServer.Interfaces;
+using Galranex.MailServer.Settings;
 using Galranex.MailServer.Spf;
 using Galranex.Smtp;
 using Microsoft.Data.Sqlite;
@@ -68,11 +71,11 @@ namespace Galranex.Tests
             return server;
         }
 
-        private static SmtpServer StartSmtp(TestServer install, List<string> log)
+        private static SmtpServer StartSmtp(TestServer install, List<string> log, ITpOptions tpOptions = null, params IPAddress[] addresses)
         {
-            var smtp = new SmtpServer(install.Settings, install.Options, null, false, null, null, null, false) { Port = FreePort() };
+            var smtp = new SmtpServer(install.Settings, install.Options, tpOptions, false, null, null, null, false) { Port = FreePort() };
             smtp.OnLogCommands += (sender, msg) => { lock (log) log.Add(msg); };
-            smtp.Start(IPAddress.Loopback);
+            smtp.Start(addresses.Length > 0 ? addresses : new[] { IPAddress.Loopback });
             return smtp;
         }
 
@@ -90,10 +93,10 @@ namespace Galranex.Tests
             private StreamWriter writer;
             public string Greeting { get; }
 
-            public Client(int port)
+            public Client(int port, IPAddress address = null)
             {
                 tcp = new TcpClient();
-                tcp.Connect(IPAddress.Loopback, port);
+                tcp.Connect(address ?? IPAddress.Loopback, port);
                 tcp.ReceiveTimeout = 30000;
                 reader = new StreamReader(tcp.GetStream(), Encoding.ASCII);
                 writer = new StreamWriter(tcp.GetStream(), Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
@@ -177,7 +180,9 @@ namespace Galranex.Tests
         {
             TestServer install = CreateInstall();
             var log = new List<string>();
-            SmtpServer smtp = StartSmtp(install, log);
+            TPPriorities.DumpTPPriorities(new TPPriorityRules { new TPPriorityRule { SubjectContains = "List test", AssignPriority = 1, NewSubject = "List test (urgent)" } },
+                install.Settings.ProgramPath);
+            SmtpServer smtp = StartSmtp(install, log, new TpOptions { Use = true, PriorityHeader = "X-Priority" });
             try
             {
                 using (var c = new Client(smtp.Port))
@@ -193,8 +198,10 @@ namespace Galranex.Tests
                 Assert.True(stored != null, "message not in the mailbox; log:\n" + Joined(log));
                 Assert.Contains("Received: from client.test ([127.0.0.1]) by mx.local.test", stored);
                 Assert.Equal(-1, stored.Replace("\r\n", "").IndexOf('\n'));
+                Assert.DoesNotContain("X-Priority", stored);
 
-                // A distribution list is expanded to its members, an unknown user is refused; the attachment filter removes an .exe
+                // A distribution list is expanded to its members, an unknown user is refused; the attachment filter removes an .exe;
+                // the priority rule for the subject adds its priority header and its new subject
                 TestDb.CreateUser(install, "bob", "S3cret!pw");
                 DistribLists.InsertDistribList(install.ConnectionString, new DistribListRecord { ListName = "team", Members = "alice@local.test\r\nbob@local.test" });
                 new AttFilters { Disabled = false, Action = 1, Data = "exe" }.UpdateAsync(install.ConnectionString).Wait();
@@ -221,6 +228,8 @@ namespace Galranex.Tests
                         listed = Directory.GetFiles(inbox).Select(File.ReadAllText).FirstOrDefault(t => t.Contains("Subject: List test"));
                     }
                     Assert.True(listed != null, user + " has no copy of the list message");
+                    Assert.Contains("X-Priority: 1\r\n", listed);
+                    Assert.Contains("Subject: List test (urgent)\r\n", listed);
                     Assert.Contains("Attachment tool.exe has been removed by GalraNex Mail Server", listed);
                     Assert.Equal(-1, listed.Replace("\r\n", "").IndexOf('\n'));
                 }
@@ -236,10 +245,12 @@ namespace Galranex.Tests
         {
             TestServer install = CreateInstall();
             var log = new List<string>();
-            SmtpServer smtp = StartSmtp(install, log);
+            ((TestSettings)install.Settings).Async = false; // accepting in turn, on each of its addresses
+            IPAddress second = IPAddress.Parse("127.0.0.2");
+            SmtpServer smtp = StartSmtp(install, log, null, IPAddress.Loopback, second);
             try
             {
-                using (var c = new Client(smtp.Port))
+                using (var c = new Client(smtp.Port, second))
                 {
                     Assert.StartsWith("250", c.Send("EHLO client.test"));
                     Assert.StartsWith("250", c.Send("MAIL FROM:<sender@remote.test>"));
@@ -279,6 +290,45 @@ namespace Galranex.Tests
             finally
             {
                 smtp.Stop();
+            }
+        }
+
+        [Fact]
+        public void ArchivedCopyGoesToTheRemoteServerWithItsLogin()
+        {
+            TestServer install = CreateInstall();
+            TestServer remote = CreateInstall(); // the archive server: relaying to archive@elsewhere.test needs alice's login
+            string oldFileName = XmlServerSettings.SettingsFileName;
+            XmlServerSettings.SettingsFileName = install.Folder + "Settings.xml"; // the Archiver reads LocalHost through Settings.xml
+            var settings = new XmlServerSettings(false) { ConnectionString = install.ConnectionString, DbType = "sqlite" };
+            settings.Save();
+            var log = new List<string>();
+            SmtpServer smtp = StartSmtp(install, log);
+            SmtpServer remoteSmtp = StartSmtp(remote, new List<string>());
+            try
+            {
+                var archiver = new ArchiverSettings(install.ConnectionString)
+                {
+                    UseRemoteServer = true, ServerAddress = "127.0.0.1", ServerPort = remoteSmtp.Port,
+                    UserName = "alice", Password = "S3cret!pw", MailFrom = "archive@local.test", RcptTo = "archive@elsewhere.test"
+                };
+                archiver.SaveAsync().Wait();
+                using (var c = new Client(smtp.Port))
+                {
+                    Assert.StartsWith("250", c.Send("EHLO client.test"));
+                    Assert.StartsWith("250", c.Send("MAIL FROM:<sender@remote.test>"));
+                    Assert.StartsWith("250", c.Send("RCPT TO:<alice@local.test>"));
+                    Assert.StartsWith("354", c.Send("DATA"));
+                    Assert.StartsWith("250", c.SendData(Message("sender@remote.test", "alice@local.test", "Archived test")));
+                }
+                Assert.True(Joined(log).Contains("Remote archiving was successful."), Joined(log));
+                Assert.Equal(1, DeliveryQueue.CountOutboxItems(remote.ConnectionString));
+            }
+            finally
+            {
+                smtp.Stop();
+                remoteSmtp.Stop();
+                XmlServerSettings.SettingsFileName = oldFileName;
             }
         }
 
