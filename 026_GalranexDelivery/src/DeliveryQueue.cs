@@ -154,9 +154,6 @@ namespace Galranex.Delivery
                     if (mailbag != null)
                         suspended = mailbag.Suspended;
                 }
-                Directory.CreateDirectory(Path.GetDirectoryName(fileName));
-                using (StreamWriter writer = new StreamWriter(fileName, false))
-                    writer.Write(data);
                 var item = new DeliveryQueueItem()
                 {
                     FileName = fileName,
@@ -174,8 +171,11 @@ namespace Galranex.Delivery
                     IsSpam = isSpam,
                     BoundIpAddress = boundIpAddress
                 };
-                lock (theLock)
+                lock (theLock) // FixQueue, under the same lock, sees the file and its row together
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+                    using (StreamWriter writer = new StreamWriter(fileName, false))
+                        writer.Write(data);
                     using (IDbConnection conn = DbRecords.Open(connString))
                         return InsertRow(conn, item, ret, envId);
                 }
