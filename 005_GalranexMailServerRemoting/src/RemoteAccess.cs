@@ -649,7 +649,8 @@ namespace Galranex.MailServer.Remoting
 
             // the message must be in one of the user's folders, or in a shared folder that the user may write to
             string mailboxId = Galranex.MailServer.Data.Mailboxes.GetMailboxId(serverSettings.ConnectionString, dbRecNo);
-            string folderName = mailboxId.StartsWith(Galranex.MailServer.Data.Mailboxes.MakeMailboxId(MakeUserFolderName(userName, domainGroup)) + "_") ? MakeUserFolderName(userName, domainGroup)
+            string userFolder = MakeUserFolderName(userName, domainGroup);
+            string folderName = mailboxId.StartsWith(Galranex.MailServer.Data.Mailboxes.MakeMailboxId(userFolder) + "_") ? userFolder
                 : Array.Find(Directory.GetDirectories(serverSettings.SharedPath, "*", SearchOption.AllDirectories), dir => Galranex.MailServer.Data.Mailboxes.MakeMailboxId(dir) == mailboxId);
             if (folderName == null || !GetRightsRecord(recNo, folderName).WriteRight)
                 throw new Exception("You do not have rights to perform this action");
